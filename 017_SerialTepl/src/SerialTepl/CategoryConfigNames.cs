@@ -1,0 +1,9 @@
+namespace SerialTepl
+{
+    /// <summary>
+    /// Declares no members, so it carries no category names.
+    /// </summary>
+    public class CategoryConfigNames
+    {
+    }
+}
