@@ -143,7 +143,7 @@ namespace Obbelix.Helpers {
         /// Dynamic ones are skipped, and if any assembly fails to load its types, the whole lookup
         /// returns null.
         /// </summary>
-        public static Type FindType(string fullName) {
+        public static Type FindType(this string fullName) {
             try {
                 return AppDomain.CurrentDomain.GetAssemblies()
                     .Where(a => !a.IsDynamic)
