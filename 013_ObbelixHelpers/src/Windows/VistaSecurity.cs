@@ -3,15 +3,29 @@ using System.Security.Principal;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 
 namespace Obbelix.Helpers.Windows
 {
-	internal static class VistaSecurity
+	public static class VistaSecurity
 	{
 		public static bool Supported
 		{
-			// Version 6.0 and above covers the systems with UAC and taskbar progress.
-			get { return Environment.OSVersion.Version >= new Version( 6, 0 ); }
+			// Windows NT 6.0 and above covers the systems with UAC and taskbar progress.
+			get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version( 6, 0 ); }
+		}
+
+		private const int BCM_SETSHIELD = 0x160C;
+
+		[DllImport( "user32.dll" )]
+		private static extern IntPtr SendMessage( IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam );
+
+		/// <summary>
+		/// Shows the UAC shield on a button with FlatStyle.System.
+		/// </summary>
+		public static void SetButtonIconUAC( Button button )
+		{
+			SendMessage( button.Handle, BCM_SETSHIELD, IntPtr.Zero, new IntPtr( 1 ) );
 		}
 
 		public static bool IsAdmin()

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using Obbelix.Helpers.Windows;
 using PlatformTools;
 using PlatformTools.Database;
 
