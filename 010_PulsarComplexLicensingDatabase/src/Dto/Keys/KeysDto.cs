@@ -8,7 +8,7 @@ namespace Pulsar.Complex.Licensing.Database.Dto.Keys
     /// attribute.
     /// </summary>
     [DbScheme("Keys")]
-    public abstract class KeysDto : Dto
+    public abstract class KeysDto : Pulsar.Database.Dto
     {
         #region Constructors
 

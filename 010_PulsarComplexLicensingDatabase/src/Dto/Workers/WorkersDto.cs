@@ -8,7 +8,7 @@ namespace Pulsar.Complex.Licensing.Database.Dto.Workers
     /// attribute.
     /// </summary>
     [DbScheme("Workers")]
-    public abstract class WorkersDto : Dto
+    public abstract class WorkersDto : Pulsar.Database.Dto
     {
         #region Constructors
 

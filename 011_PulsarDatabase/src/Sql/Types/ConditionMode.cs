@@ -1,0 +1,7 @@
+namespace Pulsar.Sql.Types
+{
+    public enum ConditionMode
+    {
+        Equal
+    }
+}
