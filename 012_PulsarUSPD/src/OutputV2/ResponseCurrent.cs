@@ -44,9 +44,8 @@ namespace Pulsar.USPD.OutputV2
                         // TypeValue names the enDataType member without its "en" prefix, for
                         // example "double" maps to endouble and then to TypeCode.Double.
                         var type = (TypeCode)(enDataType)Enum.Parse(typeof(enDataType), "en" + TypeValue);
-                        // Uses the current culture, so a value such as "1.5" depends on the local
-                        // decimal separator.
-                        return Convert.ChangeType(Value, type);
+                        // The controller writes numbers with a dot, whatever the local culture.
+                        return Convert.ChangeType(Value, type, CultureInfo.InvariantCulture);
                     }
                     catch
                     {
