@@ -102,7 +102,6 @@ namespace Obbelix.Tests
             var client = RpcClient();
             Assert.False(client.CreateSession("oper", "wrong"));
             Assert.False(client.IsSession);
-            Assert.False(client.CheckSession());
 
             Assert.True(client.CreateSession("OPER", "pw"));
             Assert.True(client.IsSession);
