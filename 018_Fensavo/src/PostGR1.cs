@@ -599,7 +599,7 @@ namespace Fensavo
                     var cmd = new NpgsqlCommand("\"Tepl\".\"GetLastData\"", Connection);
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.Add("pprp_id", NpgsqlDbType.Integer).Value = key.prp_id;
-                    cmd.Parameters.Add("pprp_id", NpgsqlDbType.Integer).Value = key.typ_arh;
+                    cmd.Parameters.Add("ptyp_arh", NpgsqlDbType.Integer).Value = key.typ_arh;
                     var res = cmd.ExecuteReader(CommandBehavior.Default);
                     if (res.Read())
                     {
