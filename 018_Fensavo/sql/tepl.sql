@@ -25,7 +25,8 @@ CREATE TABLE "Tepl"."TypeDevices" (dev_typ_id int PRIMARY KEY, "Name" text);
 CREATE TABLE "Tepl"."DeviceTypeParametr" (pr_typ_id serial PRIMARY KEY, dev_typ_id int, "Name" text);
 CREATE TABLE "Tepl"."Device_cnt" (dev_id serial PRIMARY KEY, dev_typ_id int, "Numbe" text, "Conf_id" int);
 CREATE TABLE "Tepl"."Device_Property" (dev_id int NOT NULL, id_type_property int NOT NULL, "Propert_Value" text);
-CREATE TABLE "Tepl"."PointRead" (pr_id serial PRIMARY KEY, prp_id int NOT NULL, dev_id int NOT NULL, pr_typ_id int);
+-- Точка опроса: одна на параметр; PostGR1 соединяет ее с параметром и по prp_id, и по pr_id
+CREATE TABLE "Tepl"."PointRead" (prp_id int PRIMARY KEY, pr_id int GENERATED ALWAYS AS (prp_id) STORED, dev_id int NOT NULL, pr_typ_id int);
 CREATE TABLE "Tepl"."Sensor_cnt" (s_id serial PRIMARY KEY, prp_id int NOT NULL);
 CREATE TABLE "Tepl"."Sensor_Property" (s_id int NOT NULL, id_type_property int NOT NULL, "Propert_Value" text);
 

@@ -600,7 +600,7 @@ namespace Fensavo
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.Add("pprp_id", NpgsqlDbType.Integer).Value = key.prp_id;
                     cmd.Parameters.Add("ptyp_arh", NpgsqlDbType.Integer).Value = key.typ_arh;
-                    var res = cmd.ExecuteReader(CommandBehavior.Default);
+                    using (var res = cmd.ExecuteReader(CommandBehavior.Default)) // читатель закрывается, иначе соединение остается занятым
                     if (res.Read())
                     {
                         var value = res.GetValue(0);
