@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using BDConfigTepl;
 using Fensavo;
 using Npgsql;
 using Xunit;
@@ -138,6 +139,62 @@ namespace Obbelix.Tests
                 TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=postgres", $"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)");
                 admin.Connection.Close();
             }
+        }
+    }
+    public class ConnectBDConfigTests : IClassFixture<TeplDatabaseFixture>
+    {
+        private readonly TeplDatabaseFixture db;
+
+        public ConnectBDConfigTests(TeplDatabaseFixture db) { this.db = db; }
+
+        private ConnectBDConfig Open()
+        {
+            var c = new ConnectBDConfig();
+            Assert.Equal(StorageResponce.Ok, c.Connect(new ConnectBase { BDName = db.Name }));
+            return c;
+        }
+
+        [Fact]
+        public void Starter_SessionBookkeeping()
+        {
+            var first = Open();
+            first.clear_starter_id();
+            Assert.Equal(0, first.count_sesion_starter());
+            first.set_pid_starter_id(3);
+
+            // Вторая сессия видит занятый поток, пока первая жива.
+            var second = Open();
+            second.clear_starter_id();
+            Assert.Equal(1, second.count_sesion_starter());
+            Assert.NotEqual(string.Empty, second.get_starter_ip(3));
+            Assert.Equal(string.Empty, second.get_starter_ip(4));
+
+            first.Close();
+            for (int i = 0; i < 50 && second.count_sesion_starter() > 0; i++) System.Threading.Thread.Sleep(100);
+            second.clear_starter_id();
+            Assert.Equal(0, second.count_sesion_starter());
+            Assert.Equal(string.Empty, second.get_starter_ip(3));
+            second.Close();
+        }
+
+        [Fact]
+        public void Tasks_AsTaskerReadsThem()
+        {
+            TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + db.Name,
+                "INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task, \"Activ\", \"Period\", days, hours, mask) VALUES " +
+                "(11, 3, true, NULL, 6, '2024-01-01 03:00', 1), (12, 3, false, NULL, 0, NULL, 0), (13, 1, true, 60, NULL, NULL, NULL)");
+            var c = Open();
+            var tasks = c.GetTask("3", true);
+            Assert.Equal(1, tasks.Rows.Count);
+            Assert.Equal(11, (int)tasks.Rows[0]["PRP_ID"]);
+            Assert.Equal(6, (int)tasks.Rows[0]["days"]);
+            Assert.Equal(new DateTime(2024, 1, 1, 3, 0, 0), tasks.Rows[0]["hours"]);
+            Assert.Equal(60, (int)c.GetTask("1", true).Rows[0]["Period"]);
+
+            // Последние даты архива по точкам в порядке запроса; пустой архив - DateTime.MinValue.
+            Assert.True(c.InsertArhiv(new DateTime(2024, 1, 2), 5, 2, 11));
+            Assert.Equal(new[] { DateTime.MinValue, new DateTime(2024, 1, 2) }, c.GetLastDates(new[] { 12, 11 }, 2));
+            c.Close();
         }
     }
 }

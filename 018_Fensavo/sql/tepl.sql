@@ -37,10 +37,12 @@ CREATE TABLE "Tepl"."DataArchiveTable" (prp_id int NOT NULL, typ_arh int NOT NUL
     "DataValue" double precision, "QuwalValue" int NOT NULL DEFAULT 192, PRIMARY KEY (prp_id, typ_arh, "DateValue"));
 CREATE TABLE "Tepl"."MasterArchiveTable" (prp_id int NOT NULL, typ_arh int NOT NULL, "DateValue" timestamp NOT NULL,
     "DataValue" double precision, PRIMARY KEY (prp_id, typ_arh, "DateValue"));
-CREATE TABLE "Tepl"."ArhivErrors" (prp_id int NOT NULL, "DateValue" timestamp NOT NULL, quality int NOT NULL);
+-- Качество последних чтений по заданиям опроса
+CREATE TABLE "Tepl"."ArhivErrors" ("Task_id" int NOT NULL, "DateValue" timestamp NOT NULL, quality int NOT NULL);
 CREATE TABLE "Tepl"."Journal" (jid int NOT NULL, "Descr" text, prp_id int NOT NULL, "DateStart" timestamp NOT NULL, "DateEnd" timestamp, "Comment" text, "Value" double precision);
 CREATE TABLE "Tepl"."DeviceTimeDiff" (dev_id int NOT NULL, "DeviceTime" timestamp, "ServerTime" timestamp NOT NULL);
-CREATE TABLE "Tepl"."Export80020" ("Date" date PRIMARY KEY, "Number" int NOT NULL);
+-- Выгрузки XML 80020 по дням
+CREATE TABLE "Tepl"."A41_EXPORT" ("Date" date PRIMARY KEY, "Number" int NOT NULL);
 
 -- Аварийные события
 CREATE TABLE "Tepl"."EventPatern" (ev_pat_id serial PRIMARY KEY, "Name" text, "Comment" text, "OnFault" boolean, "CommentFault" text, "CommentNormal" text, "Period" int);
