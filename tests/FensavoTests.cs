@@ -141,6 +141,7 @@ namespace Obbelix.Tests
             }
         }
     }
+
     public class ConnectBDConfigTests : IClassFixture<TeplDatabaseFixture>
     {
         private readonly TeplDatabaseFixture db;
