@@ -17,8 +17,6 @@ CREATE TABLE "Tepl"."ParamResPlc_cnt" (prp_id serial PRIMARY KEY, plc_id int NOT
 -- Соединения, приборы, точки опроса
 CREATE TABLE "Tepl"."ConnectType" (typ_con_id int PRIMARY KEY, "Name" text);
 CREATE TABLE "Tepl"."TypePropertyConnect" (typ_id serial PRIMARY KEY, typ_con_id int, "Name" text);
-CREATE TABLE "Tepl"."Connect_cnt" (con_id serial PRIMARY KEY, plc_id int, typ_con_id int, starter_id int NOT NULL DEFAULT 0, "Name" text);
-CREATE TABLE "Tepl"."ConfigConnect_cnt" ("Conf_id" serial PRIMARY KEY, con_id int, "Name" text);
 CREATE TABLE "Tepl"."ProperConnect_cnt" ("Conf_id" int NOT NULL, typ_id int NOT NULL, "ValueProp" text);
 CREATE TABLE "Tepl"."USPD_cnt" (uspd_id serial PRIMARY KEY, plc_id int, "Name" text);
 CREATE TABLE "Tepl"."TypeDevices" (dev_typ_id int PRIMARY KEY, "Name" text);

@@ -216,6 +216,13 @@ namespace BDConfigTepl
         }
         #endregion
 
+        #region Справочники
+        public DataTable GetTypeDevices()
+        {
+            return Table("SELECT dev_typ_id, \"Name\" FROM \"Tepl\".\"TypeDevices\" ORDER BY dev_typ_id");
+        }
+        #endregion
+
         #region Выгрузки и автоотчеты
         /// <summary>
         /// Последний день выгрузки 80020; пока выгрузок нет - DateTime.MaxValue, и ShedulerFor80020
