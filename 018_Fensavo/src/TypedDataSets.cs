@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Runtime.Serialization;
 
 namespace Fensavo
 {
@@ -49,11 +50,19 @@ namespace Fensavo
         }
     }
 
-    /// <summary>Значения архивов нескольких параметров ("Tepl"."GetArhivMany", "GetArhivMany_interval")</summary>
+    /// <summary>Значения архивов нескольких параметров ("Tepl"."GetArhivMany", "GetArhivMany_interval");
+    /// передается клиентам через .NET Remoting (DataProviderServer.GetArhivs)</summary>
+    [Serializable]
     public class DSParamValMany : DataSet
     {
         public TabbDataTable Tabb { get; } = new TabbDataTable();
         public DSParamValMany() { Tables.Add(Tabb); }
+
+        protected DSParamValMany(SerializationInfo info, StreamingContext context) : base(info, context, false)
+        {
+            Tables.Add(Tabb);
+            GetSerializationData(info, context);
+        }
 
         public class TabbDataTable : FensavoTable<TabbRow>
         {
