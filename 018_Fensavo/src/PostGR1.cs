@@ -599,8 +599,8 @@ namespace Fensavo
                     var cmd = new NpgsqlCommand("\"Tepl\".\"GetLastData\"", Connection);
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.Add("pprp_id", NpgsqlDbType.Integer).Value = key.prp_id;
-                    cmd.Parameters.Add("pprp_id", NpgsqlDbType.Integer).Value = key.typ_arh;
-                    var res = cmd.ExecuteReader(CommandBehavior.Default);
+                    cmd.Parameters.Add("ptyp_arh", NpgsqlDbType.Integer).Value = key.typ_arh;
+                    using (var res = cmd.ExecuteReader(CommandBehavior.Default)) // читатель закрывается, иначе соединение остается занятым
                     if (res.Read())
                     {
                         var value = res.GetValue(0);
