@@ -29,10 +29,10 @@ namespace ReaderTepl
             // The mode of the first child node picks the transport for the whole connection.
             switch (con[0].RadioLinkPortMode)
             {
-                case SerialTepl.enRadioLinkMode.Serial:
+                case SerialTepl.enRadioLinkMode.RS232:
                     ConnectorSerial = new SerialTepl.SerialPort();//связь через локальный COM-порт
                     break;
-                case SerialTepl.enRadioLinkMode.TcpSerial:
+                case SerialTepl.enRadioLinkMode.TCPClient:
                     ConnectorSerial = new SerialTepl.SerialTCPRadioLInk();//связь через TCP-порт
                     break;
                 case SerialTepl.enRadioLinkMode.HttpLora:

@@ -3,7 +3,6 @@ using Logging;
 using SerialTepl;
 using DeviceWork;
 using System.Threading;
-using SerialTepl.Enums;
 
 
 namespace ReaderTepl
@@ -100,15 +99,15 @@ namespace ReaderTepl
                     // value aborts before anything is written.
                     switch (TCP.RS232.Parity2)
                     {
-                        case EParity.NONE:
+                        case EParity.None:
                             par = 1;
                             break;
 
-                        case EParity.EVEN:
+                        case EParity.Even:
                             par = 2;
                             break;
 
-                        case EParity.ODD:
+                        case EParity.Odd:
                             par = 3;
                             break;
 

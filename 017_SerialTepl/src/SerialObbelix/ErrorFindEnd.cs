@@ -1,4 +1,4 @@
-namespace SerialObbelix
+namespace SerialTepl
 {
     /// <summary>
     /// Ошибки окончания приема пакета

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Net.Sockets;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     /// <summary>
     /// Wraps a TcpClient set from outside; the base receives null config callbacks, so all

@@ -2,7 +2,7 @@ using System;
 using System.Net.Sockets;
 using Logging;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     public class SerialTCPClient : SerialTCP
     {

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Net.Sockets;
 using Logging;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     /// <summary>
     /// Client that opens a transparent serial channel through a converter module over TCP; the

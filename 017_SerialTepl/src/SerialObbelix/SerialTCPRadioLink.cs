@@ -1,8 +1,7 @@
-using BacNet;
 using System;
 using System.Net.Sockets;
 using Logging;
-namespace SerialObbelix
+namespace SerialTepl
 {
     public class SerialTCPRadioLInk : SerialTCPClient, IConnectionStream
     {

@@ -4,7 +4,7 @@ using Logging;
 using System.Net.Sockets;
 using System.Net;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     /// <summary>
     /// UDP обмен

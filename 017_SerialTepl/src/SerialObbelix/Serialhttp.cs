@@ -5,7 +5,7 @@ using Logging;
 using Newtonsoft.Json;
 using System.Web;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     public struct Baude
     {

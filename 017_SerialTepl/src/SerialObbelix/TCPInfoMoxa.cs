@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     /// <summary>
     /// Информация о конфигурации Moxa модулей

@@ -1,6 +1,6 @@
 using System;
 
-namespace SerialObbelix
+namespace SerialTepl
 {
     /// <summary>
     /// Информация о конфигурации TCP сервера с требованием идентификации подключения
@@ -16,8 +16,8 @@ namespace SerialObbelix
         /// <summary>
         /// Номер порта
         /// </summary>
-        [LocalizedObbelix.LocalizedDisplayName("IPPortName", typeof(TCPServerIDInfo))]
-        [LocalizedObbelix.LocalizedCategory("TypeConnectCategory", typeof(TCPServerIDInfo))]
+        [LocalizedTepl.LocalizedDisplayName("IPPortName", typeof(TCPServerIDInfo))]
+        [LocalizedTepl.LocalizedCategory("TypeConnectCategory", typeof(TCPServerIDInfo))]
         public ushort Port
         {
             get { return _port; }
@@ -31,8 +31,8 @@ namespace SerialObbelix
         /// <summary>
         /// ID прибора
         /// </summary>
-        [LocalizedObbelix.LocalizedDisplayName("ClientIDName", typeof(TCPServerIDInfo))]
-        [LocalizedObbelix.LocalizedCategory("TypeConnectCategory", typeof(TCPServerIDInfo))]
+        [LocalizedTepl.LocalizedDisplayName("ClientIDName", typeof(TCPServerIDInfo))]
+        [LocalizedTepl.LocalizedCategory("TypeConnectCategory", typeof(TCPServerIDInfo))]
         public string ClientID
         {
             get { return _clientId; }

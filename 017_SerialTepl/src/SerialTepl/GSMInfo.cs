@@ -120,8 +120,18 @@ namespace SerialTepl
         }
         #endregion
 
-
-
+        /// <summary>
+        /// Копирует параметры порта, номер и тайминги.
+        /// </summary>
+        public void CopyTo(GSMInfo dest)
+        {
+            base.CopyTo(dest);
+            dest.Tel_Number = Tel_Number;
+            dest.TimeOutAnswer = TimeOutAnswer;
+            dest.TimeOutAfter = TimeOutAfter;
+            dest.MaxRepeat = MaxRepeat;
+            dest.DataBit = DataBit;
+        }
 
         private string _tel;
         private int _TimeOutAnswer = 0;

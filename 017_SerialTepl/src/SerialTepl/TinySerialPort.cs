@@ -21,11 +21,11 @@ namespace SerialTepl
 		/// Every member reads and writes through this one SerialPort; it is created once and never
 		/// replaced, so the null checks below never fail.
 		/// </summary>
-		private readonly SerialPort port;
+		private readonly System.IO.Ports.SerialPort port;
 
 		public TinySerialPort(ISite iSite)
 		{
-			port = new SerialPort();
+			port = new System.IO.Ports.SerialPort();
 			// Defaults of 500 ms are replaced by the exchange layer, which sets 30 ms on both
 			// timeouts.
 			port.WriteTimeout = 500;

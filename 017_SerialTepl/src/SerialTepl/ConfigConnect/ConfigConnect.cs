@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using System.Reflection;
 using System.Threading;
-using bacnet;
 using System.Net;
 using System.Net.Sockets;
 using System.Web;
@@ -542,7 +541,12 @@ namespace SerialTepl.ConfigConnect
                             XmlSerializer xml = new XmlSerializer(ob.Value.GetType());
                             object val = xml.Deserialize(xr);
                             //проверяем на  not serializable на совместимость 
-                            if (val is RS232Info)
+                            if (val is GSMInfo)
+                            {
+                                var gv = val as GSMInfo;
+                                gv.CopyTo(ob.Value as GSMInfo);
+                            }
+                            else if (val is RS232Info)
                             {
                                 var rv = val as RS232Info;
                                 rv.CopyTo(ob.Value as RS232Info);
@@ -551,11 +555,6 @@ namespace SerialTepl.ConfigConnect
                             {
                                 var tv = val as TCPInfo;
                                 tv.CopyTo(ob.Value as TCPInfo);
-                            }
-                            else if (val is GSMInfo)
-                            {
-                                var gv = val as GSMInfo;
-                                gv.CopyTo(ob.Value as GSMInfo);
                             }
                             else if (val is RadioLinkInfo)
                             {
