@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CustomTransmitter;
+using DeviceWork.CustomTransmitter;
 
 namespace DeviceWork { 
  /// <summary>

@@ -21,7 +21,7 @@ namespace DeviceTools
         /// </summary>
         static DeviceInitializer()
         {
-            NativeAssemlyResolver.AddAssembly("DeviceCPPExtract.dll");
+            NativeAssemlyResolver.AddAssembly("DeviceCPPExtract");
 
             Init_OSAL();
         }
@@ -39,7 +39,7 @@ namespace DeviceTools
         /// </summary>
         public static void Load() { }
 
-        public static DeviceBase Init(int Model, SerialTepl.IConnectorSerial Iserial)
+        public static DeviceBase Init(int Model, SerialTepl.IConnectorSerial Iserial = null)
         {
             if (Iserial != null)
             {
