@@ -33,13 +33,13 @@ namespace SerialTepl
         private void senddata(object sender, EventArgs arg)
         {
             byte[] b = (byte[])sender;
-            InfoSendBytes(b);
+            WriteBytesEvent(b);
         }
         private void recivdata(object sender, EventArgs arg)
         {
 
             byte[] b = (byte[])sender;
-            InfoGetBytes(b);
+            ReadBytesEvent(b);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace SerialTepl
 			port.ReadTimeout = 500;
 			port.ReadBufferSize = 32768;
 			port.Handshake = Handshake.None;
-			port.DiscardNull = false;
+			// DiscardNull остаётся false по умолчанию: Mono не реализует его установку.
 		}
 
 		#region Serial port methods (pass-through)
