@@ -375,11 +375,11 @@ namespace System.IO.BACnet
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_NULL: return new byte[] { 0x00 };
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_BOOLEAN: return new byte[] { (byte)(0x10 | ((bool)v.Value ? 1 : 0)) };
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_REAL:
-                    return Tag(4, false, BitConverter.GetBytes(Convert.ToSingle(v.Value)).Reverse().ToArray());
+                    return Tag(4, false, Enumerable.Reverse(BitConverter.GetBytes(Convert.ToSingle(v.Value))).ToArray());
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_DOUBLE:
-                    return Tag(5, false, BitConverter.GetBytes(Convert.ToDouble(v.Value)).Reverse().ToArray());
+                    return Tag(5, false, Enumerable.Reverse(BitConverter.GetBytes(Convert.ToDouble(v.Value))).ToArray());
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT:
-                    return Tag(3, false, BitConverter.GetBytes(Convert.ToInt32(v.Value)).Reverse().ToArray());
+                    return Tag(3, false, Enumerable.Reverse(BitConverter.GetBytes(Convert.ToInt32(v.Value))).ToArray());
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_CHARACTER_STRING:
                     return Tag(7, false, new byte[] { 0 }.Concat(Encoding.UTF8.GetBytes((string)v.Value)).ToArray());
                 case BacnetApplicationTags.BACNET_APPLICATION_TAG_OBJECT_ID:
