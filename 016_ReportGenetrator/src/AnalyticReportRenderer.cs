@@ -1,6 +1,5 @@
 using ELW.Library.Math;
 using Logging;
-using ReportGenetrator.CustomReportCompatible;
 using System;
 using System.Collections.Generic;
 using System.Data;

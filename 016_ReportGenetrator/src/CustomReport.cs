@@ -13,6 +13,10 @@ namespace ReportGenetrator
     {
         protected const string COLUMN_DATE_TEXT = "Дата";
         protected const string COLUMN_DEFAULT_NAME = "F";
+        /// <summary>
+        /// Префикс имени колонки значения параметра (за ним следует prp_id).
+        /// </summary>
+        public const string ColumnPattern = "prp";
 
         private DataTable _header;
         private DataTable _body;
@@ -343,6 +347,14 @@ namespace ReportGenetrator
                 }
                 return _header;
             }
+        }
+
+        /// <summary>
+        /// Дерево заголовка: узлы с колонками ConstantsNameField.CustomReportTreeAttr.
+        /// </summary>
+        public DataTable LabelTree
+        {
+            get { return HeaderData; }
         }
 
         [UpdateCache]

@@ -28,8 +28,6 @@ namespace ReportGenetrator
         private Dictionary<string, Object> total;
         private Dictionary<string, Object> bodyData;
 
-        public static new string TemplatePath = null;
-
         public static readonly string[] EmptyStyle = new string[0];
 
         private string TemplateFileName;
@@ -45,13 +43,13 @@ namespace ReportGenetrator
             FileName = filename;
 
             if (!report.SupportTextExport)
-                throw new ArgumentException(Resources.MsgExportIsNotSupported);
+                throw new ArgumentException(Properties.Resources.MsgExportIsNotSupported);
             dt1 = report.StartDate;
             dt2 = report.EndDate;
         }
         private string OverrideHtmlFileName(CustomReport report)
         {
-            return string.Format(Resources.DisplayTextOfReport,
+            return string.Format(Properties.Resources.DisplayTextOfReport,
                 DateTime.Now,
                 checkFile.Name.Substring(0, checkFile.Name.Length - checkFile.Extension.Length)
             );
@@ -66,16 +64,15 @@ namespace ReportGenetrator
         {
             TemplateFileName = report.GetHtmlTemplateFileName();
             if (TemplateFileName == null)
-                throw new InvalidOperationException(Resources.MsgFileNotSpecified);
-            // The check is on ExcelReportRenderer.TemplatePath, while the file path below is built
-            // from this class's own TemplatePath.
+                throw new InvalidOperationException(Properties.Resources.MsgFileNotSpecified);
+            // ExcelReportRenderer.TemplatePath is the TemplatePath of FileReportRenderer used below.
             if (string.IsNullOrWhiteSpace(ExcelReportRenderer.TemplatePath))
-                throw new InvalidOperationException(Resources.MsgFileNotSpecified);
+                throw new InvalidOperationException(Properties.Resources.MsgFileNotSpecified);
             // Plain string concatenation, so TemplatePath must end with a directory separator for
             // the file to be found inside it.
             checkFile = new FileInfo(TemplatePath + TemplateFileName);
             if (!checkFile.Exists)
-                throw new InvalidOperationException(Resources.MsgFileNotFound);
+                throw new InvalidOperationException(Properties.Resources.MsgFileNotFound);
             (templateText) = File.ReadAllText(checkFile.FullName, Encoding.GetEncoding("Windows-1251"));
             generator = Mustachio.Parser.Parse(templateText);
 

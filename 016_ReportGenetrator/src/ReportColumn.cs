@@ -67,6 +67,17 @@ namespace ReportGenetrator
             }
         }
         /// <summary>
+        /// Ширина колонки из свойства стиля width (0, если не задана).
+        /// </summary>
+        public int Width
+        {
+            get
+            {
+                int width;
+                return int.TryParse(GetStyleProperty("width"), out width) ? width : 0;
+            }
+        }
+        /// <summary>
         /// Получить значение указанного свойства стиля
         /// </summary>
         /// <param name="propertyName"></param>

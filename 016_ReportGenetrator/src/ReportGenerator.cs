@@ -7,6 +7,7 @@ using Fensavo;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
+using ReportDataSet = ReportGenetrator.Ds;
 
 namespace ReportGenetrator
 {

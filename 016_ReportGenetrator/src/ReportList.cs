@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using DeviceWork.DeviceStructure;
 using Fensavo;
+using ReportDataSet = ReportGenetrator.Ds;
 namespace ReportGenetrator
 {
 	/// <summary>

@@ -470,12 +470,13 @@ namespace ReportGenetrator
 						{
 							// The child's subtree is filled before the child is added, so cells
 							// from different parents land in a level in depth-first order.
-							tmp = populateTreeRecurse(
+							// A ColumnIndex below zero marks a grouping cell with no report
+							// column; it gets a null Column when drawn. A cell bound to a column
+							// is a leaf one column wide.
+							var colId = report.Columns.IndexOfId(child.Field<int>(ConstantsNameField.CustomReportTreeAttr.id_col));
+							tmp = colId >= 0 ? new ReturnData() { Width = 1 } : populateTreeRecurse(
 								lvl + 1,
 								Convert.ToInt32(child[ConstantsNameField.Id]));
-							// A ColumnIndex below zero marks a grouping cell with no report
-							// column; it gets a null Column when drawn.
-							var colId = report.Columns.IndexOfId(child.Field<int>("id_col"));
 							width = tmp.Width;
 							height = tmp.Height;
 							current.Add(new HeaderCellRecord()
@@ -486,15 +487,11 @@ namespace ReportGenetrator
 								ColumnIndex = colId
 							});
 							height += tmp.Height;
-							widthsum += tmp.Width / (float)children.Length;
+							widthsum += tmp.Width;
 						}
 
-						/* При рекурсии отбрасываем дробную часть,
-						 * но добавляем ее в итоговый результат.
-						 * Это позволяет более точно выставить ширину колонок.
-						 */
-						width = report.Columns[current[0].ColumnIndex].Width;
-						result.Width = width > 0 ? width : (int)Math.Ceiling(widthsum);
+						// Ширина группы - число колонок под ней.
+						result.Width = (int)Math.Ceiling(widthsum);
 						result.Height = 0;
 						foreach (var chld in current)
 						{

@@ -556,7 +556,7 @@ ON
 						if (find.Length != 0 && find[0].IsNull(ConstantsNameField.GetParametrDeviceInfo.SupportData) == false)
 						{
 							if((Convert.ToInt32(find[0][ConstantsNameField.GetParametrDeviceInfo.SupportData])
-								& DeviceStructure.MaskSupportData.CurrentValue) == 0)
+								& DeviceWork.DeviceStructure.MaskSupportData.CurrentValue) == 0)
 							{
 								val = "[перечень запрашиваемых]";
 							}

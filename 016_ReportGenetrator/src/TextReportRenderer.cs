@@ -234,6 +234,9 @@ namespace ReportGenetrator {
                     // The data block from dbfCreator is written after all records, just before the
                     // file is closed.
                     if (fs.CanWrite) fs.Write(cr.data_block, 0, cr.data_block.Length);
+                    // The header went out before the records: it is written again with their count.
+                    fs.Seek(0, SeekOrigin.Begin);
+                    fs.Write(cr.HaderContent, 0, cr.HaderContent.Length);
                     fs.Close();
                     break;
                 case DataFormat.CSV:
