@@ -11,21 +11,40 @@ CREATE TABLE "Tepl"."PropPlc_cnt" (ppr_id serial PRIMARY KEY, plc_id int NOT NUL
 
 -- Ресурсы и параметры ресурсов объектов учета (prp_id - ключ архивов)
 CREATE TABLE "Tepl"."Resourse_cnt" (res_id serial PRIMARY KEY, icon bytea, "Name" text, "Comment" text);
-CREATE TABLE "Tepl"."ParametrResourse" ("ParamRes_id" serial PRIMARY KEY, res_id int, "Name" text);
+-- ResIndefer - обозначение параметра у УСПД
+CREATE TABLE "Tepl"."ParametrResourse" ("ParamRes_id" serial PRIMARY KEY, res_id int, "Name" text, "ResIndefer" text);
 CREATE TABLE "Tepl"."ParamResPlc_cnt" (prp_id serial PRIMARY KEY, plc_id int NOT NULL, "ParamRes_id" int, "Master" boolean NOT NULL DEFAULT false);
 
 -- Соединения, приборы, точки опроса
+-- typ_con_id - номер BDConfigTepl.ConnectType.enTypeConnect
 CREATE TABLE "Tepl"."ConnectType" (typ_con_id int PRIMARY KEY, "Name" text);
+-- УСПД объекта учета: Version 1 - двоичный протокол (AutoLoad ... PeriodTest, PriorityIP "адрес:порт", мс),
+-- 2 - REST API (API_IPAddress ... Paswprd)
+CREATE TABLE "Tepl"."USPD_cnt" (uspd_id serial PRIMARY KEY, plc_id int, "Name" text, "Version" int NOT NULL DEFAULT 1,
+    "AutoLoad" boolean NOT NULL DEFAULT false, "PriorityIP" text, "SlaveOn" boolean NOT NULL DEFAULT false, "MaxRepeat" int NOT NULL DEFAULT 3,
+    "TimeOutSend" int NOT NULL DEFAULT 5000, "PeriodTest" int NOT NULL DEFAULT 30000,
+    "API_IPAddress" text, "Port" int, "Login" text, "Paswprd" text);
+-- Соединение объекта учета (в УСПД, если uspd_id задан); starter_id - поток опроса, 0 - любой
+CREATE TABLE "Tepl"."Connect_cnt" (con_id serial PRIMARY KEY, plc_id int NOT NULL, typ_con_id int NOT NULL, "Name" text,
+    starter_id int NOT NULL DEFAULT 0, uspd_id int);
+-- Опрашиваемый объект соединения: тайминги (мс), правила опроса по времени и период (с)
+CREATE TABLE "Tepl"."ConfigConnect_cnt" ("Conf_id" serial PRIMARY KEY, con_id int NOT NULL, "Name" text,
+    "TimeOutAnswer" int NOT NULL DEFAULT 3000, "TimeOutAfter" int NOT NULL DEFAULT 100, "MaxRepeat" int NOT NULL DEFAULT 3,
+    "TimeOutAnswerGSM" int NOT NULL DEFAULT 20000, "TimeOutAfterGSM" int NOT NULL DEFAULT 500, "MaxRepeatGSM" int NOT NULL DEFAULT 3,
+    "RepeatErrorRead" boolean NOT NULL DEFAULT false, "ReadTimes" text, "ReadPeriod" text);
+-- Настройки связи объекта: имя - свойство Info-класса SerialTepl его типа соединения (PortName, IPAdr, nPort ...),
+-- иначе свойство узла ConnectConfigNode (Lora_Orion_Net_point, RadioLinkPortMode, RADIOLINKInfo.IP_Port ...)
 CREATE TABLE "Tepl"."TypePropertyConnect" (typ_id serial PRIMARY KEY, typ_con_id int, "Name" text);
 CREATE TABLE "Tepl"."ProperConnect_cnt" ("Conf_id" int NOT NULL, typ_id int NOT NULL, "ValueProp" text);
-CREATE TABLE "Tepl"."USPD_cnt" (uspd_id serial PRIMARY KEY, plc_id int, "Name" text);
 CREATE TABLE "Tepl"."TypeDevices" (dev_typ_id int PRIMARY KEY, "Name" text);
 CREATE TABLE "Tepl"."DeviceTypeParametr" (pr_typ_id serial PRIMARY KEY, dev_typ_id int, "Name" text);
 CREATE TABLE "Tepl"."Device_cnt" (dev_id serial PRIMARY KEY, dev_typ_id int, "Numbe" text, "Conf_id" int);
 CREATE TABLE "Tepl"."Device_Property" (dev_id int NOT NULL, id_type_property int NOT NULL, "Propert_Value" text);
 -- Точка опроса: одна на параметр; PostGR1 соединяет ее с параметром и по prp_id, и по pr_id
 CREATE TABLE "Tepl"."PointRead" (prp_id int PRIMARY KEY, pr_id int GENERATED ALWAYS AS (prp_id) STORED, dev_id int NOT NULL, pr_typ_id int);
-CREATE TABLE "Tepl"."Sensor_cnt" (s_id serial PRIMARY KEY, prp_id int NOT NULL);
+-- Датчик параметра: OnKoff - пересчет по коэффициентам A, B, C его типа
+CREATE TABLE "Tepl"."TypeSensor" (typ_s_id serial PRIMARY KEY, "Name" text, "A" real NOT NULL DEFAULT 0, "B" real NOT NULL DEFAULT 1, "C" real NOT NULL DEFAULT 0);
+CREATE TABLE "Tepl"."Sensor_cnt" (s_id serial PRIMARY KEY, prp_id int NOT NULL, "OnKoff" boolean NOT NULL DEFAULT false, typ_s_id int);
 CREATE TABLE "Tepl"."Sensor_Property" (s_id int NOT NULL, id_type_property int NOT NULL, "Propert_Value" text);
 
 -- Архивы: typ_arh 0 текущие, 1 часовые, 2 суточные, 3 месячные, 4 получасовые, 5 произвольные
@@ -53,6 +72,8 @@ CREATE TABLE "Tepl"."ContingencyComment" (prp_id int NOT NULL, "DateComment" tim
 CREATE TABLE "Tepl"."Task_cnt" ("Task_id" serial PRIMARY KEY, "PRP_ID" int NOT NULL, typ_task int NOT NULL, "Activ" boolean NOT NULL DEFAULT true,
     "Period" int, days int, hours timestamp, mask int);
 CREATE TABLE "Tepl"."Starter_cnt" (starter_id int NOT NULL, pid int NOT NULL, ip text NOT NULL, "DateStart" timestamp NOT NULL DEFAULT now());
+-- Адрес сервера Remoting потока опроса (BDNode.Starter)
+CREATE TABLE "Tepl"."StarterRemoting" (starter_id int PRIMARY KEY, "remotingHost" text, "remotingPort" int);
 CREATE TABLE "Tepl"."ActiveSessions" (id serial PRIMARY KEY, "Name" text, state int, "LastTime" timestamp NOT NULL DEFAULT now());
 
 -- Настройки базы (SMTP-*, TemplateReport, флаги журналов)

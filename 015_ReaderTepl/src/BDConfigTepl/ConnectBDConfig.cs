@@ -40,7 +40,7 @@ namespace BDConfigTepl
             return cmd;
         }
 
-        private DataTable Table(string sql, params object[] values)
+        internal DataTable Table(string sql, params object[] values)
         {
             var res = new DataTable();
             new NpgsqlDataAdapter(Command(sql, values)).Fill(res);

@@ -40,12 +40,16 @@ namespace BDConfigTepl
 
         public string DisplayName { get; set; }
 
+        /// <summary>
+        /// Родитель; не сериализуется, чтобы ветвь (например, справочники) передавалась без остального дерева
+        /// </summary>
+        [field: NonSerialized]
         public NodeConfig ParentNode { get; set; }
 
         /// <summary>
         /// Копия списка дочерних узлов
         /// </summary>
-        public NodeConfig[] ChildNod
+        public virtual NodeConfig[] ChildNod
         {
             get { return childs.ToArray(); }
         }

@@ -33,6 +33,16 @@ namespace Utils
         }
 
         /// <summary>
+        /// База, которой принадлежит узел (первый BDNode среди родителей), или null
+        /// </summary>
+        public static BDNode FindBDNode(NodeConfig node)
+        {
+            while (node != null && !(node is BDNode))
+                node = node.ParentNode;
+            return (BDNode)node;
+        }
+
+        /// <summary>
         /// Сортирует копию массива и делит ее на группы элементов, равных по comparer
         /// </summary>
         public static ArrayList[] SplitArray(Array array, IComparer comparer)
