@@ -293,7 +293,7 @@ namespace ReaderDataProvider
 			return m_readerProvider.Start();
 		}
 
-		public ReaderTepl.StateReador State { get { return StateReador.Busy; } }
+		public ReaderTepl.StateReador State { get { return StateReador.Occupied; } }
 
 		/// <summary>
 		/// Останавливает выполнение.
@@ -345,7 +345,7 @@ namespace ReaderDataProvider
 				ar.Add(paramw);
 			}
 			DataProviderServer.ParamValue[] newValArr = (DataProviderServer.ParamValue[])ar.ToArray(typeof(DataProviderServer.ParamValue));
-			CancelRemout[] res = m_readerProvider.AddWrite(tskArr, newValArr);
+			CancelRemout[] res = (CancelRemout[])m_readerProvider.AddWrite(tskArr, newValArr);
 			if (timer_current == null)
 				StartTimerCurrent();
 			if (res != null)
@@ -411,7 +411,7 @@ namespace ReaderDataProvider
 			
 			try
 			{
-				res = m_readerProvider.AddReadCurrent(tskArr, Period);
+				res = (CancelRemout[])m_readerProvider.AddReadCurrent(tskArr, Period);
 			}
 			catch (Exception exp)
 			{

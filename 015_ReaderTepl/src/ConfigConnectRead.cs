@@ -393,10 +393,10 @@ namespace ReaderTepl
                 ResetArhCursor();
 
                 CancelTasks(listReadArhLacking);
-                GetNextArhLacking();
+                ResetArhLackingCursor();
 
                 CancelTasks(listReadJornal);
-                GetNextJornal();
+                ResetJournalCursor();
 
                 // Virtual tasks have no cursor to reset here: GetNextVirtualTask wraps its own
                 // index.
@@ -980,6 +980,14 @@ namespace ReaderTepl
 
                 InitVirtualSum();
             }
+            /// <summary>
+            /// Конец интервала чтения: дата окончания задания точки, без нее - текущее время
+            /// </summary>
+            public DateTime DateEnd
+            {
+                get { return (Point.ownner as TaskInfoAppendArchives)?.DateEnd ?? DateTime.Now; }
+            }
+
             protected void InitVirtualSum()
             {
                 IsVirtualSum = false;
@@ -997,7 +1005,7 @@ namespace ReaderTepl
 
                     if (ind >= 0 && str.Length > ind + 1)
                     {
-                        str = str.Substring(ind +1);
+                        str = str.Substring(ind + "virtsum,".Length);
                         // DateTime.Parse uses the current culture; any parse failure just leaves
                         // the virtual sum off.
                         try

@@ -677,6 +677,31 @@ namespace ReaderTepl
 			return bytes.Aggregate<byte, string>(string.Empty, AppendByte);
 		}
 
+		private static string AppendByte(string text, byte b)
+		{
+			return text + b.ToString("X2") + " ";
+		}
+
+		/// <summary>
+		/// Задание, которое в этом проходе не читается: разовое (AutoCancel) снимается, остальные
+		/// остаются в очереди до следующего прохода
+		/// </summary>
+		private static void RetweetAndDrop(ConfigConnectRead.TaskBase tsk)
+		{
+			if ((tsk as ConfigConnectRead.TaskArhLacking)?.AutoCancel == true || (tsk as ConfigConnectRead.TaskJournal)?.AutoCancel == true)
+				tsk.Cancel();
+		}
+
+		/// <summary>
+		/// Настройка созданного драйвера на соединение: драйвер без порта (распределитель wM-Bus)
+		/// получает порт соединения
+		/// </summary>
+		protected virtual void ConfigDeviceDriver(int deviceTypeId, ConfigConnectRead config)
+		{
+			if (Device != null && Device.ComPort == null)
+				Device.ComPort = Emulator.Events.FilterSerial(ConnectorSerial);
+		}
+
 		/// <summary>
 		/// Закрыть соединение
 		/// </summary>
@@ -2488,7 +2513,19 @@ namespace ReaderTepl
 			/// <summary>
 			/// Неизвестно
 			/// </summary>
-			Unknown
+			Unknown,
+			// Состояния, которые проверяют отдельные считыватели (радио, LoRa)
+			Stop,
+			StopTime,
+			NotConnected,
+			Connected,
+			Processing,
+			StandBy,
+			NotReady,
+			Norm,
+			Undefined,
+			Error,
+			Down
 		}
 	}
 }

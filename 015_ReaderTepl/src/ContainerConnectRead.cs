@@ -1,11 +1,10 @@
 using BDConfigTepl;
-using BDConfigTepl.Alarms;
 using DeviceWork;
 using Logging;
 using Newtonsoft.Json;
-using Pulsar.UspdServerData;
 using PulsarWork;
 using ReaderTepl.Diagnostics;
+using Assessment = BDConfigTepl.Assessment;
 using System;
 using System.Collections;
 using System.Collections.Generic;

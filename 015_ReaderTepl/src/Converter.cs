@@ -8,6 +8,11 @@ namespace ReaderTepl
 {
     public class Converter
     {
+        /// <summary>
+        /// Поле порта LoRaWAN в JSON-сообщении ChirpStack
+        /// </summary>
+        public const string JsonField_port = "fPort";
+
 
         public Converter()
         {

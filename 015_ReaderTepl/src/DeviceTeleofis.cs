@@ -2,7 +2,6 @@ using DeviceWork;
 using PulsarWork;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Pulsar.Types;
 using Fensavo;
 using System;
 using System.Collections;

@@ -3,10 +3,6 @@ using BDConfigTepl.Assessment;
 using BDConfigTepl.PropertysDevices;
 using DeviceWork;
 using Logging;
-using ModemTepl;
-using OPCUAefTepl;
-using PulsarTepl;
-using Serialization;
 using SerialTepl;
 using Fensavo;
 using System;
@@ -14,19 +10,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using TeplClientOPC_UA;
 using System.Threading;
-using device_timesendTepl;
 using BDConfigTepl.Dictionary;
 using Utils;
 using Pulsar.USPD;
 using DeviceTools;
-using BDConfigProperty;
-using BDConfigLib;
-using BDConfigTepl.Condition;
-using BDConfigTepl.RulesProc;
 using System.Xml;
-using UspdController;
 
 namespace ReaderTepl
 {
@@ -162,6 +151,54 @@ namespace ReaderTepl
             catch
             {
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Возвращает всю структуру базы в формате XML: объекты учета (place) и их параметры
+        /// (parameter); filtr - часть имени параметра, пустой - все параметры
+        /// </summary>
+        public XmlDocument GetFullStructure(string filtr)
+        {
+            if (DbNode == null || !Connection.Connected)
+                return null;
+
+            try
+            {
+                var doc = new XmlDocument();
+                var root = doc.AppendChild(doc.CreateElement("root"));
+                AppendStructure(doc, root, DbNode, filtr ?? string.Empty);
+                return doc;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Ошибка построения структуры");
+                return null;
+            }
+        }
+
+        private static void AppendStructure(XmlDocument doc, XmlNode parent, NodeConfig node, string filtr)
+        {
+            foreach (var child in node.ChildNod)
+            {
+                XmlElement el;
+                if (child is BDConfigTepl.Assessment.Node)
+                    el = doc.CreateElement("place");
+                else if (child is ResourceParameter rp && (rp.DisplayName ?? string.Empty).Contains(filtr))
+                {
+                    el = doc.CreateElement("parameter");
+                    el.SetAttribute("type", rp.Type?.ResIndefer);
+                }
+                else
+                {
+                    // Промежуточные узлы (списки объектов и т.п.) в XML не попадают.
+                    AppendStructure(doc, parent, child, filtr);
+                    continue;
+                }
+                el.SetAttribute("id", child.id.ToString());
+                el.SetAttribute("name", child.DisplayName);
+                parent.AppendChild(el);
+                AppendStructure(doc, el, child, filtr);
             }
         }
 
@@ -329,6 +366,9 @@ namespace ReaderTepl
                     foreach (ConnectRead cr in UspdReads)
                         cr.Pause();
 
+                    foreach (ConnectRead cr in Uspd2Reads)
+                        cr.Pause();
+
                     // Start accepts the Paused state and restarts only connections that are not
                     // running.
                     State = StateReador.Paused;
@@ -360,6 +400,12 @@ namespace ReaderTepl
                     }
 
                     foreach (ConnectRead cr in UspdReads)
+                    {
+                        if (cr.State != ConnectRead.StateConnectRead.Stoped)
+                            cr.stop();
+                    }
+
+                    foreach (ConnectRead cr in Uspd2Reads)
                     {
                         if (cr.State != ConnectRead.StateConnectRead.Stoped)
                             cr.stop();
@@ -2011,6 +2057,63 @@ namespace ReaderTepl
                 SendData = new SendDataProc(OnSendData);
                 Period = period;
                 _completed = completed;
+            }
+
+            /// <summary>
+            /// Период опроса
+            /// </summary>
+            public int Period
+            {
+                get { return _period; }
+                set { _period = value; }
+            }
+
+            public void SetMainTask(ICancel mainTask)
+            {
+                _mainTask = mainTask as ICancelEx;
+            }
+
+            public ICancelEx GetMainTask()
+            {
+                return _mainTask;
+            }
+
+            /// <summary>
+            /// Подписать задачу на значения общей задачи
+            /// </summary>
+            public ICancel CreateTask(ITaskIdent task)
+            {
+                lock (_subTasks)
+                    _subTasks[task.GetHashCode()] = task;
+                return new CancelHandle(this, task);
+            }
+
+            /// <summary>
+            /// Отписать задачу; с последней подпиской общая задача отменяется
+            /// </summary>
+            public void RemoveTask(ITaskIdent task)
+            {
+                lock (_subTasks)
+                {
+                    if (!_subTasks.Remove(task.GetHashCode()) || _subTasks.Count > 0)
+                        return;
+                }
+                if (_mainTask != null)
+                    _mainTask.Cancel();
+                _completed?.Invoke(this);
+            }
+
+            /// <summary>
+            /// Раздача значения общей задачи подписанным
+            /// </summary>
+            private void OnSendData(object owner, object data)
+            {
+                ITaskIdent[] subs;
+                lock (_subTasks)
+                    subs = new List<ITaskIdent>(_subTasks.Values).ToArray();
+                _sendState = data;
+                foreach (var sub in subs)
+                    sub.SendData?.Invoke(sub.ownner, data);
             }
 
             /// <summary>

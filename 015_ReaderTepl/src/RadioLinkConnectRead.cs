@@ -449,7 +449,7 @@ namespace ReaderTepl
                 List<ConfigConnectRead.TaskBase> tasks = new List<ConfigConnectRead.TaskBase>();
                 lock (reader)
                 {
-                    foreach (var task in GetAllTasks())
+                    foreach (ConfigConnectRead.TaskBase task in GetAllTasks())
                     {
                         // The parsed factory number is cached in Tag so later frames skip parsing.
                         // An invalid number is cached as uint.MaxValue and logged only once.

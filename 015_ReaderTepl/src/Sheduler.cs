@@ -301,6 +301,47 @@ namespace ReaderTepl
                 Logger.AddMessage(string.Format("+++ Частный опрос {0}:{1} на {2} день откладки {3} ev = {4}",
                     ts1, end, iDelay, TimeReed(), fRead));
             }
+
+            /// <summary>
+            /// Текущее время внутри окна опроса
+            /// </summary>
+            public bool IsWindow()
+            {
+                TimeSpan now = DateTime.Now.TimeOfDay;
+                return now >= ts1 && now <= ts2;
+            }
+
+            /// <summary>
+            /// Пора читать в этом окне: время в окне, и с дня последнего чтения прошло не меньше
+            /// дней задержки (не меньше одного)
+            /// </summary>
+            public bool TimeReed()
+            {
+                return IsWindow() && DateTime.Now.Date >= lastReadDate.Date.AddDays(Math.Max(1, iDelay));
+            }
+
+            /// <summary>
+            /// Признак чтения в окне; при срабатывании окно отмечается прочитанным
+            /// </summary>
+            public bool IsTimeRead()
+            {
+                if (!TimeReed())
+                    return false;
+                lastReadDate = DateTime.Now;
+                fRead = true;
+                return true;
+            }
+
+            public void Reset_LastTimeRead()
+            {
+                Reset_LastTimeRead(new DateTime(2000, 1, 1));
+            }
+
+            public void Reset_LastTimeRead(DateTime date)
+            {
+                lastReadDate = date;
+                fRead = false;
+            }
         }
     }
 }

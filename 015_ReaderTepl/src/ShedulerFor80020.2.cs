@@ -2,13 +2,12 @@ using BDConfigTepl;
 using DeviceWork;
 using Pulsar.LoraRpc;
 using PulsarWork;
-using ReaderTepl.LoraOrion;
 using System;
 using System.Collections.Generic;
 
 namespace ReaderTepl
 {
-  public class ShedulerFor80020
+  public partial class ShedulerFor80020
   {
     private static IEnumerable<DateTime> EachDay(DateTime start, DateTime end)
     {

@@ -11,7 +11,7 @@ namespace ReaderTepl
     /// <summary>
     /// Планировщик для экспорта почасовых архивов ТЭП-200 в формете XML
     /// </summary>
-    public class ShedulerFor80020
+    public partial class ShedulerFor80020
     {
         /// <summary>
         /// время экспорта

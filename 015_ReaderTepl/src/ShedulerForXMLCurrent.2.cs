@@ -2,13 +2,12 @@ using BDConfigTepl;
 using DeviceWork;
 using Pulsar.LoraRpc;
 using PulsarWork;
-using ReaderTepl.LoraOrion;
 using System;
 using System.Collections.Generic;
 
 namespace ReaderTepl
 {
-  public class ShedulerForXMLCurrent
+  public partial class ShedulerForXMLCurrent
   {
     /// <summary>
     /// Runs lazily, so nothing is computed until the caller enumerates the result.

@@ -10,7 +10,7 @@ namespace ReaderTepl
     /// <summary>
     /// Планировщик для экспорта почасовых архивов ТЭП-200 в формете XML
     /// </summary>
-    public class ShedulerForXMLCurrent
+    public partial class ShedulerForXMLCurrent
     {
         /// <summary>
         /// время экспорта

@@ -268,7 +268,7 @@ namespace ReaderTepl
                 // straight to DirectRead.Start.
                 if (startInfo is StartInfo)
                 {
-                    BDNode ChildNode = DirectRead.LoadStruct();
+                    NodeConfig ChildNode = DirectRead.LoadStruct();
                     // An empty device tree counts as a failed start, and polling is not started.
                     if (ChildNode.ChildNod.Length == 0)
                     {

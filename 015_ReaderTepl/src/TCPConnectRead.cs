@@ -52,16 +52,16 @@ namespace ReaderTepl
                                     tcp.Server.Stop();
                             };
                 // With no synchronization context, the server action and after run inline before
-                // this method returns. Otherwise they run on a pool task through the WPF
-                // dispatcher: the caller returns first, and after runs only once Invoke has
-                // finished.
-                if (System.Threading.SynchronizationContext.Current == null)
+                // this method returns. Otherwise they run on a pool task through the caller's
+                // context: the caller returns first, and after runs only once Send has finished.
+                var context = System.Threading.SynchronizationContext.Current;
+                if (context == null)
                 {
                     onUI();
                     after();
                 }
                 else 
-                    new Task(() => { System.Windows.Application.Current.Dispatcher.Invoke(onUI); after(); }).Start();
+                    new Task(() => { context.Send(_ => onUI(), null); after(); }).Start();
             }
 
         }

@@ -3,9 +3,7 @@ using System.Timers;
 using BDConfigTepl;
 using DeviceWork;
 using Logging;
-using Pulsar.LoraRpc;
 using Pulsar.USPD;
-using UspdController;
 
 namespace ReaderTepl
 {
@@ -28,5 +26,16 @@ namespace ReaderTepl
         public ITaskIdent TaskIdnt { get; private set; }
         public bool LastQualitGood { get; set; }
         public bool Canceled { get; set; }
+
+        /// <summary>
+        /// Группировка заданий по типу
+        /// </summary>
+        internal sealed class TaskComparer : System.Collections.IComparer
+        {
+            public int Compare(object a, object b)
+            {
+                return ((TaskInfo)a).Type - ((TaskInfo)b).Type;
+            }
+        }
     }
 }

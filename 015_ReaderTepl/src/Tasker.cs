@@ -39,10 +39,9 @@ namespace ReaderTepl
             for (int indexTaskType = 0; indexTaskType < tasks.Length; indexTaskType++)
             {
 
-                // Every type's handler begins with GetConnection. Only the read types listed below
-                // get a database writer added; any other type, such as WriteCurrent, keeps only
-                // this first entry.
-                DeviceWork.SendDataProc delProc = GetConnection;
+                // Only the read types listed below get a database writer; any other type, such as
+                // WriteCurrent, keeps no handler.
+                DeviceWork.SendDataProc delProc = null;
 
                 TaskType taskType = (TaskType)indexTaskType;
                 switch (taskType)
@@ -1424,6 +1423,46 @@ namespace ReaderTepl
                 catch (Exception ex)
                 {
                     Logging.Logger.Error(ex, "Ошибка сохранения текущих значений в БД.");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Сохранение архива, прочитанного по заданию недостающих архивов: качество каждого
+        /// значения - в журнал ошибок чтения (CheckDataQuality), значения с хорошим качеством - в архив
+        /// типа задания.
+        /// </summary>
+        /// <param name="o">TaskInfo тип задачи.</param>
+        /// <param name="r">DeviceWork.ParametrValue или их массив.</param>
+        private void WriteArchiveToDB(object o, object r)
+        {
+            lock (this)
+            {
+                try
+                {
+                    var pvs = r as DeviceWork.ParametrValue[] ?? (r is DeviceWork.ParametrValue one ? new[] { one } : null);
+                    var ti = o as TaskInfo;
+                    if (pvs == null || ti == null)
+                    {
+                        Logging.Logger.Warn("Архив: r не является DeviceWork.ParametrValue или o не является TaskInfo");
+                        return;
+                    }
+
+                    int prp = ti.TaskIdnt.idPoint;
+                    foreach (DeviceWork.ParametrValue pv in pvs)
+                    {
+                        if (20000 == pv.Qualit)
+                            pv.Qualit = 2097152;
+                        CheckDataQuality(ti, pv);
+                        // Младший байт качества 192 - значение достоверно; старшие байты несут события.
+                        ti.LastQualitGood = (pv.Qualit & 0xFF) == 192;
+                        if (ti.LastQualitGood && !GetConnection().InsertArhiv(pv.Time, Convert.ToDouble(pv.Value), (int)ti.Type - 1, prp))
+                            Logging.Logger.Warn($"Запись архива точки {prp} за {pv.Time} не выполнена.");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logging.Logger.Error(ex, "Ошибка сохранения архивных значений в БД.");
                 }
             }
         }

@@ -119,9 +119,9 @@ internal sealed class TcpDeviceListener
         lock (_lockTasks)
         {
             return _taskCurrent.Find(x =>
-                typeDevice == x.DeviceType &&
-                deviceNumber == x.DeviceNumber &&
-                parameterName == x.ParameterName);
+                typeDevice == x.Info.typ_dev &&
+                deviceNumber == x.Info.NumbeDev &&
+                parameterName == x.Info.ParametrRead);
         }
     }
 

@@ -432,11 +432,35 @@ namespace ReaderTepl
 
         static UspdConnectRead()
         {
-            // This handler is attached once per type, so every instance shares it. The string ID
-            // is offset by the level value, so IDs must run consecutively per level. PadRight(17)
-            // pads the prefix to at least 17 characters.
+            // This handler is attached once per type, so every instance shares it and writes to the
+            // common log. The string ID is offset by the level value, so IDs must run
+            // consecutively per level. PadRight(17) pads the prefix to at least 17 characters.
             Connection.OnLogMessage +=
-                (lvl, msg) => History.Add(((StringTable.GetString(157870780) + DateTime.Now.ToString(StringTable.GetString(157870119)) + StringTable.GetString(157871418 + (int)lvl))).PadRight(17) + StringTable.GetString(157871333) + msg);
+                (lvl, msg) => Logger.Info(((StringTable.GetString(157870780) + DateTime.Now.ToString(StringTable.GetString(157870119)) + StringTable.GetString(157871418 + (int)lvl))).PadRight(17) + StringTable.GetString(157871333) + msg);
+        }
+
+        /// <summary>
+        /// Запись контроллера - в историю соединения
+        /// </summary>
+        private void OnLogMessage(JournalMessage message)
+        {
+            History.Add(message.Level + " " + message.Text);
+        }
+
+        /// <summary>
+        /// Новое задание: обертка по виду задания, контроллер будится для его отправки
+        /// </summary>
+        private void SetTask(ConfigConnectRead.TaskBase task)
+        {
+            BaseTaskWrapper wrapper = task is ConfigConnectRead.TaskArhLacking arh ? (BaseTaskWrapper)new ArchiveTaskWrapper(arh) : new DefaultTaskWrapper(task);
+            lock (_lockObj)
+                _lockAllTasks.Add(wrapper.ID, wrapper);
+            _qConnection.WakeUpEventLoop();
+        }
+
+        private void FireDiagnosticChanged(DiagnosticMessage message)
+        {
+            diagnosticMessages.Add(message);
         }
 
         public override string FriendlyName

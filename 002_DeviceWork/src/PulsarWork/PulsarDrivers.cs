@@ -1,3 +1,4 @@
+using System;
 using DeviceWork;
 
 // Драйверы приборов Пульсар, которые создаёт DeviceTools.DeviceInitializer.Init. Протоколы обмена
@@ -15,7 +16,27 @@ namespace PulsarWork
     public class Pulsar256_M : DeviceBase { }
 
     /// <summary>Модель -309.</summary>
-    public class NarrowbandReceiver : DeviceBase { }
+    public class NarrowbandReceiver : DeviceBase
+    {
+        /// <summary>
+        /// Сообщение, принятое приёмником от передатчика
+        /// </summary>
+        public class MessageInfo
+        {
+            public uint Address;
+            public DateTime Date;
+            public byte[] Data;
+
+            /// <summary>
+            /// То же сообщение: тот же передатчик, время и данные
+            /// </summary>
+            public bool Same(MessageInfo other)
+            {
+                return other != null && other.Address == Address && other.Date == Date
+                    && System.Linq.Enumerable.SequenceEqual(other.Data ?? new byte[0], Data ?? new byte[0]);
+            }
+        }
+    }
 
     /// <summary>Модель 187 (Пульсар-2 NS).</summary>
     public class Pulsar_2_8_NS : DeviceBase { }

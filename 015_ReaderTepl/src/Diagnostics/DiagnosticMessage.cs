@@ -1,3 +1,5 @@
+using System;
+
 namespace ReaderTepl.Diagnostics
 {
     public class DiagnosticMessage
@@ -12,6 +14,8 @@ namespace ReaderTepl.Diagnostics
         public DiagnosticMessage(string param, string value)
         {
             diagnostic = param + ": " + value;
+            Prefix = param;
+            MessageS = value;
         }
         public DiagnosticMessage(string param, object value)
         {
@@ -26,6 +30,13 @@ namespace ReaderTepl.Diagnostics
             : this("ReaderTepl", "undefined")
         {
         }
+
+        /// <summary>
+        /// Подпись, время создания и значение сообщения
+        /// </summary>
+        public string Prefix { get; }
+        public DateTime Date { get; } = DateTime.Now;
+        public string MessageS { get; }
 
         public string Info
         {

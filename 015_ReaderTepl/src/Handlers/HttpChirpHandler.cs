@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SerialTepl;
 using SerialTepl.Http;
-using SerialTepl.Http.Server;
+using static SerialTepl.Http.Server;
 using SerialTepl.Handlers;
 using System;
 using System.IO;

@@ -157,6 +157,20 @@ namespace SerialTepl
             }
         }
 
+        /// <summary>
+        /// Управление сервером соединения (TCPConnectRead): Pause - прекратить приём подключений,
+        /// Stop - закрыть всё
+        /// </summary>
+        public SerialTCPServer Server { get { return this; } }
+
+        public void Pause() {
+            CloseServer();
+        }
+
+        public void Stop() {
+            Shutdown();
+        }
+
         public void Shutdown() {
             lock ( this ) {
                 Log("Shutdown()", "this=" + ToString());
