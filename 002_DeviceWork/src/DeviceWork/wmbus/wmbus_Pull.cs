@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+
+namespace DeviceWork.wmbus
+{
+  /// <summary>
+  /// Pull of a wM-Bus network: the receivers and the remote devices (distributors) each of them hears
+  /// </summary>
+  public class wmbus_Pull
+  {
+    /// <summary>
+    /// Master device the network is read through
+    /// </summary>
+    public DeviceBase wmdevice;
+    /// <summary>
+    /// Receiver -> remote devices it hears
+    /// </summary>
+    public Dictionary<ReceiverDeviceInfo, List<RemoutDeviceInfo>> pull = new Dictionary<ReceiverDeviceInfo, List<RemoutDeviceInfo>>();
+    /// <summary>
+    /// Remote device address -> its info
+    /// </summary>
+    public Dictionary<string, RemoutDeviceInfo> AdrRemout_RemDevice = new Dictionary<string, RemoutDeviceInfo>();
+
+    /// <summary>
+    /// Rebuilds AdrRemout_RemDevice from the receivers' lists (a device's parent is its receiver)
+    /// and tells the caller the addresses are known (event args null)
+    /// </summary>
+    public virtual void RefreshPull(EventHandler repeateReadAddresses)
+    {
+      AdrRemout_RemDevice.Clear();
+      foreach (var rec in pull)
+        foreach (var dev in rec.Value)
+        {
+          dev.ParentDeviceAdress = rec.Key.Address;
+          AdrRemout_RemDevice[dev.Addres] = dev;
+        }
+      if (repeateReadAddresses != null)
+        repeateReadAddresses(this, null);
+    }
+  }
+}
