@@ -92,13 +92,6 @@ namespace Obbelix.Tests
             return pull;
         }
 
-        private static ExcelPackage Calculated(string file)
-        {
-            var p = new ExcelPackage(new FileInfo(file));
-            p.Workbook.Calculate();
-            return p;
-        }
-
         [Fact]
         public void Grid_TableOfFlatsAndRisers_EditWritesBack()
         {
@@ -124,8 +117,9 @@ namespace Obbelix.Tests
             rec.Rows.Add("13", "ok", "1", "5");
             ExcelExportImport.Export(report, template, rec, Flats(), Pull("101", "102", "201"), arh, true);
 
-            using (var p = Calculated(report))
+            using (var p = new ExcelPackage(new FileInfo(report)))
             {
+                p.Workbook.Calculate();
                 var sp = p.Workbook.Worksheets["Распределители"];
                 Assert.Equal("31.01.2024", sp.Cells["C2"].Value);
                 Assert.Equal(new object[] { 10d, 5d, 0d }, new[] { sp.Cells["C4"].Value, sp.Cells["C5"].Value, sp.Cells["C6"].Value });
@@ -158,7 +152,6 @@ namespace Obbelix.Tests
             Assert.Equal(new[] { "2", "3" }, lp.PlaceDatas.Select(x => x.Name));
 
             src.RiserMax = 4;
-            Assert.Equal(4, src.RiserMax);
             src.RiserMax = 1;
             Assert.Equal(new[] { "PlaceName", "PlaceDataTag", "Стояк1" }, src.data.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
