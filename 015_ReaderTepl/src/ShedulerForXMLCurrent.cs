@@ -127,7 +127,6 @@ namespace ReaderTepl
 
         public bool Start()
         {
-            isWork = true;
             if (!isWork)
                 return false;
 

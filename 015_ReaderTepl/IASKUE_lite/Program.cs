@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using Logging;
+using Npgsql;
+using Obbelix.Helpers.Windows;
+using PlatformTools;
+using ReaderDataProvider;
+using ReaderTepl;
+
+namespace IASKUE_lite
+{
+    /// <summary>
+    /// Основная программа: опрос базы, настроенной лаунчером (Data\settings.xml)
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// Ключи запуска Starter.SetStartConfig в виде ключ=значение
+        /// </summary>
+        private static readonly string[] StartKeys = { "-DBName", "-DBHost", "-DBPort", "-DBLoginAdm", "-DBPasswordAdm", "-AutoStart" };
+
+        private sealed class StartArgs : BelriniaStartArgs
+        {
+            public StartArgs(string[] args) : base(args) { }
+
+            public string Get(string key) { return this[key]; }
+        }
+
+        static int Main(string[] args)
+        {
+            string appPath = AppDomain.CurrentDomain.BaseDirectory;
+            var settings = new XmlSettings(true, appPath + "Data\\settings.xml");
+            if (LiteSharedTools.GetShellElevate(settings) && VistaSecurity.Supported && !VistaSecurity.IsAdmin() && VistaSecurity.RestartElevated())
+                return 0;
+
+            // Внешняя база из настроек лаунчера, иначе встроенные значения Starter; ключи запуска - поверх
+            var keys = new StringDictionary();
+            var external = LiteSharedTools.GetExternalDatabaseParams(settings, out var state);
+            if ((state & LiteSharedTools.DatabaseState.ExternalEnabled) != 0 && external != null)
+            {
+                keys["-DBHost"] = external.Host;
+                keys["-DBPort"] = external.Port.ToString(CultureInfo.InvariantCulture);
+                keys["-DBLoginAdm"] = external.Login;
+                keys["-DBPasswordAdm"] = external.Password;
+                keys["-DBName"] = external.Database;
+            }
+            var startArgs = new StartArgs(args);
+            foreach (var key in StartKeys)
+                if (startArgs.Get(key) != null)
+                    keys[key] = startArgs.Get(key);
+
+            var starter = new Starter();
+            starter.SetStartConfig(keys);
+            if ((state & LiteSharedTools.DatabaseState.AutoAlterEnabled) != 0)
+                AlterStructure((StartInfo)starter.startInfo, appPath + "Data\\tepl.sql");
+
+            if (!starter.Connect())
+            {
+                Logger.AddMessage("Нет подключения к базе опроса, опрос не запущен.");
+                Console.Error.WriteLine("Нет подключения к базе опроса, опрос не запущен.");
+                return 1;
+            }
+            if (!starter.Start())
+            {
+                Console.Error.WriteLine("Опрос не запущен.");
+                starter.Stop();
+                return 2;
+            }
+            starter.LoadTasks();
+
+            var remoting = starter.DirectRead.DbNode.Starter;
+            if (remoting != null && remoting.remotingPort > 0)
+                DataProviderServer.StartServer(starter.DirectRead, remoting.remotingHost, remoting.remotingPort);
+            Console.WriteLine("Опрос запущен. Остановка - Ctrl+C или конец ввода.");
+
+            // Работа до Ctrl+C или конца ввода
+            var stop = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            new Thread(() => { while (Console.In.ReadLine() != null) { } stop.Set(); }) { IsBackground = true }.Start();
+            stop.WaitOne();
+
+            DataProviderServer.StopServer();
+            starter.Stop();
+            Console.WriteLine("Опрос остановлен.");
+            return 0;
+        }
+
+        /// <summary>
+        /// Обновление структуры: схема "Tepl" создается из поставляемого скрипта, если ее в базе нет
+        /// </summary>
+        private static void AlterStructure(StartInfo startInfo, string script)
+        {
+            var cb = startInfo.bdInfo.ConnectBase;
+            try
+            {
+                using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder
+                {
+                    Host = cb.Host, Port = cb.Port, Username = cb.LoginAdmin, Password = cb.PasswordAdm, Database = cb.BDName
+                }.ConnectionString))
+                {
+                    connection.Open();
+                    if (new NpgsqlCommand("SELECT to_regnamespace('Tepl') IS NULL", connection).ExecuteScalar() is true)
+                    {
+                        new NpgsqlCommand(File.ReadAllText(script), connection).ExecuteNonQuery();
+                        Logger.AddMessage("Структура базы создана из " + script);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e, "Не удалось обновить структуру базы");
+            }
+        }
+    }
+}
