@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.IO.BACnet;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DeviceWork;
+using Npgsql;
+using ReaderDataProvider;
+using ReaderTepl;
+using Xunit;
+
+namespace Obbelix.Tests
+{
+    /// <summary>
+    /// The polling engine as IASKUE_lite joins it (Starter: SetStartConfig, Connect, Start, LoadTasks;
+    /// DataProviderServer), on an own database made from tepl.sql and tests/ReaderEngine.sql, with the
+    /// BACnet stand-in on 127.0.0.1 and a TCP port where nothing listens.
+    /// </summary>
+    public sealed class ReaderEngineFixture : IDisposable
+    {
+        public readonly TeplDatabaseFixture Db = new TeplDatabaseFixture();
+        public readonly Starter Starter;
+        public readonly int RemotingPort = FreePort();
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "reader_" + Guid.NewGuid().ToString("N"));
+        private readonly Stubs.BacnetStandInDevice device;
+
+        public ReaderEngineFixture()
+        {
+            Directory.CreateDirectory(Dir);
+            Starter.settingsLocation = Dir;
+            int bacnetPort;
+            using (var u = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) bacnetPort = ((IPEndPoint)u.Client.LocalEndPoint).Port;
+            Sql(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReaderEngine.sql"))
+                .Replace("{BACNET_PORT}", bacnetPort.ToString()).Replace("{TCP_PORT}", FreePort().ToString())
+                .Replace("{REMOTING_PORT}", RemotingPort.ToString()));
+
+            BacnetIpUdpProtocolTransport.BroadcastAddress = IPAddress.Loopback;
+            device = new Stubs.BacnetStandInDevice(1234, new IPEndPoint(IPAddress.Loopback, bacnetPort));
+            device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 5)] = new BacnetValue(1500.25f);
+            device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 7)] = new BacnetValue(730.5f);
+            device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_INPUT, 1)] = new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_ENUMERATED, 1u);
+
+            Starter = new Starter();
+            Starter.SetStartConfig(new StringDictionary { { "-DBName", Db.Name } });
+            Assert.True(Starter.Connect());
+            Assert.True(Starter.Start());
+            Starter.LoadTasks();
+            var remoting = Starter.DirectRead.DbNode.Starter;
+            DataProviderServer.StartServer(Starter.DirectRead, remoting.remotingHost, remoting.remotingPort);
+        }
+
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public void Sql(string sql) => TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + Db.Name, sql);
+
+        public object Scalar(string sql)
+        {
+            using (var c = new NpgsqlConnection(TeplDatabaseFixture.Server + "Database=" + Db.Name))
+            {
+                c.Open();
+                return new NpgsqlCommand(sql, c).ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Waits up to 30 s for the query to give a non-zero count
+        /// </summary>
+        public bool WaitFor(string countSql)
+        {
+            for (int i = 0; i < 300; i++, Thread.Sleep(100))
+                if (Convert.ToInt64(Scalar(countSql)) > 0)
+                    return true;
+            return false;
+        }
+
+        public void Dispose()
+        {
+            DataProviderServer.StopServer();
+            Starter.Stop();
+            device.Dispose();
+            Db.Dispose();
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    public class ReaderEngineTests : IClassFixture<ReaderEngineFixture>
+    {
+        private readonly ReaderEngineFixture engine;
+
+        public ReaderEngineTests(ReaderEngineFixture engine) { this.engine = engine; }
+
+        [Fact]
+        public void Start_RegistersSession_StopsCleanly_AbsentDatabaseStartsNothing()
+        {
+            using (var db = new TeplDatabaseFixture())
+            {
+                var starter = new Starter();
+                starter.SetStartConfig(new StringDictionary { { "-DBName", db.Name } });
+                Assert.True(starter.Connect());
+                Assert.True(starter.Start());
+                starter.LoadTasks();
+                Assert.Equal(StateReador.Started, starter.DirectRead.State);
+                using (var c = new NpgsqlConnection(TeplDatabaseFixture.Server + "Database=" + db.Name))
+                {
+                    c.Open();
+                    Assert.Equal(1L, new NpgsqlCommand("SELECT count(*) FROM \"Tepl\".\"Starter_cnt\"", c).ExecuteScalar());
+                    starter.Stop();
+                    Assert.Equal(StateReador.Stoped, starter.DirectRead.State);
+                    NpgsqlConnection.ClearAllPools();
+                    Assert.Equal(0, new NpgsqlCommand("SELECT \"Tepl\".count_sesion_starter()", c).ExecuteScalar());
+                }
+            }
+
+            var absent = new Starter();
+            absent.SetStartConfig(new StringDictionary { { "-DBName", "absent_" + Guid.NewGuid().ToString("N") } });
+            Assert.False(absent.Connect());
+        }
+
+        [Fact]
+        public void Settings_WrittenWithDefaults_ReadBack_ZeroMeansDefault()
+        {
+            string file = Path.Combine(engine.Dir, "app.config");
+            File.Delete(file);
+            Starter.LoadSettings();
+            Assert.Contains("<HistoryDeep>256</HistoryDeep>", File.ReadAllText(file));
+
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<HistoryDeep>256<", "<HistoryDeep>100<")
+                .Replace("<UDPChannelTimeOutRecieve>120000<", "<UDPChannelTimeOutRecieve>0<").Replace("<PeriodJournal>300<", "<PeriodJournal>60<"));
+            Starter.LoadSettings();
+            Assert.Equal(100, Starter.settings.HistoryDeep);
+            Assert.Equal(60, Starter.settings.PeriodJournal);
+            Assert.Equal(120000, Starter.settings.UDPChannelTimeOutRecieve);
+
+            File.WriteAllText(file, "<Settings>");
+            Starter.LoadSettings();
+            Assert.Equal(256, Starter.settings.HistoryDeep);
+            Starter.setDefaultSettings();
+        }
+
+        [Fact]
+        public void Poll_CurrentAndMonthlyArchiveStored_TcpFailureLogged()
+        {
+            // Current values (archive 0) and this month's value of the monthly archive (3) of both objects
+            Assert.True(engine.WaitFor("SELECT count(DISTINCT prp_id) - 1 FROM \"Tepl\".\"DataArchiveTable\" WHERE typ_arh = 0"));
+            Assert.Equal(1500.25, engine.Scalar("SELECT \"DataValue\" FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 1 AND typ_arh = 0 LIMIT 1"));
+            Assert.Equal(730.5, engine.Scalar("SELECT \"DataValue\" FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 2 AND typ_arh = 0 LIMIT 1"));
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE typ_arh = 3 AND \"DateValue\" = date_trunc('month', now())"));
+            // Quality per archive record: earlier months have no value (no connection), this month is good
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") " +
+                "WHERE t.\"PRP_ID\" = 1 AND e.quality = 192 AND e.\"DateValue\" = date_trunc('month', now())"));
+            Assert.Equal(2L, engine.Scalar("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") " +
+                "WHERE t.\"PRP_ID\" = 1 AND e.quality = 2097152"));
+            // The device behind the dead TCP port: connection failure quality, no archive
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") " +
+                "WHERE t.\"PRP_ID\" = 4 AND e.quality = 8"));
+            Assert.Equal(0L, engine.Scalar("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 4"));
+        }
+
+        [Fact]
+        public void Contingency_PatternFires_WrittenWithComment()
+        {
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivContingency\" WHERE prp_id = 3 AND ev_pat_id = 1 " +
+                "AND \"Accident\" AND quality = 192 AND \"Comment\" = 'Насос остановлен'"));
+        }
+    }
+}
