@@ -168,6 +168,42 @@ namespace Obbelix.Tests
         }
 
         [Fact]
+        public void Remoting_StructureDictionariesCurrentArchive_ForcedGapRead()
+        {
+            // Server and client share this process: the server holds the channel name "tcp", so the
+            // client side gets a channel of its own name.
+            if (System.Runtime.Remoting.Channels.ChannelServices.GetChannel("tcp client") == null)
+                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpClientChannel("tcp client", null), false);
+            var client = new DataProvider();
+            Assert.True(client.Connect("127.0.0.1", engine.RemotingPort));
+            try
+            {
+                var structure = client.GetFullStructure("Энергия");
+                Assert.Equal(new[] { "1", "2", "4" }, structure.SelectNodes("//place[@name='Котельная']//parameter").Cast<System.Xml.XmlElement>().Select(e => e.GetAttribute("id")));
+                Assert.Equal("BACnet", client.Dictionaries.TypesDevice.GetDevName(457));
+
+                var values = new Dictionary<int, ParametrValue>();
+                var points = new[] { 1, 2 }.Select(id => new TaskIdent(id, this, (o, v) => { lock (values) values[id] = (ParametrValue)v; })).ToArray();
+                Assert.All(client.AddReadCurrent(points, 1000), Assert.NotNull);
+                for (int i = 0; i < 200 && values.Count(v => v.Value.Qualit == 192) < 2; i++)
+                    Thread.Sleep(100);
+                lock (values)
+                    Assert.Equal(new object[] { 1500.25, 730.5 }, new[] { values[1].Value, values[2].Value });
+
+                Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 1 AND typ_arh = 3"));
+                var month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                Assert.Equal(1500.25, client.GetArhivs(new[] { 1 }, 3, month, month).Tabb.Single().DataValue);
+
+                var place = engine.Starter.DirectRead.DbNode.Places.ChildNod.Single();
+                Assert.Null(DataProvider.ForceLoadArchResParams(place, false));
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Fact]
         public void Contingency_PatternFires_WrittenWithComment()
         {
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivContingency\" WHERE prp_id = 3 AND ev_pat_id = 1 " +
