@@ -204,6 +204,54 @@ namespace Obbelix.Tests
         }
 
         [Fact]
+        public void Export80020_DailyJobWritesYesterdaysHalfHours()
+        {
+            var day = DateTime.Today.AddDays(-1);
+            engine.Sql($"INSERT INTO \"Tepl\".\"DataArchiveTable\" VALUES (1, 4, '{day:yyyy-MM-dd} 00:30', 10.5, 192), (1, 4, '{day:yyyy-MM-dd} 01:00', 11, 192)");
+            string folder = Path.Combine(engine.Dir, "80020");
+            Directory.CreateDirectory(folder);
+            // The export time is armed only while it is ahead, and runs once it has passed.
+            var time = DateTime.Now.AddSeconds(2);
+            var sheduler = new ShedulerFor80020(time.ToString("HH:mm:ss"), folder, "", "", day.ToString("dd.MM.yyyy"), engine.Starter.DirectRead.DbNode, 4);
+            Thread.Sleep(time.AddMilliseconds(500) - DateTime.Now);
+            Assert.True(sheduler.Start());
+
+            string file = Path.Combine(folder, $"80020_{day:yyyyMMdd}_1.xml");
+            for (int i = 0; i < 100 && !File.Exists(file); i++)
+                Thread.Sleep(100);
+            Thread.Sleep(300);
+            var xml = new System.Xml.XmlDocument();
+            xml.Load(file);
+            var periods = xml.SelectNodes("/message[@class='80020']/area/measuringpoint[@code='1']/measuringchannel/period").Cast<System.Xml.XmlElement>();
+            Assert.Equal(new[] { "0000-0030:10.5", "0030-0100:11" }, periods.Select(p => p.GetAttribute("start") + "-" + p.GetAttribute("end") + ":" + p.InnerText));
+            Assert.True(engine.WaitFor($"SELECT count(*) FROM \"Tepl\".\"A41_EXPORT\" WHERE \"Date\" = '{day:yyyy-MM-dd}'"));
+        }
+
+        [Fact]
+        public void XmlCurrent_SensorReportJobWritesTodaysReadings()
+        {
+            engine.Sql($"INSERT INTO \"Tepl\".\"DataArchiveTable\" VALUES (2, 2, '{DateTime.Today:yyyy-MM-dd}', 42.5, 192)");
+            Starter.settings.PathForXMLCurrent = Path.Combine(engine.Dir, "xml");
+            Directory.CreateDirectory(Starter.settings.PathForXMLCurrent);
+            Starter.settings.TimeForXMLCurrent = DateTime.Now.Day + "." + DateTime.Now.AddMinutes(-1).ToString("HH:mm");
+            try
+            {
+                Assert.True(new SensorReportJob(engine.Starter.DirectRead.DbNode).StartDaemon());
+                string file = Path.Combine(Starter.settings.PathForXMLCurrent, $"current_{DateTime.Today:yyyyMMdd}_1.xml");
+                for (int i = 0; i < 100 && !File.Exists(file); i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(300);
+                var xml = new System.Xml.XmlDocument();
+                xml.Load(file);
+                Assert.Equal("42.5", xml.SelectSingleNode("/message[@class='current']/area/measuringpoint[@code='2']//value").InnerText);
+            }
+            finally
+            {
+                Starter.setDefaultSettings();
+            }
+        }
+
+        [Fact]
         public void Contingency_PatternFires_WrittenWithComment()
         {
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivContingency\" WHERE prp_id = 3 AND ev_pat_id = 1 " +

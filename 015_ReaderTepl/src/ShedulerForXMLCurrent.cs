@@ -132,7 +132,8 @@ namespace ReaderTepl
 
             try
             {
-                twork = new Thread(WorkSheduler);
+                // Фоновый поток: не держит программу после остановки опроса.
+                twork = new Thread(WorkSheduler) { IsBackground = true };
                 twork.Start();
             }
             catch (Exception ex)

@@ -225,13 +225,14 @@ namespace BDConfigTepl
 
         #region Выгрузки и автоотчеты
         /// <summary>
-        /// Последний день выгрузки 80020; пока выгрузок нет - DateTime.MaxValue, и ShedulerFor80020
+        /// Последний день выгрузки 80020; пока выгрузок нет - последний день перед DateTime.MaxValue (к нему
+        /// еще прибавляется день), и ShedulerFor80020
         /// берет начальную дату из настроек
         /// </summary>
         public DateTime GetLastExportedDate80020()
         {
             var res = Command("SELECT max(\"Date\") FROM \"Tepl\".\"A41_EXPORT\"").ExecuteScalar();
-            return res is DateTime ? (DateTime)res : DateTime.MaxValue;
+            return res is DateTime ? (DateTime)res : DateTime.MaxValue.Date.AddDays(-1);
         }
 
         public void InsertOrUpdateNumberForDate80020(DateTime date, ushort number)
