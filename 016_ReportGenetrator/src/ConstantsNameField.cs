@@ -74,9 +74,9 @@ namespace ReportGenetrator
         /// </summary>
         Date = ParameterType.DateTime,
         /// <summary>
-        /// Текстовая ячейка: в нее строка итогов пишет подпись "Итого".
+        /// Имя объекта учета: в эту текстовую ячейку строка итогов пишет подпись "Итого".
         /// </summary>
-        Time = ParameterType.StringInClell,
+        Time = ParameterType.PlaceName,
     }
 
     public static class CommonMethod

@@ -472,9 +472,9 @@ namespace ReportGenetrator
 							// from different parents land in a level in depth-first order.
 							// A ColumnIndex below zero marks a grouping cell with no report
 							// column; it gets a null Column when drawn. A cell bound to a column
-							// is a leaf one column wide.
+							// is a leaf one column wide and one level high.
 							var colId = report.Columns.IndexOfId(child.Field<int>(ConstantsNameField.CustomReportTreeAttr.id_col));
-							tmp = colId >= 0 ? new ReturnData() { Width = 1 } : populateTreeRecurse(
+							tmp = colId >= 0 ? new ReturnData() { Width = 1, Height = 1 } : populateTreeRecurse(
 								lvl + 1,
 								Convert.ToInt32(child[ConstantsNameField.Id]));
 							width = tmp.Width;
@@ -493,11 +493,12 @@ namespace ReportGenetrator
 						// Ширина группы - число колонок под ней.
 						result.Width = (int)Math.Ceiling(widthsum);
 						result.Height = 0;
+						// Высота группы - ее уровень и самый высокий уровень под ней.
 						foreach (var chld in current)
 						{
-							if (chld.Height > result.Height)
+							if (chld.Height + 1 > result.Height)
 							{
-								result.Height = chld.Height;
+								result.Height = chld.Height + 1;
 							}
 						}
 					

@@ -277,8 +277,8 @@ namespace ReportGenetrator
 					// Формируем календарную сетку реального времени.
 					foreach (DataRow row in arhivData.Tabb )
 					{
-						object time = row["dt"],
-							data = row["val_dataarchivetable"];
+						object time = row["DateValue"],
+							data = row["DataValue"];
 
 						// Values from the same timestamp are merged into one body row, giving one
 						// row per distinct dt.
@@ -295,7 +295,7 @@ namespace ReportGenetrator
 							bodyrow = selection[0];
 						}
 
-						int refcolid = body.Columns.IndexOf(ColumnPattern + row["prp_id"]);
+						int refcolid = body.Columns.IndexOf(ColumnPattern + row["pr_id"]);
 						if (Convert.IsDBNull(data))
 						{
 							// A database null is stored as NaN, which RenderValue shows as "----"

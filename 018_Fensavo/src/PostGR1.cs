@@ -1211,14 +1211,15 @@ namespace Fensavo
             // and their group id in parent_gr, while group rows carry prrep_id = -1. The -1 in
             // each case marks which kind a row is. Rows are ordered by "fSort" first, and then by
             // the ids.
-            cmd.CommandText = @"SELECT -1 as gr_id, ""Name"", gr_id as parent_gr, ""VisiblAtr"", prrep_id, ""fSort""
+            // Column names are those of the report header tree (ReportGenetrator.ConstantsNameField.CustomReportTreeAttr).
+            cmd.CommandText = @"SELECT -1 as ""GroupID"", ""Name"" as ""FieldText"", gr_id as ""FieldParent"", ""VisiblAtr"" as ""FieldStyle"", prrep_id as ""PropertyID"", ""fSort"" as ""Sort""
                 FROM ""Tepl"".""ParametrRep_cnt""
                 WHERE pat_id = @reportTemplateId
                 UNION
                 SELECT gr_id, ""Name"", parent_gr, ""VisiblAtr"", -1 as prrep_id, ""fSort""
                 FROM ""Tepl"".""GroupParRep""
                 WHERE pat_id = @reportTemplateId
-				ORDER BY ""fSort"", gr_id, prrep_id";
+				ORDER BY ""Sort"", ""GroupID"", ""PropertyID""";
             cmd.Parameters.AddWithValue("@reportTemplateId", reportId);
             var dataAdapter = new NpgsqlDataAdapter(cmd);
             var reportHeaderInfo = new DSReportHeaderInfo();
