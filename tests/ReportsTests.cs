@@ -12,7 +12,7 @@ using Xunit;
 namespace Obbelix.Tests
 {
     /// <summary>
-    /// Own database from the "Tepl" schema, the report tables (reports.sql) and Data/reports_test.sql:
+    /// Own database from the "Tepl" schema, the report tables (reports.sql) and reports_test.sql (copied to ReportsData/):
     /// flat 2 in house 1 with parameters Q and V, archives, templates 1 (generated query, formula column,
     /// totals formula) and 2 (query written in the template).
     /// </summary>
@@ -26,7 +26,7 @@ namespace Obbelix.Tests
             TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=postgres", $"CREATE DATABASE \"{Name}\"");
             foreach (var script in new[] { "tepl.sql", "reports.sql", "reports_test.sql" })
                 TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + Name,
-                    File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", script)));
+                    File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportsData", script)));
             Directory.CreateDirectory(Dir);
         }
 
