@@ -17,8 +17,6 @@ CREATE TABLE "Tepl"."ParamResPlc_cnt" (prp_id serial PRIMARY KEY, plc_id int NOT
 -- Соединения, приборы, точки опроса
 CREATE TABLE "Tepl"."ConnectType" (typ_con_id int PRIMARY KEY, "Name" text);
 CREATE TABLE "Tepl"."TypePropertyConnect" (typ_id serial PRIMARY KEY, typ_con_id int, "Name" text);
-CREATE TABLE "Tepl"."Connect_cnt" (con_id serial PRIMARY KEY, plc_id int, typ_con_id int, starter_id int NOT NULL DEFAULT 0, "Name" text);
-CREATE TABLE "Tepl"."ConfigConnect_cnt" ("Conf_id" serial PRIMARY KEY, con_id int, "Name" text);
 CREATE TABLE "Tepl"."ProperConnect_cnt" ("Conf_id" int NOT NULL, typ_id int NOT NULL, "ValueProp" text);
 CREATE TABLE "Tepl"."USPD_cnt" (uspd_id serial PRIMARY KEY, plc_id int, "Name" text);
 CREATE TABLE "Tepl"."TypeDevices" (dev_typ_id int PRIMARY KEY, "Name" text);
@@ -37,10 +35,12 @@ CREATE TABLE "Tepl"."DataArchiveTable" (prp_id int NOT NULL, typ_arh int NOT NUL
     "DataValue" double precision, "QuwalValue" int NOT NULL DEFAULT 192, PRIMARY KEY (prp_id, typ_arh, "DateValue"));
 CREATE TABLE "Tepl"."MasterArchiveTable" (prp_id int NOT NULL, typ_arh int NOT NULL, "DateValue" timestamp NOT NULL,
     "DataValue" double precision, PRIMARY KEY (prp_id, typ_arh, "DateValue"));
-CREATE TABLE "Tepl"."ArhivErrors" (prp_id int NOT NULL, "DateValue" timestamp NOT NULL, quality int NOT NULL);
+-- Качество последних чтений по заданиям опроса
+CREATE TABLE "Tepl"."ArhivErrors" ("Task_id" int NOT NULL, "DateValue" timestamp NOT NULL, quality int NOT NULL);
 CREATE TABLE "Tepl"."Journal" (jid int NOT NULL, "Descr" text, prp_id int NOT NULL, "DateStart" timestamp NOT NULL, "DateEnd" timestamp, "Comment" text, "Value" double precision);
 CREATE TABLE "Tepl"."DeviceTimeDiff" (dev_id int NOT NULL, "DeviceTime" timestamp, "ServerTime" timestamp NOT NULL);
-CREATE TABLE "Tepl"."Export80020" ("Date" date PRIMARY KEY, "Number" int NOT NULL);
+-- Выгрузки XML 80020 по дням
+CREATE TABLE "Tepl"."A41_EXPORT" ("Date" date PRIMARY KEY, "Number" int NOT NULL);
 
 -- Аварийные события
 CREATE TABLE "Tepl"."EventPatern" (ev_pat_id serial PRIMARY KEY, "Name" text, "Comment" text, "OnFault" boolean, "CommentFault" text, "CommentNormal" text, "Period" int);
