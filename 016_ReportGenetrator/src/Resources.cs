@@ -31,11 +31,11 @@ namespace ReportGenetrator
 
         #region Кэш архивов
         public string ClearCahe { get { return "DROP TABLE IF EXISTS report_cache; DROP TABLE IF EXISTS report_result;"; } }
-        public string DropTable { get { return "DROP TABLE IF EXISTS report_params; "; } }
+        public string DropTable { get { return "DROP TABLE IF EXISTS report_params; CREATE TEMP TABLE report_params AS "; } }
         public string CacheWithParametrido { get { return "SELECT"; } }
         public string Distinct { get { return " DISTINCT"; } }
         public string ParameterResourcePlaceDevice { get { return " prp.prp_id, prp.\"ParamRes_id\" AS paramres_id, prp.plc_id, pr.dev_id"; } }
-        public string ParameterResourcePlaceDevice2 { get { return " INTO TEMP TABLE report_params FROM \"Tepl\".\"ParamResPlc_cnt\" prp"; } }
+        public string ParameterResourcePlaceDevice2 { get { return " FROM \"Tepl\".\"ParamResPlc_cnt\" prp"; } }
         public string Id { get { return " LEFT JOIN \"Tepl\".\"PointRead\" pr ON pr.prp_id = prp.prp_id"; } }
         public string Device { get { return " LEFT JOIN \"Tepl\".\"Device_cnt\" d ON d.dev_id = pr.dev_id"; } }
         public string CacheSemiColon { get { return ";"; } }
@@ -68,7 +68,7 @@ namespace ReportGenetrator
         public string UnionAll { get { return ";"; } }
         #endregion
 
-        #region Данные первичного прибора (DataStartDate/DataEndDate/FirstValueInterval/LastValueInteval)
+        #region Первая и последняя даты данных параметров за период (report_sensor: DataStartDate/DataEndDate/FirstValueInterval/LastValueInteval)
         public string FirstSensorColumns { get { return ", first_dt"; } }
         public string FirstSensorValues { get { return ", min(a.\"DateValue\")"; } }
         public string SecondSensorColumns { get { return ", last_dt"; } }
@@ -80,39 +80,39 @@ namespace ReportGenetrator
         public string SensorDataInsert4 { get { return ");"; } }
         public string SensorDataInsert5 { get { return " INSERT INTO report_sensor (prp_id"; } }
         public string SensorDataColumns { get { return "{0}) SELECT a.prp_id"; } }
-        public string SensorDataCondition { get { return "{0} FROM \"Tepl\".\"DataArchiveTable\" a JOIN report_params p ON p.prp_id = a.prp_id WHERE a.\"DateValue\" BETWEEN '{1}' AND '{2}' GROUP BY a.prp_id;"; } }
-        public string HOURDAYEndOfDayHourMINarh100 { get { return " LEFT JOIN report_sensor s{0} ON s{0}.prp_id = v{0}.prp_id"; } }
-        public string CREATETEMPTABLE100 { get { return "min(s{0}.first_dt)"; } }
-        public string CREATETEMPTABLE2100 { get { return "max(s{0}.last_dt)"; } }
+        public string SensorDataCondition { get { return "{0} FROM \"Tepl\".\"DataArchiveTable\" a JOIN report_params p ON p.prp_id = a.prp_id WHERE a.\"DataValue\" IS NOT NULL AND a.typ_arh IN (SELECT DISTINCT typ_arh FROM report_cache) AND a.\"DateValue\" BETWEEN '{1}' AND '{2}' GROUP BY a.prp_id;"; } }
+        public string HOURDAYEndOfDayHourMINarh100 { get { return " AND v{0}.dt = r.dt"; } }
+        public string CREATETEMPTABLE100 { get { return "(SELECT s.first_dt FROM report_sensor s WHERE s.prp_id = v{0}.prp_id)"; } }
+        public string CREATETEMPTABLE2100 { get { return "(SELECT s.last_dt FROM report_sensor s WHERE s.prp_id = v{0}.prp_id)"; } }
         public string LEFTJOINIOUR { get { return " AND v{0}.typ_arh = {1}"; } }
-        public string LEFTJOINIOURLESS { get { return " AND v{0}.dt = s{0}.first_dt"; } }
-        public string LEFTJOINIOURLESS100 { get { return " AND v{0}.dt = s{0}.last_dt"; } }
+        public string LEFTJOINIOURLESS { get { return " AND v{0}.dt = (SELECT s.first_dt FROM report_sensor s WHERE s.prp_id = v{0}.prp_id)"; } }
+        public string LEFTJOINIOURLESS100 { get { return " AND v{0}.dt = (SELECT s.last_dt FROM report_sensor s WHERE s.prp_id = v{0}.prp_id)"; } }
         #endregion
 
-        #region Последнее значение не НД (LastNotND)
+        #region Последнее значение не НД (LastNotND): записи не НД за LastNotNDDays суток до начала или конца добавляются в кэш
         public string LastNotNDTable { get { return "report_lastnotnd"; } }
         public string LastNotNDTable2 { get { return "report_lastnotnd2"; } }
         public string LastNotNDDateField { get { return "report_lastnotnd_dt"; } }
         public string LastNotNDDateField2 { get { return "report_lastnotnd2_dt"; } }
         public string DateBeginEnd { get { return " DROP TABLE IF EXISTS {0};"; } }
         public string InsertInto { get { return " CREATE TEMP TABLE {0} AS "; } }
-        public string PrepareReportString { get { return ""; } }
-        public string BuildReportFormula { get { return " LIMIT 0;"; } }
-        public string CreateResultTable { get { return " INSERT INTO {0} "; } }
+        public string PrepareReportString { get { return " LEFT JOIN \"Tepl\".\"PointRead\" pr ON pr.prp_id = prp.prp_id"; } }
+        public string BuildReportFormula { get { return ";"; } }
+        public string CreateResultTable { get { return " INSERT INTO report_cache /* {0} */ "; } }
         public string CreateGroupBy { get { return ""; } }
-        public string AddingCondition4 { get { return " AND a.\"DateValue\" BETWEEN '{0}' AND '{1}' AND a.\"DataValue\" IS NOT NULL"; } }
+        public string AddingCondition4 { get { return " AND a.\"DateValue\" BETWEEN '{0}' AND '{1}' AND a.\"DataValue\" IS NOT NULL AND NOT EXISTS (SELECT 1 FROM report_cache c WHERE c.prp_id = a.prp_id AND c.typ_arh = a.typ_arh AND c.dt = a.\"DateValue\")"; } }
         public string InsertIntoValues { get { return " CREATE TEMP TABLE {0} AS SELECT"; } }
-        public string UniqueValue { get { return " DISTINCT ON (prp_id) prp_id,"; } }
-        public string ExecuteReport { get { return " dt, value"; } }
-        public string SelectQueryParam { get { return " FROM {0}_src"; } }
-        public string JoinDateField { get { return " ORDER BY prp_id, dt DESC;"; } }
-        public string ExecuteCommand { get { return ""; } }
-        public string LEFTJOIN_not_nullValue_SensorRecordRes_id100 { get { return " LEFT JOIN report_lastnotnd_dt l{0} ON l{0}.prp_id = v{0}.prp_id"; } }
-        public string LEFTJOINNOTNULLValueiouray200 { get { return " LEFT JOIN report_lastnotnd2_dt l{0} ON l{0}.prp_id = v{0}.prp_id"; } }
+        public string UniqueValue { get { return " DISTINCT ON (c.prp_id) c.prp_id,"; } }
+        public string ExecuteReport { get { return " c.dt, c.value"; } }
+        public string SelectQueryParam { get { return " FROM report_cache c /* {0} */"; } }
+        public string JoinDateField { get { return " WHERE c.value IS NOT NULL AND c.prp_id IN (SELECT prp_id FROM {0}) ORDER BY c.prp_id, c.dt DESC"; } }
+        public string ExecuteCommand { get { return ";"; } }
+        public string LEFTJOIN_not_nullValue_SensorRecordRes_id100 { get { return " AND v{0}.dt = (SELECT max(x.dt) FROM report_cache x WHERE x.prp_id = v{0}.prp_id AND x.typ_arh = v{0}.typ_arh AND x.value IS NOT NULL AND x.dt <= r.dt)"; } }
+        public string LEFTJOINNOTNULLValueiouray200 { get { return " AND v{0}.dt = (SELECT max(x.dt) FROM report_cache x WHERE x.prp_id = v{0}.prp_id AND x.typ_arh = v{0}.typ_arh AND x.value IS NOT NULL)"; } }
         public string LEFTJOINLastNotND { get { return " AND v{0}.typ_arh = {1}"; } }
         public string LEFTJOINLastNotNDrrr { get { return " AND v{0}.typ_arh = {1}"; } }
         public string LEFTJOINCOUNTNOSENSKOD200 { get { return ""; } }
-        public string CASTINTOSENSOR { get { return "l{0}.dt"; } }
+        public string CASTINTOSENSOR { get { return "v{0}.dt"; } }
         #endregion
 
         #region Запрос отчета
@@ -185,7 +185,7 @@ namespace ReportGenetrator
         public string ValueMin5 { get { return "max({0}) - min({0})"; } }
         public string ValueMin6 { get { return "sum({0})"; } }
         public string ValueMin7 { get { return "avg({0})"; } }
-        public string ValueText { get { return "CAST({0} AS text)"; } }
+        public string ValueText { get { return "NULLIF({0}, 'NaN'::float8)"; } }
         /// <summary>Тип и имя места строки.</summary>
         public string ValueMin8 { get { return "(SELECT concat_ws(' ', t.\"Name\", p.\"Name\") FROM \"Tepl\".\"Places_cnt\" p LEFT JOIN \"Tepl\".\"PlaceTyp_cnt\" t ON t.typ_id = p.typ_id WHERE p.plc_id = r.plc_id)"; } }
         /// <summary>Имя родителя уровня {0} перед именем места.</summary>
