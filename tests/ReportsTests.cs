@@ -109,6 +109,25 @@ namespace Obbelix.Tests
         }
 
         [Fact]
+        public void Rules_SkipNullTotalsAndExportFlags()
+        {
+            var report = db.Report(4, (int)ArchiveType.Daily, March1, March3);
+            // skipNull=all: строка 2 марта без V отброшена; итог Q взвешен по V, итог V "max" - среднее.
+            Assert.Equal(new object[] { March1, March3, DBNull.Value }, Column(report, "Дата"));
+            Assert.Equal(new object[] { 1.5, 3.0, (1.5 * 10 + 3 * 30) / 40 }, Column(report, "Q"));
+            Assert.Equal(new object[] { 10.0, 30.0, 20.0 }, Column(report, "V"));
+            Assert.True(report.NumberingColumns);
+            // Без textclassifier у колонок - только Excel; текстовые визуализаторы отказывают.
+            Assert.Equal(new[] { "xlsx" }, report.ExportFormats.Select(f => f.Extension));
+            Assert.Throws<ArgumentException>(() => FileReportRenderer.NewByFormat("csv", report, Path.Combine(db.Dir, "no.csv")));
+
+            var full = db.Report(1, (int)ArchiveType.Daily, March1, March3);
+            Assert.False(full.NumberingColumns);
+            Assert.Equal(new[] { "xlsx", "html", "dbf", "csv", "rstv" }, full.ExportFormats.Select(f => f.Extension));
+            Assert.Throws<NotSupportedException>(() => FileReportRenderer.NewByFormat("rstv", full, Path.Combine(db.Dir, "no.rstv")));
+        }
+
+        [Fact]
         public void Render_Xml_Dbf_Csv_Asq_Html_Excel()
         {
             // XML каналов по шаблону с запросом.
