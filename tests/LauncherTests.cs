@@ -38,7 +38,7 @@ namespace Obbelix.Tests
 
         private static void Cleanup()
         {
-            if (Directory.Exists(Path.Combine(Base, "Data"))) Directory.Delete(Path.Combine(Base, "Data"), true);
+            if (File.Exists(SettingsFile)) File.Delete(SettingsFile);
             if (Directory.Exists(Path.Combine(Base, "Logs"))) Directory.Delete(Path.Combine(Base, "Logs"), true);
             foreach (var f in new[] { "NLog.config", "NLog.disabled" })
                 if (File.Exists(Path.Combine(Base, f))) File.Delete(Path.Combine(Base, f));
