@@ -252,6 +252,48 @@ namespace Obbelix.Tests
         }
 
         [Fact]
+        public void AutoReport_CronRendersExcelAndMailsIt()
+        {
+            // Reports database of the report tests (template 4 has no template file: a new workbook)
+            string name = "autoreport_" + Guid.NewGuid().ToString("N"), dir = Path.Combine(engine.Dir, "reports");
+            Directory.CreateDirectory(dir);
+            TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=postgres", $"CREATE DATABASE \"{name}\"");
+            try
+            {
+                using (var smtp = new Stubs.SmtpStandIn())
+                {
+                    foreach (var script in new[] { "tepl.sql", "reports.sql", "reports_test.sql" })
+                        TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + name,
+                            File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportsData", script)));
+                    TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + name,
+                        "INSERT INTO \"Tepl\".\"AutoReportTask\" (template_id, type_arhiv, directory, emails, date_start, plc_id, first_date, last_date, \"Sending_period\") " +
+                        $"VALUES (4, 2, '{dir}', 'energo@example.org', date_trunc('month', now()), 2, '2000-01-01', '2000-01-02', '* * * * * *'); " +
+                        "INSERT INTO \"Tepl\".\"BDProperties\" (\"Name\", \"Value\") VALUES ('SMTP-from', 'asku@example.org'), ('SMTP-serverUrl', '127.0.0.1'), " +
+                        $"('SMTP-serverPort', '{smtp.Port}'), ('SMTP-ssl', 'false'), ('TemplateReport', '{dir}')");
+
+                    var starter = new Starter();
+                    starter.SetStartConfig(new StringDictionary { { "-DBName", name } });
+                    Assert.True(starter.Connect());
+                    Assert.True(starter.Start());
+                    for (int i = 0; i < 300 && smtp.Messages.Count == 0; i++)
+                        Thread.Sleep(100);
+                    starter.Stop();
+
+                    // The rendered workbook is the mail's attachment (base64 lines of the message body).
+                    string mail = smtp.Messages.First();
+                    Assert.Contains("content-disposition: attachment", mail.ToLowerInvariant());
+                    Assert.Contains("energo@example.org", mail);
+                    Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(Directory.GetFiles(dir).Single())), mail.Replace("\r", "").Replace("\n", ""));
+                }
+            }
+            finally
+            {
+                NpgsqlConnection.ClearAllPools();
+                TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=postgres", $"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)");
+            }
+        }
+
+        [Fact]
         public void Contingency_PatternFires_WrittenWithComment()
         {
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivContingency\" WHERE prp_id = 3 AND ev_pat_id = 1 " +
