@@ -294,10 +294,101 @@ namespace Obbelix.Tests
         }
 
         [Fact]
+        public void Tasks_DaysMaskOneTaskPerDay_PeriodDefault_SharedCurrentTask()
+        {
+            // days = 6: bits 1 and 2, one daily archive task for each; no period: 1000 ms
+            engine.Sql("INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task, days, hours, mask) VALUES (4, 3, 6, now() - interval '2 day', 0); " +
+                "INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task) VALUES (4, 1)");
+            var reader = engine.Starter.DirectRead;
+            Assert.True(engine.Starter.task.LoadAllTask());
+            Assert.True(engine.Starter.task.StartAllTasks());
+            var tasks = reader.GetConfigConnectReadByPointID(4).GetAllTasks().Cast<ConfigConnectRead.TaskBase>().Where(t => !t.Canceled && t.Point.idPoint == 4).ToArray();
+            Assert.Equal(2, tasks.OfType<ConfigConnectRead.TaskArhLacking>().Count(t => t.ArchiveType == 2));
+            Assert.Equal(new[] { 1000 }, tasks.OfType<ConfigConnectRead.TaskCurrentPeriod>().Select(t => t.Period));
+
+            // Two subscribers of one point and period share one reader task until the last one cancels
+            var config = reader.GetConfigConnectReadByPointID(2);
+            Func<int> shared = () => config.GetAllTasks().OfType<ConfigConnectRead.TaskCurrentPeriod>().Count(t => !t.Canceled && t.Period == 777);
+            var handles = reader.AddReadCurrent(new ITaskIdent[] { new TaskIdent(2, "a"), new TaskIdent(2, "b") }, 777);
+            Assert.Equal(1, shared());
+            handles[0].Cancel();
+            Assert.Equal(1, shared());
+            handles[1].Cancel();
+            Assert.Equal(0, shared());
+        }
+
+        [Fact]
+        public void ArchiveTask_RoundsTimeToItsPeriod_ParsesVirtualSumStart()
+        {
+            var config = engine.Starter.DirectRead.GetConfigConnectReadByPointID(1);
+            Func<int, DateTime, DateTime> round = (type, time) => new ConfigConnectRead.CustomArchiveTask(config, new System.Collections.ArrayList(), new TaskIdent(1), time, type).RoundDate(time);
+            var t = new DateTime(2024, 3, 15, 10, 47, 12);
+            Assert.Equal(new DateTime(2024, 3, 15, 10, 30, 0), round(4, t));
+            Assert.Equal(new DateTime(2024, 3, 15, 10, 0, 0), round(4, t.AddMinutes(-35)));
+            Assert.Equal(new DateTime(2024, 3, 15, 10, 0, 0), round(1, t));
+            Assert.Equal(new DateTime(2024, 3, 15), round(2, t));
+            Assert.Equal(new DateTime(2024, 3, 1), round(3, t));
+            Assert.Equal(t, round(0, t));
+
+            var parameter = engine.Starter.DirectRead.GetPointInfoByPointID(1).Node.ResourceParameter;
+            parameter.FirstSen = new BDConfigTepl.Assessment.SensorNode();
+            parameter.FirstSen.PropertySensor[BDConfigTepl.PropertysDevices.PropertyDevBase.enAdditionPropDev.SettingString] =
+                new BDConfigTepl.PropertysDevices.PropertyDevBase(BDConfigTepl.PropertysDevices.PropertyDevBase.enAdditionPropDev.SettingString, "virtsum,2024-03-01");
+            try
+            {
+                var task = new ConfigConnectRead.CustomArchiveTask(config, new System.Collections.ArrayList(), new TaskIdent(1), t, 2);
+                Assert.True(task.IsVirtualSum);
+                Assert.Equal(new DateTime(2024, 3, 1), task.StartVirtualSum);
+            }
+            finally
+            {
+                parameter.FirstSen = null;
+            }
+        }
+
+        [Fact]
         public void Contingency_PatternFires_WrittenWithComment()
         {
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivContingency\" WHERE prp_id = 3 AND ev_pat_id = 1 " +
                 "AND \"Accident\" AND quality = 192 AND \"Comment\" = 'Насос остановлен'"));
+        }
+    }
+
+    public class ReaderRulesTests
+    {
+        [Fact]
+        public void Sheduler_WindowsAndPeriod()
+        {
+            Assert.True(new Sheduler(null, null).IsTimeForRead());
+
+            var periodic = new Sheduler(null, "1");
+            Assert.False(periodic.IsTimeForRead());
+            Thread.Sleep(1100);
+            Assert.True(periodic.IsTimeForRead());
+            Assert.False(periodic.IsTimeForRead());
+
+            var now = DateTime.Now;
+            var open = new Sheduler(now.AddMinutes(-2).ToString("HH:mm") + "-" + now.AddMinutes(2).ToString("HH:mm"), "");
+            Assert.True(open.IsWindow());
+            Assert.True(open.IsTimeForRead());
+            // Read once a day in a window, again after a reset
+            Assert.False(open.IsTimeForRead());
+            open.Reset_LastTimeRead();
+            Assert.True(open.IsTimeForRead());
+
+            var closed = new Sheduler(now.AddMinutes(5).ToString("HH:mm") + "-" + now.AddMinutes(9).ToString("HH:mm"), "");
+            Assert.False(closed.IsWindow());
+            Assert.False(closed.IsTimeForRead());
+        }
+
+        [Fact]
+        public void QualityDescriptions()
+        {
+            Assert.Equal("", Tasker.GetQualityDescription(192));
+            Assert.Equal("Ошибка чтения по точке. Канал связи", Tasker.GetQualityDescription(8));
+            Assert.Equal("BAD: Нет связи", Tasker.GetQualityDescription(2097152));
+            Assert.Equal("Без описания", Tasker.GetQualityDescription(20000));
+            Assert.Equal("Без описания 5", Tasker.GetQualityDescription(5));
         }
     }
 }
