@@ -10,12 +10,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using TeplClientOPC_UA;
 using System.Threading;
 using BDConfigTepl.Dictionary;
 using Utils;
 using Pulsar.USPD;
 using DeviceTools;
 using System.Xml;
+using UspdController;
 
 namespace ReaderTepl
 {

@@ -3,7 +3,9 @@ using System.Timers;
 using BDConfigTepl;
 using DeviceWork;
 using Logging;
+using Pulsar.LoraRpc;
 using Pulsar.USPD;
+using UspdController;
 
 namespace ReaderTepl
 {

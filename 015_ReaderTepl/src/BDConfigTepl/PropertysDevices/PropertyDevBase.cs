@@ -65,7 +65,7 @@ namespace BDConfigTepl.PropertysDevices
 
         /// <summary>
         /// Значение по умолчанию: флаги коррекции часов выключены, допуск расхождения 60 с,
-        /// коррекция не больше чем на 30 мин, делитель 1
+        /// коррекция не больше чем на 30 мин, смещение показаний (PointInfo.Shift) 0
         /// </summary>
         public static object GetDefaultValueProp(enAdditionPropDev type)
         {
@@ -79,7 +79,7 @@ namespace BDConfigTepl.PropertysDevices
                 case enAdditionPropDev.ArchiveCorrectClockAdjustTime:
                     return 30;
                 case enAdditionPropDev.Differential_2:
-                    return 1f;
+                    return 0f;
                 default:
                     return string.Empty;
             }
