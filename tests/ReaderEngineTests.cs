@@ -367,8 +367,7 @@ namespace Obbelix.Tests
             Assert.True(periodic.IsTimeForRead());
             Assert.False(periodic.IsTimeForRead());
 
-            var now = DateTime.Now;
-            var open = new Sheduler(now.AddMinutes(-2).ToString("HH:mm") + "-" + now.AddMinutes(2).ToString("HH:mm"), "");
+            var open = new Sheduler("00:00-23:59:59", "");
             Assert.True(open.IsWindow());
             Assert.True(open.IsTimeForRead());
             // Read once a day in a window, again after a reset
@@ -376,7 +375,7 @@ namespace Obbelix.Tests
             open.Reset_LastTimeRead();
             Assert.True(open.IsTimeForRead());
 
-            var closed = new Sheduler(now.AddMinutes(5).ToString("HH:mm") + "-" + now.AddMinutes(9).ToString("HH:mm"), "");
+            var closed = new Sheduler(DateTime.Now.Hour < 12 ? "2.22:00-23:00" : "2.00:00-01:00", "");
             Assert.False(closed.IsWindow());
             Assert.False(closed.IsTimeForRead());
         }
