@@ -2081,12 +2081,19 @@ namespace ReaderTepl
             }
 
             /// <summary>
-            /// Подписать задачу на значения общей задачи
+            /// Подписать задачу на значения общей задачи; последнее полученное значение она
+            /// получает сразу (следующие приходят, только когда значение меняется)
             /// </summary>
             public ICancel CreateTask(ITaskIdent task)
             {
+                object last;
                 lock (_subTasks)
+                {
                     _subTasks[task.GetHashCode()] = task;
+                    last = _sendState;
+                }
+                if (last != null)
+                    task.SendData?.Invoke(task.ownner, last);
                 return new CancelHandle(this, task);
             }
 
@@ -2112,8 +2119,10 @@ namespace ReaderTepl
             {
                 ITaskIdent[] subs;
                 lock (_subTasks)
+                {
                     subs = new List<ITaskIdent>(_subTasks.Values).ToArray();
-                _sendState = data;
+                    _sendState = data;
+                }
                 foreach (var sub in subs)
                     sub.SendData?.Invoke(sub.ownner, data);
             }
