@@ -73,7 +73,17 @@ namespace IASKUE_lite
 
             var remoting = starter.DirectRead.DbNode.Starter;
             if (remoting != null && remoting.remotingPort > 0)
-                DataProviderServer.StartServer(starter.DirectRead, remoting.remotingHost, remoting.remotingPort);
+            {
+                try
+                {
+                    DataProviderServer.StartServer(starter.DirectRead, remoting.remotingHost, remoting.remotingPort);
+                }
+                catch (Exception e)
+                {
+                    // Например, порт занят: опрос продолжается без сервера Remoting
+                    Logger.Error(e, "Сервер Remoting не запущен");
+                }
+            }
             Console.WriteLine("Опрос запущен. Остановка - Ctrl+C или конец ввода.");
 
             // Работа до Ctrl+C или конца ввода
