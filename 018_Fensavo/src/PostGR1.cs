@@ -1207,11 +1207,11 @@ namespace Fensavo
         public DSReportHeaderInfo GetReportHeaderInfo(int reportId)
         {
             var cmd = new NpgsqlCommand("", Connection);
-            // Merges parameter rows and group rows into one list. Parameter rows carry gr_id = -1
-            // and their group id in parent_gr, while group rows carry prrep_id = -1. The -1 in
-            // each case marks which kind a row is. Rows are ordered by "fSort" first, and then by
-            // the ids.
-            // Column names are those of the report header tree (ReportGenetrator.ConstantsNameField.CustomReportTreeAttr).
+            // Merges parameter rows and group rows into one list, named as the report header tree
+            // (ReportGenetrator.ConstantsNameField.CustomReportTreeAttr). Parameter rows carry
+            // GroupID = -1 and their group id in FieldParent, while group rows carry PropertyID = -1.
+            // The -1 in each case marks which kind a row is. Rows are ordered by Sort ("fSort")
+            // first, and then by the ids.
             cmd.CommandText = @"SELECT -1 as ""GroupID"", ""Name"" as ""FieldText"", gr_id as ""FieldParent"", ""VisiblAtr"" as ""FieldStyle"", prrep_id as ""PropertyID"", ""fSort"" as ""Sort""
                 FROM ""Tepl"".""ParametrRep_cnt""
                 WHERE pat_id = @reportTemplateId
