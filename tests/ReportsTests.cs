@@ -125,6 +125,10 @@ namespace Obbelix.Tests
             Assert.False(full.NumberingColumns);
             Assert.Equal(new[] { "xlsx", "html", "dbf", "csv", "rstv" }, full.ExportFormats.Select(f => f.Extension));
             Assert.Throws<NotSupportedException>(() => FileReportRenderer.NewByFormat("rstv", full, Path.Combine(db.Dir, "no.rstv")));
+
+            // Переменная формулы колонки без значения формулы - отчет не строится.
+            var error = Assert.ThrowsAny<Exception>(() => db.Report(5, (int)ArchiveType.Daily, March1, March3).BodyData);
+            Assert.Equal("Не найден параметр B формулы B+1", error.Message);
         }
 
         [Fact]

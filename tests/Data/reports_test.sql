@@ -55,3 +55,8 @@ INSERT INTO "Tepl"."ParametrRep_cnt" (prrep_id, pat_id, gr_id, "Name", "VisiblAt
     (43, 4, 4, 'Q', 'forall=weigth|FIELD3', 2), (44, 4, 4, 'V', 'forall=max', 3);
 INSERT INTO "Tepl"."InfoViewParametrrep" (pat_id, prrep_id, type_data, "skipNull") VALUES (4, 41, 7, NULL), (4, 42, 9, NULL), (4, 43, 0, NULL), (4, 44, 0, 'ALL');
 INSERT INTO "Tepl"."ElToPR_Rep" (prrep_id, pat_id, "ParamRes_id") VALUES (43, 4, 1), (44, 4, 2);
+-- Шаблон 5: формула колонки с переменной без значения
+INSERT INTO "Tepl"."PaternRep_cnt" (pat_id, "Name", pat_type) VALUES (5, 'Ошибка', 4);
+INSERT INTO "Tepl"."ParametrRep_cnt" (prrep_id, pat_id, gr_id, "Name", "Formula", "VisiblAtr", "fSort") VALUES
+    (51, 5, NULL, 'Место', NULL, '', 0), (52, 5, NULL, 'Q3', 'B+1', 'OnFormul=True', 1);
+INSERT INTO "Tepl"."InfoViewParametrrep" (pat_id, prrep_id, type_data) VALUES (5, 51, 7), (5, 52, 0);
