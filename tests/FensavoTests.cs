@@ -32,10 +32,15 @@ namespace Obbelix.Tests
 
         public static void Execute(string connectionString, string sql)
         {
+            Scalar(connectionString, sql);
+        }
+
+        public static object Scalar(string connectionString, string sql)
+        {
             using (var connection = new NpgsqlConnection(connectionString))
             {
                 connection.Open();
-                using (var command = new NpgsqlCommand(sql, connection)) command.ExecuteNonQuery();
+                using (var command = new NpgsqlCommand(sql, connection)) return command.ExecuteScalar();
             }
         }
     }
@@ -176,6 +181,26 @@ namespace Obbelix.Tests
             Assert.Equal(0, second.count_sesion_starter());
             Assert.Equal(string.Empty, second.get_starter_ip(3));
             second.Close();
+        }
+
+        [Fact]
+        public void ArchiveJournalAndClock_AsTaskerWritesThem()
+        {
+            var c = Open();
+            Assert.True(c.InsertArhiv(new DateTime(2024, 2, 1), 12.5, 3, 21));
+            Assert.True(c.InsertArhiv(new DateTime(2024, 3, 1), 14, 3, 21));
+            var many = c.GetArhivMany(new[] { 21, 22 }, 3, new DateTime(2024, 1, 1), new DateTime(2024, 12, 1));
+            Assert.Equal(new[] { 12.5, 14.0 }, many.Tabb.Select(r => Convert.ToDouble(r["DataValue"])).OrderBy(v => v).ToArray());
+
+            Assert.Null(c.GetLastDataJrn(21, 1));
+            c.InsertJournal(1, "Отключение питания", 21, new DateTime(2024, 3, 2), new DateTime(2024, 3, 3), "ком.");
+            c.InsertJournal(1, "Отключение питания", 21, new DateTime(2024, 3, 5), new DateTime(2024, 3, 6), "ком.", 1);
+            Assert.Equal(new DateTime(2024, 3, 5), c.GetLastDataJrn(21, 1));
+
+            c.InsertDeviceTimeDiff(5, new DateTime(2024, 3, 1, 0, 0, 30), new DateTime(2024, 3, 1));
+            c.DeleteDeviceTimeDiff(new DateTime(2024, 2, 1));
+            Assert.Equal(1L, TeplDatabaseFixture.Scalar(TeplDatabaseFixture.Server + "Database=" + db.Name, "SELECT count(*) FROM \"Tepl\".\"DeviceTimeDiff\""));
+            c.Close();
         }
 
         [Fact]
