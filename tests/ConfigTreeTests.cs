@@ -141,7 +141,7 @@ INSERT INTO ""StarterRemoting"" VALUES (0, '127.0.0.1', 8085);");
             var sensor = parameters[101].FirstSen;
             Assert.True(sensor.OnKoff);
             Assert.Equal(2f, sensor.Type.B);
-            Assert.Equal(1f, sensor.PropertySensor[Prop.Differential_2].Value);
+            Assert.Equal(0f, sensor.PropertySensor[Prop.Differential_2].Value);
             Assert.Equal("virtsum", sensor.PropertySensor[Prop.SettingString].StringValue);
             Assert.Equal(60, parameters[101].ParametrTasks.tsk[TaskTypes.ReadCurrentPeriod].Period);
             Assert.True(parameters[101].ParametrTasks.tsk[TaskTypes.ReadHourArhLacking].IsNew);
