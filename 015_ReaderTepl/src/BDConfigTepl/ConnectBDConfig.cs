@@ -40,10 +40,25 @@ namespace BDConfigTepl
             return cmd;
         }
 
+        // Одно подключение делят потоки движка (задания, таймер сессии, планировщики, Remoting):
+        // запросы к нему идут по одному, под блокировкой этого объекта.
+        private void Execute(string sql, params object[] values)
+        {
+            lock (this)
+                Command(sql, values).ExecuteNonQuery();
+        }
+
+        private object Scalar(string sql, params object[] values)
+        {
+            lock (this)
+                return Command(sql, values).ExecuteScalar();
+        }
+
         internal DataTable Table(string sql, params object[] values)
         {
             var res = new DataTable();
-            new NpgsqlDataAdapter(Command(sql, values)).Fill(res);
+            lock (this)
+                new NpgsqlDataAdapter(Command(sql, values)).Fill(res);
             return res;
         }
 
@@ -53,7 +68,7 @@ namespace BDConfigTepl
         /// </summary>
         public void clear_starter_id()
         {
-            Command("SELECT \"Tepl\".clear_starter_id()").ExecuteNonQuery();
+            Execute("SELECT \"Tepl\".clear_starter_id()");
         }
 
         /// <summary>
@@ -61,7 +76,7 @@ namespace BDConfigTepl
         /// </summary>
         public int count_sesion_starter()
         {
-            return (int)Command("SELECT \"Tepl\".count_sesion_starter()").ExecuteScalar();
+            return (int)Scalar("SELECT \"Tepl\".count_sesion_starter()");
         }
 
         /// <summary>
@@ -69,7 +84,7 @@ namespace BDConfigTepl
         /// </summary>
         public string get_starter_ip(int starterId)
         {
-            return (string)Command("SELECT \"Tepl\".get_starter_ip(@p0)", starterId).ExecuteScalar();
+            return (string)Scalar("SELECT \"Tepl\".get_starter_ip(@p0)", starterId);
         }
 
         /// <summary>
@@ -77,7 +92,7 @@ namespace BDConfigTepl
         /// </summary>
         public void set_pid_starter_id(int starterId)
         {
-            Command("SELECT \"Tepl\".set_pid_starter_id(@p0)", starterId).ExecuteNonQuery();
+            Execute("SELECT \"Tepl\".set_pid_starter_id(@p0)", starterId);
         }
         #endregion
 
@@ -99,16 +114,43 @@ namespace BDConfigTepl
         public DateTime[] GetLastDates(int[] prp_ids, int typ_arh)
         {
             var dates = new DateTime[prp_ids.Length];
-            for (int i = 0; i < prp_ids.Length; i++)
-                if (GetMaxDateElement(new PG1Key { prp_id = prp_ids[i], typ_arh = typ_arh }, out dates[i]) == StorageResponce.OPERATION_FAILURE)
-                    return null;
+            lock (this)
+                for (int i = 0; i < prp_ids.Length; i++)
+                    if (GetMaxDateElement(new PG1Key { prp_id = prp_ids[i], typ_arh = typ_arh }, out dates[i]) == StorageResponce.OPERATION_FAILURE)
+                        return null;
             return dates;
         }
 
         public bool InsertArhiv(DateTime time, double value, int typ_arh, int prp_id)
         {
-            return AddRecord(new PG1Key { prp_id = prp_id, typ_arh = typ_arh },
-                new[] { new StorageParametrValue { Time = time, Data = value } }) == StorageResponce.OPERATION_SUCCESS;
+            lock (this)
+                return AddRecord(new PG1Key { prp_id = prp_id, typ_arh = typ_arh },
+                    new[] { new StorageParametrValue { Time = time, Data = value } }) == StorageResponce.OPERATION_SUCCESS;
+        }
+
+        // Запросы Fensavo.PostGR1, которые движок делает из разных потоков, - под той же блокировкой.
+        public new DSParamValMany GetArhivMany(int[] prp_ids, int typ_arh, DateTime dateBegin, DateTime dateEnd)
+        {
+            lock (this)
+                return base.GetArhivMany(prp_ids, typ_arh, dateBegin, dateEnd);
+        }
+
+        public new DSPatternContingencies.PatternContingenciesDataTable GetPatternContingencies()
+        {
+            lock (this)
+                return base.GetPatternContingencies();
+        }
+
+        public new DSContingencies.ContingenciesDataTable GetContingencies(int[] assessmentIds)
+        {
+            lock (this)
+                return base.GetContingencies(assessmentIds);
+        }
+
+        public new System.Collections.Specialized.StringDictionary GetBDProperties()
+        {
+            lock (this)
+                return base.GetBDProperties();
         }
 
         /// <summary>
@@ -127,7 +169,7 @@ namespace BDConfigTepl
         {
             try
             {
-                Command("INSERT INTO \"Tepl\".\"ArhivErrors\" (\"Task_id\", \"DateValue\", quality) VALUES (@p0, @p1, @p2)", taskId, time, quality).ExecuteNonQuery();
+                Execute("INSERT INTO \"Tepl\".\"ArhivErrors\" (\"Task_id\", \"DateValue\", quality) VALUES (@p0, @p1, @p2)", taskId, time, quality);
                 return true;
             }
             catch (Exception)
@@ -138,7 +180,7 @@ namespace BDConfigTepl
 
         public void RemoveOldLogsErrorRead(DateTime before)
         {
-            Command("DELETE FROM \"Tepl\".\"ArhivErrors\" WHERE \"DateValue\" < @p0", before).ExecuteNonQuery();
+            Execute("DELETE FROM \"Tepl\".\"ArhivErrors\" WHERE \"DateValue\" < @p0", before);
         }
         #endregion
 
@@ -148,8 +190,8 @@ namespace BDConfigTepl
         {
             try
             {
-                Command("INSERT INTO \"Tepl\".\"ArhivContingency\" (prp_id, ev_pat_id, \"DateSample\", \"DateQuery\", quality, \"Comment\", \"Operator\", \"Accident\") " +
-                    "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", prp_id, patternId, timeSample, timeQuery, quality, comment, oper, accident).ExecuteNonQuery();
+                Execute("INSERT INTO \"Tepl\".\"ArhivContingency\" (prp_id, ev_pat_id, \"DateSample\", \"DateQuery\", quality, \"Comment\", \"Operator\", \"Accident\") " +
+                    "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", prp_id, patternId, timeSample, timeQuery, quality, comment, oper, accident);
                 return true;
             }
             catch (Exception)
@@ -160,8 +202,8 @@ namespace BDConfigTepl
 
         public void InsertContingencyComment(int pointId, DateTime time, string oper, string comment, string description)
         {
-            Command("INSERT INTO \"Tepl\".\"ContingencyComment\" (prp_id, \"DateComment\", \"Operator\", \"Comment\", \"Description\") " +
-                "VALUES (@p0, @p1, @p2, @p3, @p4)", pointId, time, oper, comment, description).ExecuteNonQuery();
+            Execute("INSERT INTO \"Tepl\".\"ContingencyComment\" (prp_id, \"DateComment\", \"Operator\", \"Comment\", \"Description\") " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4)", pointId, time, oper, comment, description);
         }
 
         /// <summary>
@@ -194,25 +236,25 @@ namespace BDConfigTepl
         /// </summary>
         public DateTime? GetLastDataJrn(int pointId, int jid)
         {
-            var res = Command("SELECT max(\"DateStart\") FROM \"Tepl\".\"Journal\" WHERE prp_id = @p0 AND jid = @p1", pointId, jid).ExecuteScalar();
+            var res = Scalar("SELECT max(\"DateStart\") FROM \"Tepl\".\"Journal\" WHERE prp_id = @p0 AND jid = @p1", pointId, jid);
             return res is DateTime ? (DateTime?)res : null;
         }
 
         public void InsertJournal(int jid, string descr, int pointId, DateTime start, DateTime end, string text, double? value = null)
         {
-            Command("INSERT INTO \"Tepl\".\"Journal\" (jid, \"Descr\", prp_id, \"DateStart\", \"DateEnd\", \"Comment\", \"Value\") " +
-                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", jid, descr, pointId, start, end, text, value).ExecuteNonQuery();
+            Execute("INSERT INTO \"Tepl\".\"Journal\" (jid, \"Descr\", prp_id, \"DateStart\", \"DateEnd\", \"Comment\", \"Value\") " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", jid, descr, pointId, start, end, text, value);
         }
 
         public void InsertDeviceTimeDiff(int devId, DateTime deviceTime, DateTime serverTime)
         {
-            Command("INSERT INTO \"Tepl\".\"DeviceTimeDiff\" (dev_id, \"DeviceTime\", \"ServerTime\") VALUES (@p0, @p1, @p2)",
-                devId, deviceTime, serverTime).ExecuteNonQuery();
+            Execute("INSERT INTO \"Tepl\".\"DeviceTimeDiff\" (dev_id, \"DeviceTime\", \"ServerTime\") VALUES (@p0, @p1, @p2)",
+                devId, deviceTime, serverTime);
         }
 
         public void DeleteDeviceTimeDiff(DateTime before)
         {
-            Command("DELETE FROM \"Tepl\".\"DeviceTimeDiff\" WHERE \"ServerTime\" < @p0", before).ExecuteNonQuery();
+            Execute("DELETE FROM \"Tepl\".\"DeviceTimeDiff\" WHERE \"ServerTime\" < @p0", before);
         }
         #endregion
 
@@ -231,14 +273,14 @@ namespace BDConfigTepl
         /// </summary>
         public DateTime GetLastExportedDate80020()
         {
-            var res = Command("SELECT max(\"Date\") FROM \"Tepl\".\"A41_EXPORT\"").ExecuteScalar();
+            var res = Scalar("SELECT max(\"Date\") FROM \"Tepl\".\"A41_EXPORT\"");
             return res is DateTime ? (DateTime)res : DateTime.MaxValue.Date.AddDays(-1);
         }
 
         public void InsertOrUpdateNumberForDate80020(DateTime date, ushort number)
         {
-            Command("INSERT INTO \"Tepl\".\"A41_EXPORT\" (\"Date\", \"Number\") VALUES (@p0::date, @p1) " +
-                "ON CONFLICT (\"Date\") DO UPDATE SET \"Number\" = EXCLUDED.\"Number\"", date, (int)number).ExecuteNonQuery();
+            Execute("INSERT INTO \"Tepl\".\"A41_EXPORT\" (\"Date\", \"Number\") VALUES (@p0::date, @p1) " +
+                "ON CONFLICT (\"Date\") DO UPDATE SET \"Number\" = EXCLUDED.\"Number\"", date, (int)number);
         }
 
         /// <summary>
