@@ -13,6 +13,10 @@ using ReaderDataProvider;
 using ReaderTepl;
 using Xunit;
 
+// The engine tests keep a live engine that logs all the time, and the launcher tests delete the log
+// folder: test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Obbelix.Tests
 {
     /// <summary>
@@ -262,12 +266,15 @@ namespace Obbelix.Tests
             {
                 using (var smtp = new Stubs.SmtpStandIn())
                 {
+                    // Once a day, a few seconds from now (seconds first)
+                    var at = DateTime.Now.AddSeconds(4);
+                    string cron = $"{at.Second} {at.Minute} {at.Hour} * * *";
                     foreach (var script in new[] { "tepl.sql", "reports.sql", "reports_test.sql" })
                         TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + name,
                             File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportsData", script)));
                     TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + name,
                         "INSERT INTO \"Tepl\".\"AutoReportTask\" (template_id, type_arhiv, directory, emails, date_start, plc_id, first_date, last_date, \"Sending_period\") " +
-                        $"VALUES (4, 2, '{dir}', 'energo@example.org', date_trunc('month', now()), 2, '2000-01-01', '2000-01-02', '* * * * * *'); " +
+                        $"VALUES (4, 2, '{dir}', 'energo@example.org', date_trunc('month', now()), 2, '2000-01-01', '2000-01-02', '{cron}'); " +
                         "INSERT INTO \"Tepl\".\"BDProperties\" (\"Name\", \"Value\") VALUES ('SMTP-from', 'asku@example.org'), ('SMTP-serverUrl', '127.0.0.1'), " +
                         $"('SMTP-serverPort', '{smtp.Port}'), ('SMTP-ssl', 'false'), ('TemplateReport', '{dir}')");
 
