@@ -23,13 +23,13 @@ sealed class ParameterTypeConverter : EnumConverter
     }
 
     /// <summary>
-    /// Shared by every instance: codes map to labels for SelectorType parameters. Conversion from
+    /// Shared by every instance: codes map to labels for PlaceProperty parameters. Conversion from
     /// text returns the first key whose label matches, so duplicate labels make later codes
     /// unreachable.
     /// </summary>
     public static Dictionary<int, string> LabelsByCode = new Dictionary<int, string>();
     /// <summary>
-    /// Same as LabelsByCode but used for SelectorType_period parameters.
+    /// Same as LabelsByCode but used for PropertyConfig parameters.
     /// </summary>
     public static Dictionary<int, string> AltLabelsByCode = new Dictionary<int, string>();
 
@@ -48,15 +48,15 @@ sealed class ParameterTypeConverter : EnumConverter
         }
         switch (GetTypeObject(context.Instance))
         {
-            case ReportGenetrator.ParameterType.ПоследнееНеНулевое_Addit:
-            case ReportGenetrator.ParameterType.ПоследнееНеНулевое_Addit_Lst:
+            case ReportGenetrator.ParameterType.LastNotND:
+            case ReportGenetrator.ParameterType.LastNotNDDate:
                 return new DescriptionEnumConverter(typeof(ReportGenetrator.enLastNotND_Addition1)).ConvertTo(context, info, value, destType);
-            case ReportGenetrator.ParameterType.Дополнительный_Параметр_1:
-            case ReportGenetrator.ParameterType.Дополнительный_Параметр_2:
+            case ReportGenetrator.ParameterType.SensorProperty:
+            case ReportGenetrator.ParameterType.DeviceProperty:
                 // The value must already be an enAdditionPropDev or a boxed int; any other type
                 // makes this cast throw.
                 return AdditionalProperty.GetNameAdditionProp((AdditionalProperty.enAdditionPropDev)value);
-            case ReportGenetrator.ParameterType.SelectorType:
+            case ReportGenetrator.ParameterType.PlaceProperty:
                 // The cast assumes a boxed int; a code with no label falls through to an empty
                 // string.
                 if (LabelsByCode.ContainsKey((int)value))
@@ -64,13 +64,13 @@ sealed class ParameterTypeConverter : EnumConverter
                     return LabelsByCode[(int)value];
                 }
                 break;
-            case ReportGenetrator.ParameterType.SelectorType_period:
+            case ReportGenetrator.ParameterType.PropertyConfig:
                 if (AltLabelsByCode.ContainsKey((int)value))
                 {
                     return AltLabelsByCode[(int)value];
                 }
                 break;
-            case ReportGenetrator.ParameterType.Switcher:
+            case ReportGenetrator.ParameterType.CountNDCOD:
                 // Switch values are shown as their plain number; ConvertFrom parses the same text
                 // back with Convert.ToInt32.
                 return value.ToString();
@@ -100,8 +100,8 @@ sealed class ParameterTypeConverter : EnumConverter
 
         switch (type_data)
         {
-            case ReportGenetrator.ParameterType.ПоследнееНеНулевое_Addit:
-            case ReportGenetrator.ParameterType.ПоследнееНеНулевое_Addit_Lst:
+            case ReportGenetrator.ParameterType.LastNotND:
+            case ReportGenetrator.ParameterType.LastNotNDDate:
                 return (int)new DescriptionEnumConverter(typeof(ReportGenetrator.enLastNotND_Addition1)).ConvertFrom(context, info, value);
             case ReportGenetrator.ParameterType.ForPeriod:
             case ReportGenetrator.ParameterType.PastMounts:
@@ -114,8 +114,8 @@ sealed class ParameterTypeConverter : EnumConverter
                     return 0;
                 }
                 return (int)converter_s.ConvertFrom(context, info, value);
-            case ReportGenetrator.ParameterType.Дополнительный_Параметр_1:
-            case ReportGenetrator.ParameterType.Дополнительный_Параметр_2:
+            case ReportGenetrator.ParameterType.SensorProperty:
+            case ReportGenetrator.ParameterType.DeviceProperty:
                 // Search by display name: the first value whose name equals the text wins, and an
                 // unmatched text falls to 0.
                 foreach (int cop in Enum.GetValues(typeof(AdditionalProperty.enAdditionPropDev)))
@@ -126,7 +126,7 @@ sealed class ParameterTypeConverter : EnumConverter
                     }
                 }
                 break;
-            case ReportGenetrator.ParameterType.SelectorType:
+            case ReportGenetrator.ParameterType.PlaceProperty:
                 foreach (KeyValuePair<int, string> cco in LabelsByCode)
                 {
                     if (cco.Value == (string)value)
@@ -135,7 +135,7 @@ sealed class ParameterTypeConverter : EnumConverter
                     }
                 }
                 break;
-            case ReportGenetrator.ParameterType.SelectorType_period:
+            case ReportGenetrator.ParameterType.PropertyConfig:
                 foreach (KeyValuePair<int, string> cco in AltLabelsByCode)
                 {
                     if (cco.Value == (string)value)
@@ -144,7 +144,7 @@ sealed class ParameterTypeConverter : EnumConverter
                     }
                 }
                 break;
-            case ReportGenetrator.ParameterType.Switcher:
+            case ReportGenetrator.ParameterType.CountNDCOD:
                 // Non-numeric text makes Convert.ToInt32 throw; empty or null text gives 0.
                 if (value != null && value.ToString() != string.Empty)
                     return Convert.ToInt32(value);
@@ -160,8 +160,8 @@ sealed class ParameterTypeConverter : EnumConverter
 
         switch (GetTypeObject(context.Instance))
         {
-            case ReportGenetrator.ParameterType.ПоследнееНеНулевое_Addit:
-            case ReportGenetrator.ParameterType.ПоследнееНеНулевое_Addit_Lst:
+            case ReportGenetrator.ParameterType.LastNotND:
+            case ReportGenetrator.ParameterType.LastNotNDDate:
 
                 DescriptionEnumConverter converter = new DescriptionEnumConverter(typeof(ReportGenetrator.enLastNotND_Addition1));
 
@@ -174,16 +174,16 @@ sealed class ParameterTypeConverter : EnumConverter
 
                 return new StandardValuesCollection(converter2.GetStandardValues());
 
-            case ReportGenetrator.ParameterType.Дополнительный_Параметр_1:
-            case ReportGenetrator.ParameterType.Дополнительный_Параметр_2:
+            case ReportGenetrator.ParameterType.SensorProperty:
+            case ReportGenetrator.ParameterType.DeviceProperty:
                 // The raw enum values are offered; ConvertTo turns each into its readable name for
                 // display.
                 return new StandardValuesCollection(Enum.GetValues(typeof(AdditionalProperty.enAdditionPropDev)));
-            case ReportGenetrator.ParameterType.SelectorType:
+            case ReportGenetrator.ParameterType.PlaceProperty:
                 return new StandardValuesCollection(LabelsByCode.Keys);
-            case ReportGenetrator.ParameterType.SelectorType_period:
+            case ReportGenetrator.ParameterType.PropertyConfig:
                 return new StandardValuesCollection(AltLabelsByCode.Keys);
-            case ReportGenetrator.ParameterType.Switcher:
+            case ReportGenetrator.ParameterType.CountNDCOD:
                 // Zero and each single bit from 1 up to 8388608 (2^23), so the list offers one
                 // switch at a time, not combinations.
                 return new StandardValuesCollection(new List<int> { 0,1,2,4,8,16,32,64,128,256,512,1024,2048,4096,8192,16384,32768,65536,131072,262144,524288,1048576,2097152,4194304,8388608});

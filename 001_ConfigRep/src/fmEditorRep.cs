@@ -255,7 +255,7 @@ namespace ConfigRep {
                 for (int i = 0; i < ptpDt.Length; i++) {
                     Ds.PropTypPlcRow ptpr = ptpDt[i];
                     string placeTypeName = placeTypeCache.Where(aa => aa.typ_id == ptpr.typ_id).Select(aa => aa.Name).First();
-                    ParameterTypeConverter.LabelsByCode.Add(ptpr.prop_id, placeTypeName + ":" + ptpr.Name + "[unreadable]" + ptpr.prop_id.ToString() + "[unreadable]");
+                    ParameterTypeConverter.LabelsByCode.Add(ptpr.prop_id, placeTypeName + ":" + ptpr.Name + " [" + ptpr.prop_id.ToString() + "]");
                 }
             }
             if (ParameterTypeConverter.AltLabelsByCode.Count == 0) {
@@ -708,12 +708,12 @@ namespace ConfigRep {
             } else if (e.ChangedItem.PropertyDescriptor.Name == BDConfigTepl.Props.pcnst_Typ_Report) {
                 ReportType oldReportType = (ReportType)e.OldValue;
                 ReportType newReportType = (ReportType)e.ChangedItem.Value;
-                if ((oldReportType == ReportType.Instantaneous || oldReportType == ReportType.Instantaneous_Out) && newReportType != ReportType.Instantaneous && newReportType != ReportType.Instantaneous_Out) {
+                if ((oldReportType == ReportType.CurrentObjectReport || oldReportType == ReportType.CurrentReport) && newReportType != ReportType.CurrentObjectReport && newReportType != ReportType.CurrentReport) {
                     tvParameters.Nodes[0].Nodes[0].Tag = new ParameterGroup();
-                } else if (oldReportType != ReportType.Instantaneous && oldReportType != ReportType.Instantaneous_Out) {
+                } else if (oldReportType != ReportType.CurrentObjectReport && oldReportType != ReportType.CurrentReport) {
                     // Entering an instantaneous type drops the wrapper group and makes the direct
                     // child groups top-level (parent 0).
-                    if (newReportType == ReportType.Instantaneous || newReportType == ReportType.Instantaneous_Out) {
+                    if (newReportType == ReportType.CurrentObjectReport || newReportType == ReportType.CurrentReport) {
                         tvParameters.Nodes[0].Nodes[0].Tag = null;
                         foreach (TreeNode tnod in tvParameters.Nodes[0].Nodes[0].Nodes) {
                             if (tnod.Tag is ParameterGroup) {
@@ -1021,7 +1021,7 @@ namespace ConfigRep {
             TreeViewHitTestInfo hti = ((TreeView)sender).HitTest(e.Location);
             if (e.Button == MouseButtons.Right && hti.Node != null) {
                 cmsTreeRes.Items.Clear();
-                ToolStripMenuItem addItem = new ToolStripMenuItem("[unreadable]");
+                ToolStripMenuItem addItem = new ToolStripMenuItem("Добавить");
                 cmsTreeRes.Items.Add(addItem);
                 if (hti.Node.Parent != null) {
                     ToolStripMenuItem removeItem = new ToolStripMenuItem("Удалить");
@@ -1223,7 +1223,7 @@ namespace ConfigRep {
         /// </summary>
         private void tsmiAddFormula_Click(object sender, EventArgs e) {
             TreeNode formulasNode = (TreeNode)((ContextMenuStrip)((ToolStripDropDownItem)sender).Owner).Tag;
-            TreeNode formulaNode = new TreeNode("[unreadable]" + (formulasNode.Nodes.Count + 1).ToString());
+            TreeNode formulaNode = new TreeNode("Формула" + (formulasNode.Nodes.Count + 1).ToString());
             formulaNode.Tag = new PatternFormula(formulaNode.Text);
             formulaNode.ContextMenuStrip = cmsFormula;
             formulasNode.Nodes.Add(formulaNode);
@@ -1248,10 +1248,10 @@ namespace ConfigRep {
             if (obj == null) {
                 return;
             }
-            FieldInfo field = obj.GetType().GetField("[unreadable]");
+            FieldInfo field = obj.GetType().GetField("Childs");
             if (field != null) {
                 object value = field.GetValue(obj);
-                value.GetType().InvokeMember("[unreadable]", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField, null, value, new object[] { id });
+                value.GetType().InvokeMember("id", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField, null, value, new object[] { id });
             }
         }
 
@@ -1266,19 +1266,19 @@ namespace ConfigRep {
                 object tag = node.Tag;
                 if (tag != null) {
                     setChilds(tag);
-                    PropertyInfo property = tag.GetType().GetProperty("[unreadable]");
+                    PropertyInfo property = tag.GetType().GetProperty("PatternId");
                     if (property != null) {
                         property.SetValue(tag, patternId, null);
                     }
-                    property = tag.GetType().GetProperty("[unreadable]");
+                    property = tag.GetType().GetProperty("prrep_id");
                     if (property != null) {
                         property.SetValue(tag, 0, null);
                     }
-                    property = tag.GetType().GetProperty("[unreadable]");
+                    property = tag.GetType().GetProperty("GroupId");
                     if (property != null) {
                         property.SetValue(tag, 0, null);
                     }
-                    property = tag.GetType().GetProperty("[unreadable]");
+                    property = tag.GetType().GetProperty("ParameterInfo");
                     if (property != null) {
                         tag = property.GetValue(tag, null);
                         setChilds(tag);
@@ -1622,7 +1622,7 @@ namespace ConfigRep {
         }
 
         private void allExportAsXML() {
-            createXMLByPatternSet(null, "[unreadable]" + reportManager.GetDatabaseName() + ru.drarilor.EnergoTree.Res.ConfigRep.fmEditorRep_XML_File_Extention);
+            createXMLByPatternSet(null, "Шаблоны_" + reportManager.GetDatabaseName() + ru.drarilor.EnergoTree.Res.ConfigRep.fmEditorRep_XML_File_Extention);
         }
 
         private void createXMLByPatternSet(int? pat_id, String name) {

@@ -169,6 +169,13 @@ namespace ReportGenetrator
         CountNDCOD = 62,
         [Description("63. Дата получения пакета от IoT прибора ")]
         LastDateRecive = 63,
+        // Виды значений редактора шаблонов (001_ConfigRep): колонка-флаг (формула без переменных),
+        // значения за прошлые месяцы (дополнительное свойство - enPastMounts) и "вид не задан".
+        FlagFunction = 64,
+        ForPeriod = 65,
+        PastMounts = 66,
+        ExElementPeriod = 67,
+        data_null = -100,
     };
 
     /// <summary>
@@ -222,6 +229,8 @@ namespace ReportGenetrator
         NoDataGlobalReport = 13,
         [Description("14. Сводный по заканчивающимся поверкам")]
         VerefyReport = 14,
+        // Вид отчета редактора шаблонов (001_ConfigRep): "Час окончания рабочего дня" хранит константу отопления.
+        SpecRef = 15,
 
     };
     /// <summary>

@@ -11,7 +11,7 @@ namespace ReportGenetrator
     /// <summary>
     /// Доступ отчетов к базе "Tepl": шаблоны, колонки, формулы и выполнение запросов отчета.
     /// </summary>
-    public class ReportPostGR1 : PostGR1
+    public partial class ReportPostGR1 : PostGR1
     {
         private readonly StringBuilder _executionLog = new StringBuilder();
 

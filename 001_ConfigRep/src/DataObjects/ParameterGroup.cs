@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using ConfigRep.DataObjects.Serializators;
 using ReportGenetrator.Ds;
 
 namespace ConfigRep.DataObjects

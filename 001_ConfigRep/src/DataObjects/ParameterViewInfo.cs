@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using ConfigRep.DataObjects.Serializators;
 using ReportGenetrator;
 using ReportGenetrator.Ds;
 using System.Drawing.Design;
@@ -75,9 +74,9 @@ namespace ConfigRep.DataObjects
         [DisplayName("Тип параметра"), TypeConverter(typeof(DescriptionEnumConverter))]
         public ParameterType type_data
         {
-            // A NULL type_data reads as ParameterType.Параметр. Any stored int is cast without a
+            // A NULL type_data reads as ParameterType.Value. Any stored int is cast without a
             // range check.
-            get { return row.Istype_dataNull() ? ParameterType.Параметр : (ParameterType)row.type_data; }
+            get { return row.Istype_dataNull() ? ParameterType.Value : (ParameterType)row.type_data; }
             set { row.type_data = (int)value; }
         }
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using ConfigRep.DataObjcts;
-using ConfigRep.DataObjects.Serializators;
 using ReportGenetrator;
 using ReportGenetrator.Ds;
 using ConfigRep.DataObjects.TypeConverters;
@@ -48,7 +47,7 @@ namespace ConfigRep.DataObjects
             this.row = row;
             // The setter is called on purpose instead of only reading the value, because its side
             // effect updates the endOfDayHour label and hint for the loaded report type.
-            pat_type = row.Ispat_typeNull() ? ReportType.nUserRaportExel : (ReportType)row.pat_type;
+            pat_type = row.Ispat_typeNull() ? ReportType.Default : (ReportType)row.pat_type;
         }
         static DisplayNameAttribute dndef_sql = new DisplayNameAttribute("SQL код");
         [Browsable(false)]
@@ -134,7 +133,7 @@ namespace ConfigRep.DataObjects
         public ReportType pat_type
         {
 
-            get { return row.Ispat_typeNull() ? ReportType.nUserRaportExel : (ReportType)row.pat_type; }
+            get { return row.Ispat_typeNull() ? ReportType.Default : (ReportType)row.pat_type; }
             set 
             {
                 // The PropertyLabel and PropertyHint attribute instances on endOfDayHour are
@@ -617,8 +616,8 @@ namespace ConfigRep.DataObjects
         [DisplayName("Тип архива"), TypeConverter(typeof(DescriptionEnumConverter)), Category("Опциональные свойства")]
         public ArchiveType ArchiveKind
         {
-            // A NULL archive type reads as ArchiveType.Hour.
-            get { return row.Istyp_arhNull() ? ArchiveType.Hour : (ArchiveType)row.typ_arh; }
+            // A NULL archive type reads as ArchiveType.Hourly.
+            get { return row.Istyp_arhNull() ? ArchiveType.Hourly : (ArchiveType)row.typ_arh; }
             set { row.typ_arh = (int)value; }
         }
 

@@ -90,11 +90,11 @@ namespace ConfigRep.DataObjects
         {
             get
             {
-                return type_data != ParameterType.Double ? data_id : -1;
+                return type_data != ParameterType.FormulaValue ? data_id : -1;
             }
             set
             {
-                if (type_data != ParameterType.Double)
+                if (type_data != ParameterType.FormulaValue)
                 {
                     data_id = value;
                 }

@@ -16,7 +16,7 @@ namespace ReportGenetrator.Ds
         public PaternRep_cntRow NewPaternRep_cntRow() { return (PaternRep_cntRow)NewRow(); }
     }
 
-    public class PaternRep_cntRow : DataRow
+    public partial class PaternRep_cntRow : DataRow
     {
         public PaternRep_cntRow(DataRowBuilder rb) : base(rb) { }
         public int pat_id { get { return (int)this["pat_id"]; } set { this["pat_id"] = value; } }
@@ -50,7 +50,7 @@ namespace ReportGenetrator.Ds
             "type_data", typeof(int), "AdditionProp", typeof(int), "AdditionProp2", typeof(int)) { }
     }
 
-    public class FormulValueNodeRow : DataRow
+    public partial class FormulValueNodeRow : DataRow
     {
         public FormulValueNodeRow(DataRowBuilder rb) : base(rb) { }
         public int prrep_id { get { return (int)this["prrep_id"]; } set { this["prrep_id"] = value; } }
@@ -67,12 +67,13 @@ namespace ReportGenetrator.Ds
     /// <summary>
     /// Параметр ресурса объекта учета, участвующий в шаблоне.
     /// </summary>
-    public class ParamResPlcRep_cntDataTable : FensavoTable<ParamResPlcRep_cntRow>
+    public partial class ParamResPlcRep_cntDataTable : FensavoTable<ParamResPlcRep_cntRow>
     {
-        public ParamResPlcRep_cntDataTable() : base("ParamResPlcRep_cnt", "prp_id", typeof(int), "ParamRes_id", typeof(int)) { }
+        public ParamResPlcRep_cntDataTable() : base("ParamResPlcRep_cnt", "prp_id", typeof(int), "ParamRes_id", typeof(int),
+            "pat_id", typeof(int), "plc_id", typeof(int), "Mesment_id", typeof(int), "NameGroup", typeof(string), "Comment", typeof(string)) { }
     }
 
-    public class ParamResPlcRep_cntRow : DataRow
+    public partial class ParamResPlcRep_cntRow : DataRow
     {
         public ParamResPlcRep_cntRow(DataRowBuilder rb) : base(rb) { }
         public int prp_id { get { return (int)this["prp_id"]; } set { this["prp_id"] = value; } }

@@ -37,7 +37,7 @@ namespace ConfigRep.DataObjects.TypeConverters
 
                         // Formula-type Parameters skip AddParameterFormula, and their new text is
                         // applied without it.
-                        if (context.Instance is PatternFormula || ((Parameter)context.Instance).ParameterInfo.type_data != ParameterType.Formula)
+                        if (context.Instance is PatternFormula || ((Parameter)context.Instance).ParameterInfo.type_data != ParameterType.FormulaValue)
                         {
                             // Adds the formula under the node selected in the tree; a false result
                             // leaves the value unchanged.
