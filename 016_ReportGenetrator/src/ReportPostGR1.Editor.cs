@@ -63,7 +63,7 @@ namespace ReportGenetrator
         public Resourse_cntRow[] GetResources(int[] resourceIds)
         {
             return Select<Resourse_cntRow, Resourse_cntDataTable>(new Resourse_cntDataTable(), @"SELECT res_id, ""Name"" FROM ""Tepl"".""Resourse_cnt""
-                WHERE @p0 IS NULL OR res_id = ANY(@p0) ORDER BY res_id", (object)resourceIds ?? DBNull.Value);
+                WHERE @p0::int[] IS NULL OR res_id = ANY(@p0::int[]) ORDER BY res_id", (object)resourceIds ?? DBNull.Value);
         }
 
         /// <param name="prrepIds">null - все параметры ресурсов, иначе привязанные к элементам шаблонов prrepIds</param>
@@ -71,7 +71,7 @@ namespace ReportGenetrator
         {
             return Select<ParametrResourseRow, ParametrResourseDataTable>(new ParametrResourseDataTable(), @"SELECT ""ParamRes_id"", res_id,
                     coalesce(""Mes_id"", 0) AS ""Mes_id"", ""Name"", coalesce(""NameGroup"", '') AS ""NameGroup"" FROM ""Tepl"".""ParametrResourse""
-                WHERE @p0 IS NULL OR ""ParamRes_id"" IN (SELECT e.""ParamRes_id"" FROM ""Tepl"".""ElToPR_Rep"" e WHERE e.prrep_id = ANY(@p0))
+                WHERE @p0::int[] IS NULL OR ""ParamRes_id"" IN (SELECT e.""ParamRes_id"" FROM ""Tepl"".""ElToPR_Rep"" e WHERE e.prrep_id = ANY(@p0::int[]))
                 ORDER BY ""ParamRes_id""", (object)prrepIds ?? DBNull.Value);
         }
 

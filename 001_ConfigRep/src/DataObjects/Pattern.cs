@@ -88,13 +88,14 @@ namespace ConfigRep.DataObjects
             set { objectTypes = value;}
         }
         /// <summary>
-        /// The Comment column stores two values: the text before the first NewLine is the comment,
-        /// and everything after it is the SQL. The split limit of 2 keeps any newlines inside the
-        /// SQL. For example, "abc\r\nselect 1\r\nfrom t" gives ["abc", "select 1\r\nfrom t"].
+        /// The Comment column stores two values: the text before the first SqlPatterns.CommentSeparator
+        /// is the comment, and everything after it is the SQL, as ReportGenerator reads it. The split
+        /// limit of 2 keeps any separators inside the SQL. For example, "abc&lt;!SQL&gt;select 1\r\nfrom t"
+        /// gives ["abc", "select 1\r\nfrom t"].
         /// </summary>
         private string[] splitSQL()
         {
-            return (row.IsCommentNull() ? string.Empty : row.Comment).Split(new string[] { Environment.NewLine }, 2, StringSplitOptions.None);
+            return (row.IsCommentNull() ? string.Empty : row.Comment).Split(new string[] { SqlPatterns.CommentSeparator }, 2, StringSplitOptions.None);
         }
 
         [DisplayName("Комментарий"), Description("Комментарий к отчету"),Category("Опциональные свойства")]
@@ -104,12 +105,12 @@ namespace ConfigRep.DataObjects
             set
             {
                 var arr_sql = splitSQL();
-                // If there is no SQL part yet, a trailing NewLine is still written so that the
+                // If there is no SQL part yet, a trailing separator is still written so that the
                 // comment/SQL layout stays the same.
                 if (arr_sql.Length < 2)
-                    row.Comment = value + Environment.NewLine;
+                    row.Comment = value + SqlPatterns.CommentSeparator;
                 else
-                    row.Comment = value + Environment.NewLine + arr_sql[1];                
+                    row.Comment = value + SqlPatterns.CommentSeparator + arr_sql[1];                
             }
         }
         [Category("Опциональные свойства"), DisplayName("SQL код"), Description("Редактирование SQL кода"), Editor(typeof(SqlEditor), typeof(UITypeEditor))]
@@ -125,7 +126,7 @@ namespace ConfigRep.DataObjects
             {
                 var arr_sql = splitSQL();
                 // Only the SQL part is replaced. The first part, the comment, is kept.
-                row.Comment = arr_sql[0] + Environment.NewLine + value; 
+                row.Comment = arr_sql[0] + SqlPatterns.CommentSeparator + value; 
             }
         }
 
