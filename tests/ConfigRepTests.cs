@@ -268,5 +268,35 @@ namespace Obbelix.Tests
             Assert.Equal(1, ((Parameter)group.Nodes.Cast<TreeNode>().Single(n => n.Text == "Q").Tag).ParamResId);
             Assert.Equal("ИтогоQ", Scheme.Nodes[0].Nodes[1].Nodes[0].Text);
         }
+
+        [Fact]
+        public void Pattern_CommentAndSqlShareTheCommentColumn()
+        {
+            var pattern = new Pattern();
+            Assert.Equal(string.Empty, pattern.Sql);
+            pattern.Comment = "Отчет";
+            Assert.Equal("Отчет" + SqlPatterns.CommentSeparator, pattern.row.Comment);
+            pattern.Sql = "SELECT 1" + SqlPatterns.CommentSeparator + "\nFROM t";
+            pattern.Comment = "Отчет 2";
+            Assert.Equal("SELECT 1" + SqlPatterns.CommentSeparator + "\nFROM t", pattern.Sql);
+            Assert.Equal("Отчет 2", pattern.Comment);
+        }
+
+        [Fact]
+        public void XmlSerialization_RoundTripWithoutDeclaration()
+        {
+            var pattern = new Pattern { Name = "Ведомость", Comment = "Квартиры", Sql = "SELECT 1", pat_type = ReportType.DetailedReport };
+            var group = new ParameterGroup { Name = "Показания" };
+            group.Parameters = new[] { new Parameter { Name = "Q", ParamResId = 3 } };
+            pattern.ParameterGroups = new[] { group };
+            pattern.Formulas = new[] { new PatternFormula("Итого") { Formula = "A+B" } };
+            string xml = XmlSerialization.ToXml(new[] { pattern });
+            Assert.StartsWith("<ArrayOfPattern>", xml);
+
+            var back = ((Pattern[])XmlSerialization.FromXml(xml, typeof(Pattern[])))[0];
+            Assert.Equal(new object[] { "Ведомость", "Квартиры", "SELECT 1", ReportType.DetailedReport, "Показания", "Q", 3, "Итого", "A+B" },
+                new object[] { back.Name, back.Comment, back.Sql, back.pat_type, back.ParameterGroups[0].Name, back.ParameterGroups[0].Parameters[0].Name,
+                    back.ParameterGroups[0].Parameters[0].ParamResId, back.Formulas[0].Name_id, back.Formulas[0].Formula });
+        }
     }
 }

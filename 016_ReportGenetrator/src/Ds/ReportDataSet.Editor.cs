@@ -55,7 +55,7 @@ namespace ReportGenetrator.Ds
     {
         public ParametrRep_cntRow(DataRowBuilder rb) : base(rb) { }
         public int prrep_id { get { return (int)this["prrep_id"]; } set { this["prrep_id"] = value; } }
-        public int pat_id { get { return (int)this["pat_id"]; } set { this["pat_id"] = value; } }
+        public int pat_id { get { return IsNull("pat_id") ? 0 : (int)this["pat_id"]; } set { this["pat_id"] = value; } }
         public int gr_id { get { return IsNull("gr_id") ? 0 : (int)this["gr_id"]; } set { this["gr_id"] = value; } }
         public string Name { get { return (string)this["Name"]; } set { this["Name"] = value; } }
         public string Comment { get { return (string)this["Comment"]; } set { this["Comment"] = value; } }
@@ -84,7 +84,7 @@ namespace ReportGenetrator.Ds
     {
         public GroupParRepRow(DataRowBuilder rb) : base(rb) { }
         public int gr_id { get { return (int)this["gr_id"]; } set { this["gr_id"] = value; } }
-        public int pat_id { get { return (int)this["pat_id"]; } set { this["pat_id"] = value; } }
+        public int pat_id { get { return IsNull("pat_id") ? 0 : (int)this["pat_id"]; } set { this["pat_id"] = value; } }
         public int parent_gr { get { return (int)this["parent_gr"]; } set { this["parent_gr"] = value; } }
         public string Name { get { return (string)this["Name"]; } set { this["Name"] = value; } }
         public string Comment { get { return (string)this["Comment"]; } set { this["Comment"] = value; } }
@@ -110,7 +110,7 @@ namespace ReportGenetrator.Ds
     {
         public InfoViewParametrrepRow(DataRowBuilder rb) : base(rb) { }
         public int infv_id { get { return (int)this["infv_id"]; } set { this["infv_id"] = value; } }
-        public int pat_id { get { return (int)this["pat_id"]; } set { this["pat_id"] = value; } }
+        public int pat_id { get { return IsNull("pat_id") ? 0 : (int)this["pat_id"]; } set { this["pat_id"] = value; } }
         public int prrep_id { get { return (int)this["prrep_id"]; } set { this["prrep_id"] = value; } }
         public int type_data { get { return (int)this["type_data"]; } set { this["type_data"] = value; } }
         public int AdditionProp { get { return (int)this["AdditionProp"]; } set { this["AdditionProp"] = value; } }
