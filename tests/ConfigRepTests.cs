@@ -129,7 +129,8 @@ namespace Obbelix.Tests
         {
             Assert.Equal(new[] { BDConfigTepl.ConstField.cnstFiltersText, "Дом", "Квартира" },
                 Field<ComboBox>("cbPlaceTypes").Items.Cast<PlaceTypeComboBoxItem>().Select(i => i.Name));
-            Assert.Equal(new[] { "Ведомость", "Каналы", "Текущие", "Правила" }, Patterns.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(Db("SELECT string_agg(\"Name\", ',' ORDER BY pat_id) FROM \"Tepl\".\"PaternRep_cnt\""),
+                string.Join(",", Patterns.Nodes.Cast<TreeNode>().Select(n => n.Text)));
 
             Select("Ведомость");
             var pattern = (Pattern)Field<PropertyGrid>("pgPattern").SelectedObject;
