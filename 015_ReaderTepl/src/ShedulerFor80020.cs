@@ -11,7 +11,7 @@ namespace ReaderTepl
     /// <summary>
     /// Планировщик для экспорта почасовых архивов ТЭП-200 в формете XML
     /// </summary>
-    public class ShedulerFor80020
+    public partial class ShedulerFor80020
     {
         /// <summary>
         /// время экспорта
@@ -172,7 +172,8 @@ namespace ReaderTepl
 
             try
             {
-                twork = new Thread(WorkSheduler);
+                // Фоновый поток: не держит программу после остановки опроса.
+                twork = new Thread(WorkSheduler) { IsBackground = true };
                 twork.Start();
             }
             catch (Exception ex)

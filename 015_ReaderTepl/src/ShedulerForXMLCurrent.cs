@@ -10,7 +10,7 @@ namespace ReaderTepl
     /// <summary>
     /// Планировщик для экспорта почасовых архивов ТЭП-200 в формете XML
     /// </summary>
-    public class ShedulerForXMLCurrent
+    public partial class ShedulerForXMLCurrent
     {
         /// <summary>
         /// время экспорта
@@ -127,13 +127,13 @@ namespace ReaderTepl
 
         public bool Start()
         {
-            isWork = true;
             if (!isWork)
                 return false;
 
             try
             {
-                twork = new Thread(WorkSheduler);
+                // Фоновый поток: не держит программу после остановки опроса.
+                twork = new Thread(WorkSheduler) { IsBackground = true };
                 twork.Start();
             }
             catch (Exception ex)

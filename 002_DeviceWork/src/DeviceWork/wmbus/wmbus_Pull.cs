@@ -38,4 +38,34 @@ namespace DeviceWork.wmbus
         repeateReadAddresses(this, null);
     }
   }
+
+  /// <summary>
+  /// Pull of metering devices (type 303)
+  /// </summary>
+  public class wmbus_Pull_meter : wmbus_Pull
+  {
+  }
+
+  /// <summary>
+  /// Distributing device: requests to the pull's devices go to the master device
+  /// </summary>
+  public class wmbus_spreader : DeviceBase
+  {
+    private readonly wmbus_Pull pull;
+
+    public wmbus_spreader(wmbus_Pull pull)
+    {
+      this.pull = pull;
+    }
+
+    public override void GetCurrPars(ParamVal[] PVs)
+    {
+      pull.wmdevice.GetCurrPars(PVs);
+    }
+
+    public override void GetArhPars(ParamValArh[] PVs)
+    {
+      pull.wmdevice.GetArhPars(PVs);
+    }
+  }
 }
