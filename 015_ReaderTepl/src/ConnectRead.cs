@@ -2518,14 +2518,15 @@ namespace ReaderTepl
 			Stop,
 			StopTime,
 			NotConnected,
-			Connected,
-			Processing,
 			StandBy,
 			NotReady,
 			Norm,
 			Undefined,
 			Error,
-			Down
+			Down,
+			// Рабочее состояние этих считывателей - запущенный поток
+			Connected = Started,
+			Processing = Started
 		}
 	}
 }

@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BDConfigTepl;
+using ReaderTepl;
+using SerialTepl;
+using Xunit;
+
+namespace Obbelix.Tests
+{
+    /// <summary>
+    /// The polling engine as IASKUE_lite starts it, on an own database made from tepl.sql and
+    /// tests/ReaderConnections.sql: listening servers of the other connection kinds, and clients of
+    /// a TCP/UDP stand-in on 127.0.0.1 that accepts (and answers a Mind module's channel command; the devices
+    /// answer without exchange).
+    /// </summary>
+    public sealed class ReaderConnectionsFixture : IDisposable
+    {
+        public readonly TeplDatabaseFixture Db = new TeplDatabaseFixture();
+        public readonly Starter Starter;
+        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT" }
+            .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
+        private readonly TcpListener stand = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<TcpClient> accepted = new List<TcpClient>();
+        private readonly UdpClient udpStand;
+
+        public ReaderConnectionsFixture()
+        {
+            stand.Start();
+            Ports["STAND_PORT"] = ((IPEndPoint)stand.LocalEndpoint).Port;
+            udpStand = new UdpClient(new IPEndPoint(IPAddress.Loopback, Ports["STAND_PORT"]));
+            new Thread(() => { try { while (true) Accept(stand.AcceptTcpClient()); } catch (Exception) { } }) { IsBackground = true }.Start();
+            Sql(Ports.Aggregate(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReaderConnections.sql")),
+                (s, p) => s.Replace("{" + p.Key + "}", p.Value.ToString())));
+
+            Starter = new Starter();
+            Starter.SetStartConfig(new StringDictionary { { "-DBName", Db.Name } });
+            Assert.True(Starter.Connect());
+            Assert.True(Starter.Start());
+            Starter.LoadTasks();
+        }
+
+        private void Accept(TcpClient client)
+        {
+            lock (accepted)
+                accepted.Add(client);
+            new Thread(() =>
+            {
+                var buffer = new byte[1024];
+                try
+                {
+                    for (int n; (n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0; )
+                        if (Encoding.ASCII.GetString(buffer, 0, n).Contains("TRANZIT_ON"))
+                            client.GetStream().Write(Encoding.ASCII.GetBytes("OK\n"), 0, 3);
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Sql(string sql) => TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + Db.Name, sql);
+
+        /// <summary>
+        /// Waits up to 30 s for the query to give a non-zero count
+        /// </summary>
+        public bool WaitFor(string countSql)
+        {
+            for (int i = 0; i < 300; i++, Thread.Sleep(100))
+                if (Convert.ToInt64(TeplDatabaseFixture.Scalar(TeplDatabaseFixture.Server + "Database=" + Db.Name, countSql)) > 0)
+                    return true;
+            return false;
+        }
+
+        public ConfigConnectRead.TaskBase Task(int point) =>
+            Starter.DirectRead.GetConfigConnectReadByPointID(point).GetAllTasks().Cast<ConfigConnectRead.TaskBase>().First(t => t.Point.idPoint == point);
+
+        public void Dispose()
+        {
+            Starter.Stop();
+            stand.Stop();
+            udpStand.Close();
+            lock (accepted)
+                accepted.ForEach(c => c.Close());
+            Db.Dispose();
+        }
+    }
+
+    public class ReaderConnectionsTests : IClassFixture<ReaderConnectionsFixture>
+    {
+        private readonly ReaderConnectionsFixture engine;
+
+        public ReaderConnectionsTests(ReaderConnectionsFixture engine) { this.engine = engine; }
+
+        private bool CurrentStored(int point) =>
+            engine.WaitFor($"SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = {point} AND typ_arh = 0");
+
+        [Fact]
+        public void PulsarUdpServer_ListensOnItsPort()
+        {
+            // A datagram to a port nobody holds comes back as "refused"; the receiver takes it (the Pulsar packet protocol is not in the code)
+            using (var udp = new UdpClient())
+            {
+                udp.Connect(IPAddress.Loopback, engine.Ports["UDP_PORT"]);
+                udp.Client.ReceiveTimeout = 500;
+                udp.Send(new byte[] { 0, 0, 0, 0x15, 1, 2 }, 6);
+                var remote = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Equal(SocketError.TimedOut, Assert.Throws<SocketException>(() => udp.Receive(ref remote)).SocketErrorCode);
+            }
+        }
+
+        [Fact]
+        public void PulsarNs2Server_BrokenClientGivesNoConnectionQuality()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, engine.Ports["NS2_PORT"]);
+                client.GetStream().Write(new byte[] { 0, 0, 0, 0x15, 1, 2 }, 0, 6);
+                Thread.Sleep(500);
+                client.Client.LingerState = new LingerOption(true, 0);
+                client.Client.Close();
+            }
+            for (int i = 0; i < 100 && engine.Task(2).LastParamValue == null; i++)
+                Thread.Sleep(100);
+            Assert.Equal((int)DeviceWork.Gui.ErrorTable.ERRORS.NOTCONNECTSERVER, engine.Task(2).LastParamValue.Qualit);
+        }
+
+        [Fact]
+        public void TvHook_ClientWithItsIdIsPolled()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, engine.Ports["HOOK_PORT"]);
+                client.GetStream().Write(Encoding.ASCII.GetBytes("HOOK1\0"), 0, 6);
+                Assert.True(CurrentStored(3));
+            }
+        }
+
+        [Fact]
+        public void TcpServerMode_ConnectedDeviceIsPolled()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, engine.Ports["TCPS_PORT"]);
+                Assert.True(CurrentStored(4));
+            }
+        }
+
+        [Fact]
+        public void RadioLinkHttpUplink_TestFrameGivesWorkTime()
+        {
+            // Port 22 test frame: factory number 123456 (big-endian), byte 4 = 10, work time at 6, CRC-16/MODBUS at the end
+            var frame = new byte[18];
+            frame[1] = 0x01; frame[2] = 0xE2; frame[3] = 0x40; frame[4] = 10;
+            BitConverter.GetBytes(4321UL).CopyTo(frame, 6);
+            PulsarWork.PulsarM2.Checksum(frame, 16).CopyTo(frame, 16);
+            string body = "{\"fPort\": 22, \"BufferData\": \"" + Convert.ToBase64String(frame) + "\"}";
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                try
+                {
+                    using (var http = new WebClient())
+                    {
+                        http.Headers[HttpRequestHeader.ContentType] = "application/json";
+                        http.UploadString($"http://127.0.0.1:{engine.Ports["HTTP_PORT"]}/api/uplink", body);
+                        break;
+                    }
+                }
+                catch (WebException) { }
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 5 AND typ_arh = 0 AND \"DataValue\" = 4321"));
+        }
+
+        [Theory]
+        [InlineData(6)] // Moxa
+        [InlineData(7)] // Mind
+        [InlineData(8)] // Pulsar 4K modem over TCP
+        [InlineData(9)] // UDP
+        [InlineData(10)] // TFTP Vzliot
+        public void Client_ConnectsToStandInAndPolls(int point)
+        {
+            Assert.True(CurrentStored(point));
+        }
+
+        [Fact]
+        public void Factory_BuildsReaderClassPerConnectType()
+        {
+            // Reader class and the link settings class the configuration tree gives each kind (others: TCPInfo)
+            var expected = new Dictionary<ConnectType.enTypeConnect, (Type, object)>
+            {
+                { ConnectType.enTypeConnect.RS, (typeof(RSConnectRead), new RS232Info()) },
+                { ConnectType.enTypeConnect.BACNET_IP, (typeof(BacNetConnectRead), new BacNetUDPInfo()) },
+                { ConnectType.enTypeConnect.TCP, (typeof(TCPConnectRead), null) },
+                { ConnectType.enTypeConnect.GSM, (typeof(GSMConnectRead), new GSMInfo()) },
+                { ConnectType.enTypeConnect.TcpMoxaConnect, (typeof(TCPMoxaConnectRead), new TCPInfoMoxa()) },
+                { ConnectType.enTypeConnect.TcpPulsarConnect, (null, null) },
+                { ConnectType.enTypeConnect.MindServer, (typeof(TCPMindConnectRead), new MindInfo()) },
+                { ConnectType.enTypeConnect.CSD_MIND_Connect, (typeof(MindCSDConnectRead), new MindCSDInfo()) },
+                { ConnectType.enTypeConnect.OPC_UA, (typeof(OPCUAConnectRead), new OPCUAInfo()) },
+                { ConnectType.enTypeConnect.ContainerConnect, (typeof(ContainerConnectRead), null) },
+                { ConnectType.enTypeConnect.PULSAR_SERVER, (typeof(PulsarServerConnectRead), new PulsarServerInfo()) },
+                { ConnectType.enTypeConnect.PULSAR_NS2_SERVER, (typeof(PulsarTCPServerNSConnectRead), new PulsarTCPServerNSInfo()) },
+                { ConnectType.enTypeConnect.UDP_CONNECT, (typeof(UDPConnectRead), null) },
+                { ConnectType.enTypeConnect.TFTP_VZLIOT, (typeof(TFTPVzliotConnectRead), null) },
+                { ConnectType.enTypeConnect.TvHook, (typeof(TCPServerIDConnectRead), new TCPServerIDInfo()) },
+                { ConnectType.enTypeConnect.modemPool, (typeof(ModemPoolConnectRead), new GSMInfo()) },
+                { ConnectType.enTypeConnect.RadioModemPulsar, (typeof(RadioModemPulsarConnectRead), new RadioModemPulsarInfo()) },
+                { ConnectType.enTypeConnect.TCP_Pulsar_Modem_4k, (typeof(TCPPulsarModem4kConnectRead), null) },
+                { ConnectType.enTypeConnect.RADIUSB, (typeof(RadioUSBConnectRead), new RadioUSBInfo()) },
+                { ConnectType.enTypeConnect.RadioModemLink, (typeof(RadioLinkConnectRead), new RadioLinkInfo()) },
+                { ConnectType.enTypeConnect.LoraOrion, (typeof(LoraOrionConnectRead), new LoraOrionInfo()) },
+                { ConnectType.enTypeConnect.Teleofis, (typeof(TeleofisConnectRead), null) },
+            };
+            Assert.Equal(Enum.GetValues(typeof(ConnectType.enTypeConnect)).Length, expected.Count);
+
+            var reader = new DirectReador();
+            Func<ConnectsNode, ConnectType.enTypeConnect, object, ConnectRead> register = (parent, type, info) =>
+            {
+                var connect = new ConnectNode { TypeConnect = type, PlaceID = (int)type };
+                connect.AddChild(new ConnectConfigNode { ObjectConnectConfig = info ?? new TCPInfo() });
+                parent.AddChild(connect);
+                return reader.RegisterConnect(connect, true);
+            };
+            var place = new ConnectsNode(null, null);
+            foreach (var pair in expected)
+                Assert.Equal(pair.Value.Item1, register(place, pair.Key, pair.Value.Item2)?.GetType());
+
+            // USPD parents: the binary protocol only with AutoLoad and a priority address, the REST one always
+            var uspd = new USPDNode { AutoLoad = true, PriorityIP = new IPEndPoint(IPAddress.Loopback, 1) };
+            Assert.IsType<UspdConnectRead>(register(uspd, ConnectType.enTypeConnect.TCP, null));
+            Assert.IsType<TCPConnectRead>(register(new USPDNode(), ConnectType.enTypeConnect.TCP, null));
+            Assert.IsType<ConnectReadUspd2_v2>(register(new USPDNode2(), ConnectType.enTypeConnect.RS, new RS232Info()));
+        }
+    }
+}
