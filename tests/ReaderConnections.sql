@@ -1,7 +1,7 @@
 -- Connections of the other kinds for the reader connection tests (after tepl.sql); Connect_cnt.typ_con_id is ConnectType.enTypeConnect.
 -- Listening servers: Pulsar UDP (10) on {UDP_PORT}, Pulsar NS2 TCP (11) on {NS2_PORT}, TvHook (14) on {HOOK_PORT} for client ID HOOK1,
 -- TCP in server mode (2) on {TCPS_PORT}, radio link (19) taking ChirpStack uplinks on {HTTP_PORT};
--- clients of the TCP/UDP stand-in on {STAND_PORT} (a Mind module answers OK to its channel command): Moxa (4), Mind (6), Pulsar 4K modem (17), UDP (12), TFTP Vzliot (13).
+-- clients of the serial device server stand-in on {STAND_PORT}: Moxa (4), Mind (6), Pulsar 4K modem (17), UDP (12), TFTP Vzliot (13).
 -- Every device but the NS2 one is DemoDevice (156), which answers without port exchange once the link is up.
 INSERT INTO "Tepl"."TypeDevices" VALUES (156, 'DemoDevice'), (187, 'Пульсар-2 NS');
 INSERT INTO "Tepl"."DeviceTypeParametr" VALUES (1, 156, 'Energy'), (2, 187, 'Energy');
@@ -14,8 +14,8 @@ INSERT INTO "Tepl"."Connect_cnt" (con_id, plc_id, typ_con_id, "Name") VALUES (1,
 INSERT INTO "Tepl"."ConfigConnect_cnt" ("Conf_id", con_id, "Name", "TimeOutAnswer") SELECT i, i, 'Объект ' || i, 300 FROM generate_series(1, 10) i;
 INSERT INTO "Tepl"."TypePropertyConnect" VALUES (1, 10, 'Port'), (2, 11, 'Port'), (3, 14, 'Port'), (4, 14, 'ClientID'), (5, 2, 'IPAdr'), (6, 2, 'nPort'),
     (7, 2, 'ServerMode'), (8, 19, 'RadioLinkPortMode'), (9, 19, 'RADIOLINKInfo.IP_Port'), (10, 4, 'IPAdr'), (11, 4, 'nPort'), (12, 6, 'IPEnd'),
-    (13, 17, 'IPAdr'), (14, 17, 'nPort'), (15, 12, 'IPAdr'), (16, 12, 'nPort'), (17, 13, 'IPAdr'), (18, 13, 'nPort'),
-    (19, 4, 'nPortMoxa'), (20, 17, 'ServerMode');
+    (13, 17, 'TCP.IPAdr'), (14, 17, 'TCP.nPort'), (15, 12, 'IPAdr'), (16, 12, 'nPort'), (17, 13, 'IPAdr'), (18, 13, 'nPort'),
+    (19, 4, 'nPortMoxa'), (20, 17, 'TCP.ServerMode');
 INSERT INTO "Tepl"."ProperConnect_cnt" VALUES (1, 1, '{UDP_PORT}'), (2, 2, '{NS2_PORT}'), (3, 3, '{HOOK_PORT}'), (3, 4, 'HOOK1'),
     (4, 5, '127.0.0.1'), (4, 6, '{TCPS_PORT}'), (4, 7, 'True'), (5, 8, 'HttpLora'), (5, 9, '{HTTP_PORT}'), (6, 10, '127.0.0.1'), (6, 11, '{STAND_PORT}'),
     (7, 12, '127.0.0.1:{STAND_PORT}'), (8, 13, '127.0.0.1'), (8, 14, '{STAND_PORT}'), (9, 15, '127.0.0.1'), (9, 16, '{STAND_PORT}'),

@@ -17,8 +17,7 @@ namespace Obbelix.Tests
     /// <summary>
     /// The polling engine as IASKUE_lite starts it, on an own database made from tepl.sql and
     /// tests/ReaderConnections.sql: listening servers of the other connection kinds, and clients of
-    /// a TCP/UDP stand-in on 127.0.0.1 that accepts (and answers a Mind module's channel command; the devices
-    /// answer without exchange).
+    /// the serial device server stand-in on 127.0.0.1 (their devices answer without exchange).
     /// </summary>
     public sealed class ReaderConnectionsFixture : IDisposable
     {
@@ -26,16 +25,11 @@ namespace Obbelix.Tests
         public readonly Starter Starter;
         public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT" }
             .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
-        private readonly TcpListener stand = new TcpListener(IPAddress.Loopback, 0);
-        private readonly List<TcpClient> accepted = new List<TcpClient>();
-        private readonly UdpClient udpStand;
+        private readonly Stubs.SerialServerStandIn stand = new Stubs.SerialServerStandIn();
 
         public ReaderConnectionsFixture()
         {
-            stand.Start();
-            Ports["STAND_PORT"] = ((IPEndPoint)stand.LocalEndpoint).Port;
-            udpStand = new UdpClient(new IPEndPoint(IPAddress.Loopback, Ports["STAND_PORT"]));
-            new Thread(() => { try { while (true) Accept(stand.AcceptTcpClient()); } catch (Exception) { } }) { IsBackground = true }.Start();
+            Ports["STAND_PORT"] = stand.Port;
             Sql(Ports.Aggregate(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReaderConnections.sql")),
                 (s, p) => s.Replace("{" + p.Key + "}", p.Value.ToString())));
 
@@ -44,23 +38,6 @@ namespace Obbelix.Tests
             Assert.True(Starter.Connect());
             Assert.True(Starter.Start());
             Starter.LoadTasks();
-        }
-
-        private void Accept(TcpClient client)
-        {
-            lock (accepted)
-                accepted.Add(client);
-            new Thread(() =>
-            {
-                var buffer = new byte[1024];
-                try
-                {
-                    for (int n; (n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0; )
-                        if (Encoding.ASCII.GetString(buffer, 0, n).Contains("TRANZIT_ON"))
-                            client.GetStream().Write(Encoding.ASCII.GetBytes("OK\n"), 0, 3);
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
         }
 
         public void Sql(string sql) => TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + Db.Name, sql);
@@ -82,10 +59,7 @@ namespace Obbelix.Tests
         public void Dispose()
         {
             Starter.Stop();
-            stand.Stop();
-            udpStand.Close();
-            lock (accepted)
-                accepted.ForEach(c => c.Close());
+            stand.Dispose();
             Db.Dispose();
         }
     }
@@ -173,10 +147,18 @@ namespace Obbelix.Tests
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 5 AND typ_arh = 0 AND \"DataValue\" = 4321"));
         }
 
+        [Fact]
+        public void PulsarModem4k_ModemSetupFailsWithoutItsProtocol()
+        {
+            // The link comes up, the modem (model 228) cannot be set up: the object's reads fail
+            for (int i = 0; i < 300 && engine.Task(8).LastParamValue == null; i++)
+                Thread.Sleep(100);
+            Assert.Equal(8, engine.Task(8).LastParamValue.Qualit);
+        }
+
         [Theory]
         [InlineData(6)] // Moxa
         [InlineData(7)] // Mind
-        [InlineData(8)] // Pulsar 4K modem over TCP
         [InlineData(9)] // UDP
         [InlineData(10)] // TFTP Vzliot
         public void Client_ConnectsToStandInAndPolls(int point)

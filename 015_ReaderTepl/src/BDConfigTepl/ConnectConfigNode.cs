@@ -72,7 +72,7 @@ namespace BDConfigTepl
 
         public TCPInfo TCPINFO
         {
-            get { return ObjectConnectConfig as TCPInfo; }
+            get { return ObjectConnectConfig as TCPInfo ?? (ObjectConnectConfig as TCPPulsarModem4kInfo)?.TCP; }
         }
 
         public int PortName
