@@ -23,13 +23,15 @@ namespace Obbelix.Tests
     {
         public readonly TeplDatabaseFixture Db = new TeplDatabaseFixture();
         public readonly Starter Starter;
-        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT" }
+        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT" }
             .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
         private readonly Stubs.SerialServerStandIn stand = new Stubs.SerialServerStandIn();
+        private readonly Stubs.UspdControllerStandIn uspd;
 
         public ReaderConnectionsFixture()
         {
             Ports["STAND_PORT"] = stand.Port;
+            uspd = new Stubs.UspdControllerStandIn(Ports["USPD_PORT"]) { Login = "oper", Password = "pw" };
             Sql(Ports.Aggregate(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReaderConnections.sql")),
                 (s, p) => s.Replace("{" + p.Key + "}", p.Value.ToString())));
 
@@ -60,6 +62,7 @@ namespace Obbelix.Tests
         {
             Starter.Stop();
             stand.Dispose();
+            uspd.Dispose();
             Db.Dispose();
         }
     }
