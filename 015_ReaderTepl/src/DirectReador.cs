@@ -10,12 +10,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using TeplClientOPC_UA;
 using System.Threading;
 using BDConfigTepl.Dictionary;
 using Utils;
 using Pulsar.USPD;
 using DeviceTools;
 using System.Xml;
+using UspdController;
 
 namespace ReaderTepl
 {
@@ -2079,12 +2081,19 @@ namespace ReaderTepl
             }
 
             /// <summary>
-            /// Подписать задачу на значения общей задачи
+            /// Подписать задачу на значения общей задачи; последнее полученное значение она
+            /// получает сразу (следующие приходят, только когда значение меняется)
             /// </summary>
             public ICancel CreateTask(ITaskIdent task)
             {
+                object last;
                 lock (_subTasks)
+                {
                     _subTasks[task.GetHashCode()] = task;
+                    last = _sendState;
+                }
+                if (last != null)
+                    task.SendData?.Invoke(task.ownner, last);
                 return new CancelHandle(this, task);
             }
 
@@ -2110,8 +2119,10 @@ namespace ReaderTepl
             {
                 ITaskIdent[] subs;
                 lock (_subTasks)
+                {
                     subs = new List<ITaskIdent>(_subTasks.Values).ToArray();
-                _sendState = data;
+                    _sendState = data;
+                }
                 foreach (var sub in subs)
                     sub.SendData?.Invoke(sub.ownner, data);
             }
