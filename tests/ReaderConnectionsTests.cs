@@ -27,10 +27,14 @@ namespace Obbelix.Tests
             .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
         private readonly Stubs.SerialServerStandIn stand = new Stubs.SerialServerStandIn();
         private readonly Stubs.UspdControllerStandIn uspd;
+        public readonly Stubs.LoraOrionStandIn Lora = new Stubs.LoraOrionStandIn { AppId = "7" };
 
         public ReaderConnectionsFixture()
         {
             Ports["STAND_PORT"] = stand.Port;
+            Ports["WS_PORT"] = Lora.Port;
+            Lora.Messages["70B3D5"] = new List<Stubs.LoraOrionStandIn.Message>
+                { new Stubs.LoraOrionStandIn.Message { MType = 4, Data = "0001E2400A0C", Time = DateTime.Now.AddHours(-1) } };
             uspd = new Stubs.UspdControllerStandIn(Ports["USPD_PORT"]) { Login = "oper", Password = "pw" };
             Sql(Ports.Aggregate(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReaderConnections.sql")),
                 (s, p) => s.Replace("{" + p.Key + "}", p.Value.ToString())));
@@ -63,6 +67,7 @@ namespace Obbelix.Tests
             Starter.Stop();
             stand.Dispose();
             uspd.Dispose();
+            Lora.Dispose();
             Db.Dispose();
         }
     }
@@ -157,6 +162,15 @@ namespace Obbelix.Tests
             for (int i = 0; i < 300 && engine.Task(8).LastParamValue == null; i++)
                 Thread.Sleep(100);
             Assert.Equal(8, engine.Task(8).LastParamValue.Qualit);
+        }
+
+        [Fact]
+        public void LoraOrion_ArchiveRequestedOverWebSocket_MarkerStopsAtMissingFormat()
+        {
+            // The radio marker format is not in the code: the archive gets quality 4 (the server's answer is decoded up to the marker)
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") WHERE t.\"PRP_ID\" = 13 AND e.quality = 4"));
+            lock (engine.Lora.Requests)
+                Assert.Contains(engine.Lora.Requests, r => (string)r["cmd"] == "get_data_req" && (string)r["devEui"] == "70B3D5" && (string)r["appId"] == "7");
         }
 
         [Theory]
