@@ -23,16 +23,20 @@ namespace Obbelix.Tests
     {
         public readonly TeplDatabaseFixture Db = new TeplDatabaseFixture();
         public readonly Starter Starter;
-        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT" }
+        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT", "CHIRP_PORT" }
             .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
         private readonly Stubs.SerialServerStandIn stand = new Stubs.SerialServerStandIn();
         private readonly Stubs.UspdControllerStandIn uspd;
+        public readonly Stubs.ChirpStackStandIn ChirpStack;
         public readonly Stubs.LoraOrionStandIn Lora = new Stubs.LoraOrionStandIn { AppId = "7" };
 
         public ReaderConnectionsFixture()
         {
             Ports["STAND_PORT"] = stand.Port;
             Ports["WS_PORT"] = Lora.Port;
+            ChirpStack = new Stubs.ChirpStackStandIn(Ports["CHIRP_PORT"]) { Password = "pw" };
+            ChirpStack.Applications["pulsar"] = 3;
+            ChirpStack.Devices[3] = new Dictionary<string, string> { { "0004A30B001C0530", "123456" } };
             Lora.Messages["70B3D5"] = new List<Stubs.LoraOrionStandIn.Message>
                 { new Stubs.LoraOrionStandIn.Message { MType = 4, Data = "0001E2400A0C", Time = DateTime.Now.AddHours(-1) } };
             uspd = new Stubs.UspdControllerStandIn(Ports["USPD_PORT"]) { Login = "oper", Password = "pw" };
@@ -68,6 +72,7 @@ namespace Obbelix.Tests
             stand.Dispose();
             uspd.Dispose();
             Lora.Dispose();
+            ChirpStack.Dispose();
             Db.Dispose();
         }
     }
@@ -171,6 +176,16 @@ namespace Obbelix.Tests
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") WHERE t.\"PRP_ID\" = 13 AND e.quality = 4"));
             lock (engine.Lora.Requests)
                 Assert.Contains(engine.Lora.Requests, r => (string)r["cmd"] == "get_data_req" && (string)r["devEui"] == "70B3D5" && (string)r["appId"] == "7");
+        }
+
+        [Fact]
+        public void RadioLinkChirpStack_QueuesConfigFrameForDeviceOfApplication()
+        {
+            // The periodic check finds the device by its factory number and queues the 12-byte frame once
+            for (int i = 0; i < 300 && !engine.ChirpStack.Queues.ContainsKey("0004A30B001C0530"); i++)
+                Thread.Sleep(100);
+            lock (engine.ChirpStack.Queues)
+                Assert.Equal(new[] { "AAAAAAoMjAEBABps" }, engine.ChirpStack.Queues["0004A30B001C0530"]);
         }
 
         [Theory]
