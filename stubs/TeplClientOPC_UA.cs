@@ -1,12 +1,16 @@
-// Replacement for TeplClientOPC_UA, the maker's wrapper over the OPC Foundation UA stack (the
-// stack is not served by the package feed): the members OPCUAConnectRead calls. Without a stack
-// the client never connects and reads nothing (null), which the reader records as a failed read.
+// Plain stand-in for TeplClientOPC_UA, the maker's wrapper over the OPC Foundation UA stack (the
+// stack is not served by the package feed): the members OPCUAConnectRead calls. It opens the TCP link
+// to the server of the opc.tcp:// address (connected while the server takes it); without a stack it
+// reads no history (null), which the reader records as a failed read.
 using System;
+using System.Net.Sockets;
 
 namespace TeplClientOPC_UA
 {
     public class OPCUAClient
     {
+        private TcpClient link;
+
         public OPCUAClient(string url, string username, string password)
         {
             Url = url;
@@ -14,16 +18,29 @@ namespace TeplClientOPC_UA
 
         public string Url { get; }
 
-        public bool Connected { get; private set; }
+        public bool Connected => link != null && link.Connected;
 
         public bool Connect()
         {
-            return Connected = false;
+            Disconnect();
+            try
+            {
+                var uri = new Uri(Url);
+                link = new TcpClient();
+                link.Connect(uri.Host, uri.Port);
+            }
+            catch (Exception e)
+            {
+                Logging.Logger.Warn(e, "OPC UA: нет связи с " + Url);
+                Disconnect();
+            }
+            return Connected;
         }
 
         public void Disconnect()
         {
-            Connected = false;
+            link?.Close();
+            link = null;
         }
 
         public object ReadArhiv(string tag, DateTime from, DateTime to, int archiveType)

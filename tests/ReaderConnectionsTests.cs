@@ -188,6 +188,12 @@ namespace Obbelix.Tests
                 Assert.Equal(new[] { "AAAAAAoMjAEBABps" }, engine.ChirpStack.Queues["0004A30B001C0530"]);
         }
 
+        [Fact]
+        public void OpcUa_ConnectsToServer_HistoryReadFailsWithoutStack()
+        {
+            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") WHERE t.\"PRP_ID\" = 14 AND e.quality = 24"));
+        }
+
         [Theory]
         [InlineData(6)] // Moxa
         [InlineData(7)] // Mind

@@ -33,6 +33,7 @@ namespace BDConfigTepl
             { ConnectType.enTypeConnect.PULSAR_NS2_SERVER, typeof(PulsarTCPServerNSInfo) },
             { ConnectType.enTypeConnect.TvHook, typeof(TCPServerIDInfo) },
             { ConnectType.enTypeConnect.TCP_Pulsar_Modem_4k, typeof(TCPPulsarModem4kInfo) },
+            { ConnectType.enTypeConnect.OPC_UA, typeof(OPCUAInfo) },
             { ConnectType.enTypeConnect.RadioModemPulsar, typeof(RadioModemPulsarInfo) },
             { ConnectType.enTypeConnect.RADIUSB, typeof(RadioUSBInfo) },
             { ConnectType.enTypeConnect.RadioModemLink, typeof(RadioLinkInfo) },
