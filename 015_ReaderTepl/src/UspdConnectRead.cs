@@ -494,6 +494,25 @@ namespace ReaderTepl
                         }
         }
 
+        /// <summary>
+        /// Поток обмена: связь с контроллером ведет цикл событий соединения (библиотека протокола);
+        /// поток будит его раз в период проверки связи, пока не придет команда отключения
+        /// </summary>
+        public override void Readed()
+        {
+            for (DateTime wake = DateTime.MinValue; ; Thread.Sleep(100))
+            {
+                lock (_lockObj)
+                    if (_lockCommands.Remove(ExternalCommand.Disconnect))
+                        return;
+                if (DateTime.Now - wake >= TimeSpan.FromMilliseconds(_testConnectionPeriod))
+                {
+                    wake = DateTime.Now;
+                    _qConnection.WakeUpEventLoop();
+                }
+            }
+        }
+
         private void AddLockCommand(ExternalCommand externalCommand)
         {
             // The HashSet collapses repeated commands. The event loop is woken after the lock is
