@@ -194,6 +194,17 @@ namespace Obbelix.Tests
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"ArhivErrors\" e JOIN \"Tepl\".\"Task_cnt\" t USING (\"Task_id\") WHERE t.\"PRP_ID\" = 14 AND e.quality = 24"));
         }
 
+        [Fact]
+        public void Container_OccupiesObjectsOfItsPlaceConnections()
+        {
+            // One virtual task on the TCP object of its place, none on the other place's objects
+            var config = engine.Starter.DirectRead.GetConfigConnectReadByPointID(17);
+            for (int i = 0; i < 100 && config.CountVirtual == 0; i++)
+                Thread.Sleep(100);
+            Assert.Equal(1, config.CountVirtual);
+            Assert.Equal(0, engine.Starter.DirectRead.GetConfigConnectReadByPointID(6).CountVirtual);
+        }
+
         [Theory]
         [InlineData(6)] // Moxa
         [InlineData(7)] // Mind
