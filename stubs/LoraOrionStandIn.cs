@@ -26,13 +26,15 @@ namespace Stubs
             public DateTime Time;
         }
 
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         public string AppId = "1";
         public readonly Dictionary<string, List<Message>> Messages = new Dictionary<string, List<Message>>();
         public readonly List<JObject> Requests = new List<JObject>();
 
-        public LoraOrionStandIn()
+        /// <param name="port">Порт; 0 - свободный</param>
+        public LoraOrionStandIn(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             new Thread(Listen) { IsBackground = true, Name = "LoRa Orion stand-in" }.Start();
         }

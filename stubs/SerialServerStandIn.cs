@@ -14,12 +14,14 @@ namespace Stubs
 {
     public class SerialServerStandIn : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         private readonly UdpClient udp;
         private readonly List<TcpClient> clients = new List<TcpClient>();
 
-        public SerialServerStandIn()
+        /// <param name="port">Порт; 0 - свободный</param>
+        public SerialServerStandIn(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
             new Thread(Listen) { IsBackground = true, Name = "Serial server stand-in" }.Start();

@@ -23,7 +23,7 @@ namespace Obbelix.Tests
     {
         public readonly TeplDatabaseFixture Db = new TeplDatabaseFixture();
         public readonly Starter Starter;
-        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT", "CHIRP_PORT" }
+        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT", "CHIRP_PORT", "HTTP2_PORT" }
             .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
         private readonly Stubs.SerialServerStandIn stand = new Stubs.SerialServerStandIn();
         private readonly Stubs.UspdControllerStandIn uspd;
@@ -179,13 +179,17 @@ namespace Obbelix.Tests
         }
 
         [Fact]
-        public void RadioLinkChirpStack_QueuesConfigFrameForDeviceOfApplication()
+        public void RadioLinkChirpStack_QueuesConfigFrameForDeviceOfApplication_RefusedLoginIsNoLink()
         {
             // The periodic check finds the device by its factory number and queues the 12-byte frame once
             for (int i = 0; i < 300 && !engine.ChirpStack.Queues.ContainsKey("0004A30B001C0530"); i++)
                 Thread.Sleep(100);
             lock (engine.ChirpStack.Queues)
                 Assert.Equal(new[] { "AAAAAAoMjAEBABps" }, engine.ChirpStack.Queues["0004A30B001C0530"]);
+            // With a refused login the device's task gets "no link"
+            for (int i = 0; i < 100 && engine.Task(18).LastParamValue == null; i++)
+                Thread.Sleep(100);
+            Assert.Equal(8, engine.Task(18).LastParamValue.Qualit);
         }
 
         [Fact]

@@ -268,6 +268,8 @@ namespace ReaderTepl
                 {
                     var taskCUP = conf.GetNextCurrPeriod();
                     Dictionary<String, String> _Dev = null;
+                    // Ответ задаче отдается только на время ее выполнения
+                    Action<ConfigConnectRead.TaskBase, ParametrValue> sendDat = (t, v) => { t.Executing = true; try { t.SendDat(v); } finally { t.Executing = false; } };
                     while (taskCUP != null)
                     {
                         timeLastLoRaCheckUP = DateTime.Now;
@@ -278,7 +280,7 @@ namespace ReaderTepl
                             // task gets quality 8, and the check is left until the next interval.
                             do
                             {
-                                taskCUP.SendDat(paramValue);
+                                sendDat(taskCUP, paramValue);
                                 taskCUP = conf.GetNextCurrPeriod();
                             } while (taskCUP != null);
                             break;
@@ -291,7 +293,7 @@ namespace ReaderTepl
                                 var paramValue = new ParametrValue() { Time = DateTime.Now, Qualit = 4 };
                                 do
                                 {
-                                    taskCUP.SendDat(paramValue);
+                                    sendDat(taskCUP, paramValue);
                                     taskCUP = conf.GetNextCurrPeriod();
                                 } while (taskCUP != null);
                                 break;
@@ -302,7 +304,7 @@ namespace ReaderTepl
                         if (paedteu == string.Empty)
                         {
                             var paramValue = new ParametrValue() { Time = DateTime.Now, Qualit = 4 };
-                            taskCUP.SendDat(paramValue);
+                            sendDat(taskCUP, paramValue);
                         }
                         else
                         {
