@@ -30,8 +30,12 @@ namespace Obbelix.Tests
         public readonly Stubs.ChirpStackStandIn ChirpStack;
         public readonly Stubs.LoraOrionStandIn Lora = new Stubs.LoraOrionStandIn { AppId = "7" };
 
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "connections_" + Guid.NewGuid().ToString("N"));
+
         public ReaderConnectionsFixture()
         {
+            Directory.CreateDirectory(Dir);
+            Starter.settingsLocation = Dir;
             Ports["STAND_PORT"] = stand.Port;
             Ports["WS_PORT"] = Lora.Port;
             ChirpStack = new Stubs.ChirpStackStandIn(Ports["CHIRP_PORT"]) { Password = "pw" };
@@ -74,9 +78,17 @@ namespace Obbelix.Tests
             Lora.Dispose();
             ChirpStack.Dispose();
             Db.Dispose();
+            Directory.Delete(Dir, true);
         }
     }
 
+    /// <summary>
+    /// Runs alone: the engine's settings folder (Starter.settingsLocation) is shared by all starters
+    /// </summary>
+    [CollectionDefinition("Reader connections", DisableParallelization = true)]
+    public class ReaderConnectionsCollection { }
+
+    [Collection("Reader connections")]
     public class ReaderConnectionsTests : IClassFixture<ReaderConnectionsFixture>
     {
         private readonly ReaderConnectionsFixture engine;
