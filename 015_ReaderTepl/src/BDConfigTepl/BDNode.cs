@@ -336,14 +336,15 @@ namespace BDConfigTepl
         }
 
         /// <summary>
-        /// Присваивает свойству name (путь через точку, например "RADIOLINKInfo.IP_Port") значение из текста;
+        /// Присваивает свойству name (путь через точку по свойствам и полям, например "RADIOLINKInfo.IP_Port",
+        /// "_tcp_info.nPort") значение из текста;
         /// false - такого свойства нет
         /// </summary>
         private static bool SetValue(object target, string name, string value)
         {
             var path = name.Split('.');
             for (int i = 0; i < path.Length - 1 && target != null; i++)
-                target = target.GetType().GetProperty(path[i])?.GetValue(target);
+                target = target.GetType().GetProperty(path[i])?.GetValue(target) ?? target.GetType().GetField(path[i])?.GetValue(target);
             var property = target?.GetType().GetProperty(path[path.Length - 1]);
             if (property == null || !property.CanWrite)
                 return false;
