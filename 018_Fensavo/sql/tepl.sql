@@ -300,18 +300,18 @@ CREATE FUNCTION "Tepl"."UpdateSession"(session_id int, session_name text, sessio
     RETURNING *;
 $$ LANGUAGE sql;
 
--- Сессии опросчиков (Starter): живая сессия - та, чей процесс сервера есть в pg_stat_activity
+-- Сессии опросчиков (Starter): живая сессия - та, чей процесс сервера есть в pg_stat_activity этой базы
 CREATE FUNCTION "Tepl".clear_starter_id() RETURNS void AS $$
-    DELETE FROM "Tepl"."Starter_cnt" WHERE pid NOT IN (SELECT pid FROM pg_stat_activity);
+    DELETE FROM "Tepl"."Starter_cnt" WHERE pid NOT IN (SELECT pid FROM pg_stat_activity WHERE datname = current_database());
 $$ LANGUAGE sql;
 
 CREATE FUNCTION "Tepl".count_sesion_starter() RETURNS int AS $$
-    SELECT count(*)::int FROM "Tepl"."Starter_cnt" WHERE pid <> pg_backend_pid() AND pid IN (SELECT pid FROM pg_stat_activity);
+    SELECT count(*)::int FROM "Tepl"."Starter_cnt" WHERE pid <> pg_backend_pid() AND pid IN (SELECT pid FROM pg_stat_activity WHERE datname = current_database());
 $$ LANGUAGE sql;
 
 CREATE FUNCTION "Tepl".get_starter_ip(pstarter_id int) RETURNS text AS $$
     SELECT coalesce((SELECT ip FROM "Tepl"."Starter_cnt" WHERE starter_id = $1 AND pid <> pg_backend_pid()
-        AND pid IN (SELECT pid FROM pg_stat_activity) LIMIT 1), '');
+        AND pid IN (SELECT pid FROM pg_stat_activity WHERE datname = current_database()) LIMIT 1), '');
 $$ LANGUAGE sql;
 
 CREATE FUNCTION "Tepl".set_pid_starter_id(pstarter_id int) RETURNS void AS $$
