@@ -55,7 +55,7 @@ namespace IASKUE_lite
             var starter = new Starter();
             starter.SetStartConfig(keys);
             if ((state & LiteSharedTools.DatabaseState.AutoAlterEnabled) != 0)
-                AlterStructure((StartInfo)starter.startInfo, appPath + "Data\\tepl.sql");
+                AlterStructure((StartInfo)starter.startInfo, appPath + "Data\\tepl.sql", appPath + "Data\\reports.sql", appPath + "Data\\configrep.sql");
 
             if (!starter.Connect())
             {
@@ -99,9 +99,9 @@ namespace IASKUE_lite
         }
 
         /// <summary>
-        /// Обновление структуры: схема "Tepl" создается из поставляемого скрипта, если ее в базе нет
+        /// Обновление структуры: схема "Tepl" создается из поставляемых скриптов (опрос, отчеты, шаблоны), если ее в базе нет
         /// </summary>
-        private static void AlterStructure(StartInfo startInfo, string script)
+        private static void AlterStructure(StartInfo startInfo, params string[] scripts)
         {
             var cb = startInfo.bdInfo.ConnectBase;
             try
@@ -114,8 +114,9 @@ namespace IASKUE_lite
                     connection.Open();
                     if (new NpgsqlCommand("SELECT to_regnamespace('Tepl') IS NULL", connection).ExecuteScalar() is true)
                     {
-                        new NpgsqlCommand(File.ReadAllText(script), connection).ExecuteNonQuery();
-                        Logger.AddMessage("Структура базы создана из " + script);
+                        foreach (var script in scripts)
+                            new NpgsqlCommand(File.ReadAllText(script), connection).ExecuteNonQuery();
+                        Logger.AddMessage("Структура базы создана из " + string.Join(", ", scripts));
                     }
                 }
             }
