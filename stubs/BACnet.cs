@@ -3,6 +3,8 @@
 // frame through DataReceived/DataSend, and a client doing Who-Is/I-Am and ReadPropertyMultiple with
 // decoding of the application-tagged values. Written from BacNetUDP's calls and the BACnet/IP
 // encoding (BVLC, NPDU, APDU); BacnetStandInDevice below is the stand-in device for tests and tries.
+// Who-Is goes to the broadcast address 255.255.255.255, or to the address in the environment variable
+// BACNET_BROADCAST read at start (BACNET_BROADCAST=127.0.0.1 finds a device on this machine).
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -146,7 +148,7 @@ namespace System.IO.BACnet
     /// </summary>
     public class BacnetIpUdpProtocolTransport : IDisposable
     {
-        public static IPAddress BroadcastAddress = IPAddress.Broadcast;
+        public static IPAddress BroadcastAddress = IPAddress.Parse(Environment.GetEnvironmentVariable("BACNET_BROADCAST") ?? "255.255.255.255");
 
         public event EventHandler DataReceived;
         public event EventHandler DataSend;

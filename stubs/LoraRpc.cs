@@ -36,13 +36,13 @@ namespace Pulsar.LoraRpc
 
         private JObject Send(HttpMethod method, string path, JObject body = null)
         {
-            var rq = new HttpRequestMessage(method, endpoint + path);
-            if (jwt != null)
-                rq.Headers.Add("Grpc-Metadata-Authorization", "Bearer " + jwt);
-            if (body != null)
-                rq.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
             try
             {
+                var rq = new HttpRequestMessage(method, endpoint + path);
+                if (jwt != null)
+                    rq.Headers.Add("Grpc-Metadata-Authorization", "Bearer " + jwt);
+                if (body != null)
+                    rq.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
                 using (var rs = http.SendAsync(rq).Result)
                 {
                     Status = rs.StatusCode;

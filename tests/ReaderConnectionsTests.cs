@@ -23,7 +23,7 @@ namespace Obbelix.Tests
     {
         public readonly TeplDatabaseFixture Db = new TeplDatabaseFixture();
         public readonly Starter Starter;
-        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT", "CHIRP_PORT", "HTTP2_PORT" }
+        public readonly Dictionary<string, int> Ports = new[] { "UDP_PORT", "NS2_PORT", "HOOK_PORT", "TCPS_PORT", "HTTP_PORT", "USPD_PORT", "CHIRP_PORT", "HTTP2_PORT", "RADIO_PORT" }
             .ToDictionary(p => p, p => ReaderEngineFixture.FreePort());
         private readonly Stubs.SerialServerStandIn stand = new Stubs.SerialServerStandIn();
         private readonly Stubs.UspdControllerStandIn uspd;
@@ -149,14 +149,23 @@ namespace Obbelix.Tests
             }
         }
 
+        /// <summary>
+        /// Test-connection frame: factory number 123456 (big-endian), byte 4 = 10, work time at 6, CRC-16/MODBUS at the end
+        /// </summary>
+        private static byte[] TestFrame(ulong workTime)
+        {
+            var frame = new byte[18];
+            frame[1] = 0x01; frame[2] = 0xE2; frame[3] = 0x40; frame[4] = 10;
+            BitConverter.GetBytes(workTime).CopyTo(frame, 6);
+            PulsarWork.PulsarM2.Checksum(frame, 16).CopyTo(frame, 16);
+            return frame;
+        }
+
         [Fact]
         public void RadioLinkHttpUplink_TestFrameGivesWorkTime()
         {
-            // Port 22 test frame: factory number 123456 (big-endian), byte 4 = 10, work time at 6, CRC-16/MODBUS at the end
-            var frame = new byte[18];
-            frame[1] = 0x01; frame[2] = 0xE2; frame[3] = 0x40; frame[4] = 10;
-            BitConverter.GetBytes(4321UL).CopyTo(frame, 6);
-            PulsarWork.PulsarM2.Checksum(frame, 16).CopyTo(frame, 16);
+            // Port 22 of a ChirpStack uplink
+            var frame = TestFrame(4321);
             string body = "{\"fPort\": 22, \"BufferData\": \"" + Convert.ToBase64String(frame) + "\"}";
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
                 try
@@ -170,6 +179,28 @@ namespace Obbelix.Tests
                 }
                 catch (WebException) { }
             Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 5 AND typ_arh = 0 AND \"DataValue\" = 4321"));
+        }
+
+        [Fact]
+        public void RadioLinkTcpClient_NoChirpStackSettings_ModemFrameGivesWorkTime()
+        {
+            // The reader connects to the modem; the ChirpStack check without an address finds no link and polling goes on
+            var modem = new TcpListener(IPAddress.Loopback, engine.Ports["RADIO_PORT"]);
+            modem.Start();
+            try
+            {
+                for (int i = 0; i < 300 && !modem.Pending(); i++)
+                    Thread.Sleep(100);
+                using (var client = modem.AcceptTcpClient())
+                {
+                    client.GetStream().Write(TestFrame(8765), 0, 18);
+                    Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 19 AND typ_arh = 0 AND \"DataValue\" = 8765"));
+                }
+            }
+            finally
+            {
+                modem.Stop();
+            }
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Obbelix.Tests
         public readonly Starter Starter;
         public readonly int RemotingPort = FreePort();
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "reader_" + Guid.NewGuid().ToString("N"));
-        private readonly Stubs.BacnetStandInDevice device;
+        public readonly Stubs.BacnetStandInDevice Device;
 
         public ReaderEngineFixture()
         {
@@ -43,10 +43,10 @@ namespace Obbelix.Tests
                 .Replace("{REMOTING_PORT}", RemotingPort.ToString()));
 
             BacnetIpUdpProtocolTransport.BroadcastAddress = IPAddress.Loopback;
-            device = new Stubs.BacnetStandInDevice(1234, new IPEndPoint(IPAddress.Loopback, bacnetPort));
-            device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 5)] = new BacnetValue(1500.25f);
-            device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 7)] = new BacnetValue(730.5f);
-            device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_INPUT, 1)] = new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_ENUMERATED, 1u);
+            Device = new Stubs.BacnetStandInDevice(1234, new IPEndPoint(IPAddress.Loopback, bacnetPort));
+            Device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 5)] = new BacnetValue(1500.25f);
+            Device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 7)] = new BacnetValue(730.5f);
+            Device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_INPUT, 1)] = new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_ENUMERATED, 1u);
 
             Starter = new Starter();
             Starter.SetStartConfig(new StringDictionary { { "-DBName", Db.Name } });
@@ -92,7 +92,7 @@ namespace Obbelix.Tests
         {
             DataProviderServer.StopServer();
             Starter.Stop();
-            device.Dispose();
+            Device.Dispose();
             Db.Dispose();
             Directory.Delete(Dir, true);
         }
@@ -109,17 +109,25 @@ namespace Obbelix.Tests
         {
             using (var db = new TeplDatabaseFixture())
             {
+                // The engine's configuration with nothing to answer it: read threads that poll and fail
+                TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + db.Name, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReaderEngine.sql"))
+                    .Replace("{BACNET_PORT}", ReaderEngineFixture.FreePort().ToString()).Replace("{TCP_PORT}", ReaderEngineFixture.FreePort().ToString()).Replace("{REMOTING_PORT}", "0"));
                 var starter = new Starter();
                 starter.SetStartConfig(new StringDictionary { { "-DBName", db.Name } });
                 Assert.True(starter.Connect());
                 Assert.True(starter.Start());
                 starter.LoadTasks();
                 Assert.Equal(StateReador.Started, starter.DirectRead.State);
+                var threads = starter.DirectRead.ConnectReads.Select(r => (Thread)typeof(ConnectRead).GetField("ThreadReadData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(r)).ToList();
+                Assert.Equal(2, threads.Count(t => t != null));
+                Thread.Sleep(2000);
                 using (var c = new NpgsqlConnection(TeplDatabaseFixture.Server + "Database=" + db.Name))
                 {
                     c.Open();
                     Assert.Equal(1L, new NpgsqlCommand("SELECT count(*) FROM \"Tepl\".\"Starter_cnt\"", c).ExecuteScalar());
                     starter.Stop();
+                    // No read thread outlives Stop, whatever it was doing (the process must end after it)
+                    Assert.All(threads, t => Assert.True(t.Join(10000)));
                     Assert.Equal(StateReador.Stoped, starter.DirectRead.State);
                     NpgsqlConnection.ClearAllPools();
                     Assert.Equal(0, new NpgsqlCommand("SELECT \"Tepl\".count_sesion_starter()", c).ExecuteScalar());
@@ -198,8 +206,11 @@ namespace Obbelix.Tests
                 var month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
                 Assert.Equal(1500.25, client.GetArhivs(new[] { 1 }, 3, month, month).Tabb.Single().DataValue);
 
+                // A forced gap read of points whose archive is not due leaves the connection's current reads going
                 var place = engine.Starter.DirectRead.DbNode.Places.ChildNod.Single();
                 Assert.Null(DataProvider.ForceLoadArchResParams(place, false));
+                engine.Device.PresentValues[new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, 7)] = new BacnetValue(731.5f);
+                Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 2 AND typ_arh = 0 AND \"DataValue\" = 731.5"));
             }
             finally
             {

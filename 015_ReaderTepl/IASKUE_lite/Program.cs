@@ -2,8 +2,9 @@ using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
-using System.Threading;
 using Logging;
+using Mono.Unix;
+using Mono.Unix.Native;
 using Npgsql;
 using Obbelix.Helpers.Windows;
 using PlatformTools;
@@ -84,13 +85,12 @@ namespace IASKUE_lite
                     Logger.Error(e, "Сервер Remoting не запущен");
                 }
             }
-            Console.WriteLine("Опрос запущен. Остановка - Ctrl+C или конец ввода.");
+            Console.WriteLine("Опрос запущен. Остановка - Ctrl+C или сигнал SIGTERM (kill).");
 
-            // Работа до Ctrl+C или конца ввода
-            var stop = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-            new Thread(() => { while (Console.In.ReadLine() != null) { } stop.Set(); }) { IsBackground = true }.Start();
-            stop.WaitOne();
+            // Работа до SIGINT (Ctrl+C) или SIGTERM. Сигналы ловятся без консоли: запущенная лаунчером программа
+            // не зависит от ввода и терминала, закрытие терминала (SIGHUP) опрос не останавливает
+            var hangup = new UnixSignal(Signum.SIGHUP);
+            UnixSignal.WaitAny(new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
 
             DataProviderServer.StopServer();
             starter.Stop();
@@ -112,7 +112,7 @@ namespace IASKUE_lite
                 }.ConnectionString))
                 {
                     connection.Open();
-                    if (new NpgsqlCommand("SELECT to_regnamespace('Tepl') IS NULL", connection).ExecuteScalar() is true)
+                    if (new NpgsqlCommand("SELECT to_regnamespace('\"Tepl\"') IS NULL", connection).ExecuteScalar() is true)
                     {
                         foreach (var script in scripts)
                             new NpgsqlCommand(File.ReadAllText(script), connection).ExecuteNonQuery();

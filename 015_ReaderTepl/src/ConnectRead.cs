@@ -848,9 +848,9 @@ namespace ReaderTepl
 		/// </summary>
 		public virtual void Readed()
 		{
-			// Polls every 300 ms and does work only while State is Started, so a thread that is
-			// starting or stopping spins idle.
-			while (true)
+			// Polls every 300 ms and does work only while State is Started, so a starting or paused
+			// thread spins idle. Once stop begins, the loop ends even if the abort did not reach the thread.
+			while (State != StateConnectRead.Stoping && State != StateConnectRead.Stoped)
 			{
 				try
 				{
@@ -1169,6 +1169,8 @@ namespace ReaderTepl
 					}
 					if (readArchiveFlag == false)
 					{
+						// A task that is not due drops a raised priority, so the other tasks of the connection go on
+						tsk.ClearPriority();
 						retweetAndDropCustomArch();
 						continue;
 					}

@@ -654,10 +654,10 @@ namespace ReaderTepl
 
             EventHandler action = (sender, args) =>
                                   {
-                                      // All five add events share this handler. A sender that is
-                                      // not a TaskBase makes the cast throw.
-                                      ConfigConnectRead.TaskBase task = (ConfigConnectRead.TaskBase) sender;
-                                      SetTask(task);
+                                      // All five add events share this handler; each carries the
+                                      // added tasks in its EventArgAddTask.
+                                      foreach (ConfigConnectRead.TaskBase task in ((ConfigConnectRead.EventArgAddTask) args).Tasks)
+                                          SetTask(task);
                                   };
 
             config.OnAddReadArh += action;

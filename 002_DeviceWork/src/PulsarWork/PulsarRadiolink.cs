@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DeviceWork;
 using DeviceWork.CustomTransmitter;
 using SerialTepl;
 
-// Радиоканал Пульсар (радиомодемы, LoRa) и его маркеры. Формат радиомаркеров в исходниках
-// отсутствует, поэтому маркеры не разбираются (Parse возвращает null, слежение не находит
-// маркеров); контрольная сумма кадров - CRC-16/MODBUS.
+// Радиоканал Пульсар (радиомодемы, LoRa) и его маркеры. Слежение читает принятое портом и отдает
+// байты обработчику кадров. Формат радиомаркеров в исходниках отсутствует, поэтому маркеры не
+// разбираются (Parse возвращает null, слежение не находит маркеров); контрольная сумма кадров -
+// CRC-16/MODBUS.
 namespace PulsarWork
 {
     /// <summary>
@@ -16,7 +18,7 @@ namespace PulsarWork
     {
         public PulsarRadiolink(SerialBytes bytes)
         {
-            MarkerTracking = new Tracking();
+            MarkerTracking = new Tracking(this, bytes);
         }
 
         public IConnectorSerial ComPort { get; set; }
@@ -34,6 +36,14 @@ namespace PulsarWork
         public class Tracking
         {
             private readonly List<Marker> markers = new List<Marker>();
+            private readonly PulsarRadiolink link;
+            private readonly SerialBytes bytes;
+
+            public Tracking(PulsarRadiolink link, SerialBytes bytes)
+            {
+                this.link = link;
+                this.bytes = bytes;
+            }
 
             public void Reset()
             {
@@ -42,6 +52,11 @@ namespace PulsarWork
 
             public List<Marker> Do()
             {
+                // Порт сам отдает прочитанное своему InfoGetBytes: тому же обработчику второй раз не передается
+                var buffer = new byte[1024];
+                int count = (link.ComPort as IConnectionStream)?.ReadStream(buffer, buffer.Length, 0) ?? 0;
+                if (count > 0 && !Equals(link.ComPort.InfoGetBytes, bytes))
+                    bytes(buffer.Take(count).ToArray());
                 var res = new List<Marker>(markers);
                 markers.Clear();
                 return res;
