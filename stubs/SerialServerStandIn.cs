@@ -1,5 +1,6 @@
-// Stand-in serial device server for tests and tries on 127.0.0.1: one TCP and UDP port that takes
-// any number of links (the data link of a TCP/UDP connection and the command link of a Moxa NPort).
+// Stand-in serial device server for tests and tries on 127.0.0.1: one TCP port that takes any number
+// of links (the data link of a TCP connection and the command link of a Moxa NPort); the same UDP port
+// is only held, its datagrams are neither read nor answered.
 // It answers a Moxa command port's setup commands (0x2c with 9 bytes, 0x10/0x18/0x30 with "OK") and
 // a Mind module's channel command (TRANZIT_ON with "OK"); other bytes are taken and not answered.
 // It is not part of the program.

@@ -28,12 +28,7 @@ namespace Obbelix.Tests
         public ConfigRepTests()
         {
             TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + db.Name,
-                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportsData", "configrep.sql")) +
-                // reports_test.sql задает id явно: счетчики - за ними
-                @"DO $$ DECLARE r record; BEGIN FOR r IN SELECT table_name t, column_name c FROM information_schema.columns
-                    WHERE table_schema = 'Tepl' AND column_default LIKE 'nextval%' LOOP
-                    EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), (SELECT coalesce(max(%I), 0) + 1 FROM ""Tepl"".%I), false)',
-                        '""Tepl"".' || quote_ident(r.t), r.c, r.c, r.t); END LOOP; END $$;");
+                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportsData", "configrep.sql")));
             connection = new NpgsqlConnection(TeplDatabaseFixture.Server + "Database=" + db.Name);
             connection.Open();
             form.Prepea(connection);

@@ -60,3 +60,8 @@ INSERT INTO "Tepl"."PaternRep_cnt" (pat_id, "Name", pat_type) VALUES (5, 'Оши
 INSERT INTO "Tepl"."ParametrRep_cnt" (prrep_id, pat_id, gr_id, "Name", "Formula", "VisiblAtr", "fSort") VALUES
     (51, 5, NULL, 'Место', NULL, '', 0), (52, 5, NULL, 'Q3', 'B+1', 'OnFormul=True', 1);
 INSERT INTO "Tepl"."InfoViewParametrrep" (pat_id, prrep_id, type_data) VALUES (5, 51, 7), (5, 52, 0);
+-- id заданы явно: счетчики - за ними
+DO $$ DECLARE r record; BEGIN FOR r IN SELECT table_name t, column_name c FROM information_schema.columns
+    WHERE table_schema = 'Tepl' AND column_default LIKE 'nextval%' LOOP
+    EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), (SELECT coalesce(max(%I), 0) + 1 FROM "Tepl".%I), false)',
+        '"Tepl".' || quote_ident(r.t), r.c, r.c, r.t); END LOOP; END $$;

@@ -1,3 +1,6 @@
+// Stand-in for the PulsarWork radio link library (absent from the first commit, and with it the radio marker
+// format): port tracking for RadioLinkConnectRead, markers left unparsed (with the marker prototype types
+// they return), the Pulsar frame checksum.
 using System;
 using System.Collections.Generic;
 using System.Linq;

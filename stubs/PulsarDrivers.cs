@@ -1,3 +1,5 @@
+// Stand-in for the PulsarWork driver library (absent from the first commit, and with it the protocols of these
+// devices): the Pulsar driver classes that DeviceInitializer creates, reading nothing.
 using System;
 using DeviceWork;
 

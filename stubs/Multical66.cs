@@ -1,3 +1,4 @@
+// Stand-in for the Multical66 driver library (absent from the first commit with its protocol): the driver class that DeviceInitializer creates, reading nothing.
 using DeviceWork;
 
 namespace Multical66
