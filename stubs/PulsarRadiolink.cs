@@ -55,9 +55,12 @@ namespace PulsarWork
 
             public List<Marker> Do()
             {
-                // Порт сам отдает прочитанное своему InfoGetBytes: тому же обработчику второй раз не передается
+                // Порт сам отдает прочитанное своему InfoGetBytes: тому же обработчику второй раз не передается.
+                // Закрытый другим потоком порт (остановка считывателя) ничего не принял
                 var buffer = new byte[1024];
-                int count = (link.ComPort as IConnectionStream)?.ReadStream(buffer, buffer.Length, 0) ?? 0;
+                int count;
+                try { count = (link.ComPort as IConnectionStream)?.ReadStream(buffer, buffer.Length, 0) ?? 0; }
+                catch (Exception) { count = 0; }
                 if (count > 0 && !Equals(link.ComPort.InfoGetBytes, bytes))
                     bytes(buffer.Take(count).ToArray());
                 var res = new List<Marker>(markers);

@@ -89,8 +89,8 @@ namespace IASKUE_lite
 
             // Работа до SIGINT (Ctrl+C) или SIGTERM. Сигналы ловятся без консоли: запущенная лаунчером программа
             // не зависит от ввода и терминала, закрытие терминала (SIGHUP) опрос не останавливает
-            var hangup = new UnixSignal(Signum.SIGHUP);
-            UnixSignal.WaitAny(new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
+            var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM), new UnixSignal(Signum.SIGHUP) };
+            while (UnixSignal.WaitAny(signals) == 2) { }
 
             DataProviderServer.StopServer();
             starter.Stop();
