@@ -130,6 +130,9 @@ namespace Obbelix.Tests
                     Assert.All(threads, t => Assert.True(t.Join(10000)));
                     Assert.Equal(StateReador.Stoped, starter.DirectRead.State);
                     NpgsqlConnection.ClearAllPools();
+                    // The server ends a closed session's backend a moment later
+                    for (int i = 0; i < 50 && (int)new NpgsqlCommand("SELECT \"Tepl\".count_sesion_starter()", c).ExecuteScalar() > 0; i++)
+                        Thread.Sleep(100);
                     Assert.Equal(0, new NpgsqlCommand("SELECT \"Tepl\".count_sesion_starter()", c).ExecuteScalar());
                 }
             }
@@ -318,8 +321,9 @@ namespace Obbelix.Tests
             engine.Sql("INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task, days, hours, mask) VALUES (4, 3, 6, now() - interval '2 day', 0); " +
                 "INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task) VALUES (4, 1)");
             var reader = engine.Starter.DirectRead;
-            Assert.True(engine.Starter.task.LoadAllTask());
-            Assert.True(engine.Starter.task.StartAllTasks());
+            // Under the reader's lock the task worker drops the cancelled start tasks only after the new ones run, so no point is unregistered between
+            lock (reader)
+                Assert.True(engine.Starter.task.LoadAllTask() && engine.Starter.task.StartAllTasks());
             var tasks = reader.GetConfigConnectReadByPointID(4).GetAllTasks().Cast<ConfigConnectRead.TaskBase>().Where(t => !t.Canceled && t.Point.idPoint == 4).ToArray();
             Assert.Equal(2, tasks.OfType<ConfigConnectRead.TaskArhLacking>().Count(t => t.ArchiveType == 2));
             Assert.Equal(new[] { 1000 }, tasks.OfType<ConfigConnectRead.TaskCurrentPeriod>().Select(t => t.Period));

@@ -32,6 +32,8 @@ namespace IASKUE_lite
 
         static int Main(string[] args)
         {
+            // Закрытие терминала (SIGHUP) ловится с самого начала: и в ходе запуска оно опрос не останавливает
+            var hangup = new UnixSignal(Signum.SIGHUP);
             string appPath = AppDomain.CurrentDomain.BaseDirectory;
             var settings = new XmlSettings(true, appPath + "Data\\settings.xml");
             if (LiteSharedTools.GetShellElevate(settings) && VistaSecurity.Supported && !VistaSecurity.IsAdmin() && VistaSecurity.RestartElevated())
@@ -85,16 +87,18 @@ namespace IASKUE_lite
                     Logger.Error(e, "Сервер Remoting не запущен");
                 }
             }
-            Console.WriteLine("Опрос запущен. Остановка - Ctrl+C или сигнал SIGTERM (kill).");
+            // Терминал может быть уже закрыт (запись дает IOException): сообщение пропускается, опрос продолжается
+            void Print(string text) { try { Console.WriteLine(text); } catch (IOException) { } }
+            Print("Опрос запущен. Остановка - Ctrl+C или сигнал SIGTERM (kill).");
 
             // Работа до SIGINT (Ctrl+C) или SIGTERM. Сигналы ловятся без консоли: запущенная лаунчером программа
             // не зависит от ввода и терминала, закрытие терминала (SIGHUP) опрос не останавливает
-            var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM), new UnixSignal(Signum.SIGHUP) };
+            var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM), hangup };
             while (UnixSignal.WaitAny(signals) == 2) { }
 
             DataProviderServer.StopServer();
             starter.Stop();
-            Console.WriteLine("Опрос остановлен.");
+            Print("Опрос остановлен.");
             return 0;
         }
 
