@@ -321,8 +321,8 @@ namespace Obbelix.Tests
             engine.Sql("INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task, days, hours, mask) VALUES (4, 3, 6, now() - interval '2 day', 0); " +
                 "INSERT INTO \"Tepl\".\"Task_cnt\" (\"PRP_ID\", typ_task) VALUES (4, 1)");
             var reader = engine.Starter.DirectRead;
-            // Under the reader's lock the task worker drops the cancelled start tasks only after the new ones run,
-            // so no point is unregistered between
+            // The task worker removes cancelled tasks under the reader's lock: holding it keeps the worker out
+            // until the new tasks are loaded and started
             lock (reader)
                 Assert.True(engine.Starter.task.LoadAllTask() && engine.Starter.task.StartAllTasks());
             var tasks = reader.GetConfigConnectReadByPointID(4).GetAllTasks().Cast<ConfigConnectRead.TaskBase>().Where(t => !t.Canceled && t.Point.idPoint == 4).ToArray();
