@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using Mono.Unix.Native;
 using Obbelix.Helpers.Windows;
 using PlatformTools;
 using PlatformTools.Database;
@@ -201,9 +200,6 @@ namespace Obbelix.Lite
                 // stays open.
                 if (!Save()) return;
 
-                // A terminal that closes with the launcher must not hang up the main program before it
-                // catches SIGHUP itself: the ignored signal is inherited.
-                Stdlib.SetSignalAction(Signum.SIGHUP, SignalAction.Ignore);
                 Process.Start(AppPath + "IASKUE_lite.exe");
 
                 Buttons_Click(exitButton, e);
