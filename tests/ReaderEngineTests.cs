@@ -200,8 +200,13 @@ namespace Obbelix.Tests
                 var values = new Dictionary<int, ParametrValue>();
                 var points = new[] { 1, 2 }.Select(id => new TaskIdent(id, this, (o, v) => { lock (values) values[id] = (ParametrValue)v; })).ToArray();
                 Assert.All(client.AddReadCurrent(points, 1000), Assert.NotNull);
-                for (int i = 0; i < 200 && values.Count(v => v.Value.Qualit == 192) < 2; i++)
+                for (int i = 0; i < 200; i++)
+                {
+                    lock (values)
+                        if (values.Count(v => v.Value.Qualit == 192) >= 2)
+                            break;
                     Thread.Sleep(100);
+                }
                 lock (values)
                     Assert.Equal(new object[] { 1500.25, 730.5 }, new[] { values[1].Value, values[2].Value });
 
