@@ -4,6 +4,7 @@ namespace ConfigRep.DataObjects
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
+    using System.Globalization;
     using System.Windows.Forms;
     using System.Xml.Serialization;
 
@@ -58,7 +59,7 @@ namespace ConfigRep.DataObjects
             {
                 try
                 {
-                    this.backgroundColor = Color.FromName(dictionary["Background"]);
+                    this.backgroundColor = ParseColor(dictionary["Background"]);
                 }
                 catch
                 {
@@ -66,12 +67,12 @@ namespace ConfigRep.DataObjects
             }
             // The size is read before the font is built because both font constructors need it; an
             // unparsable size stays at 10.
-            int size = 10;
+            float size = 10;
             if (dictionary.ContainsKey("FontSize"))
             {
                 try
                 {
-                    size = int.Parse(dictionary["FontSize"]);
+                    size = float.Parse(dictionary["FontSize"]);
                 }
                 catch
                 {
@@ -95,7 +96,7 @@ namespace ConfigRep.DataObjects
             {
                 try
                 {
-                    this.textColor = Color.FromName(dictionary["TextColor"]);
+                    this.textColor = ParseColor(dictionary["TextColor"]);
                 }
                 catch
                 {
@@ -184,6 +185,16 @@ namespace ConfigRep.DataObjects
             // Writes the same keys the constructor reads, so the text round-trips; colours are
             // written by Name.
             return $"Orientation={this.textOrientation.ToString()};Background={this.backgroundColor.Name};FontName={fontName.Name};FontSize={fontName.Size.ToString()};TextColor={textColor.Name};Wrap={wrapText.ToString()}";
+        }
+
+        private static Color ParseColor(string name)
+        {
+            Color color = Color.FromName(name);
+            if (!color.IsKnownColor)
+            {
+                color = Color.FromArgb(int.Parse(name, NumberStyles.HexNumber));
+            }
+            return color;
         }
     }
 }
