@@ -244,7 +244,7 @@ namespace ConfigRep.DataObjects
                         else
                         {
                             if (ansUp.IndexOf("LIKE") >= 0)
-                                sGTLT = String.Empty;
+                                sGTLT = ans;
                             if (sGTLT.Length == 0)
                             {
                                 if (sOper.ToUpper() != "PLC_PROP_INT")
@@ -351,11 +351,11 @@ namespace ConfigRep.DataObjects
                         int check = 0;
                         for (int i = 0; i < text.Length; i++)
                         {
-                            // This scan finds where the leading comparison operator made of '<'
-                            // and '>' ends. gt is the index of the first character that is not
+                            // This scan finds where the leading comparison operator made of '<',
+                            // '>' and '=' ends. gt is the index of the first character that is not
                             // part of it.
-                            var isMore = "<>".IndexOf(text[i]) >= 0;
-                            var isLess = "><".IndexOf(text[i]) >= 0;
+                            var isMore = "<>=".IndexOf(text[i]) >= 0;
+                            var isLess = "!".IndexOf(text[i]) >= 0;
                             if (isMore)
                             {
                                 if (check != 2)
@@ -390,13 +390,13 @@ namespace ConfigRep.DataObjects
                                 {
                                     // The first clause for a property sets both the value and the
                                     // operator. Later clauses for the same property only append
-                                    // their value after ';'.
+                                    // their value after ','.
                                     SafeAddProperty(gt);
                                     m_items[gt][0] = text;
                                     m_items[gt][1] = oper;
                                 }
                                 else
-                                    m_items[gt][0] += ';' + text;
+                                    m_items[gt][0] += ',' + text;
                             }
                         }
 
