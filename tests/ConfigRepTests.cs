@@ -251,6 +251,13 @@ namespace Obbelix.Tests
             Assert.Equal("Каналы", Db("SELECT \"Name\" FROM \"Tepl\".\"PaternRep_cnt\" WHERE pat_id = 2"));
             Assert.Equal(6L, Db("SELECT count(*) FROM \"Tepl\".\"ParametrRep_cnt\" WHERE pat_id = 2"));
 
+            // A file that is not a template export deletes nothing
+            string bad = Path.Combine(db.Dir, "bad.xml");
+            File.WriteAllText(bad, "not xml");
+            object count = Db("SELECT count(*) FROM \"Tepl\".\"PaternRep_cnt\"");
+            Assert.ThrowsAny<Exception>(() => Modal(() => Menu("cmsPattern", "tsmiPatternClearImport", Patterns.SelectedNode, "tsmiImportEdsSchema_Click"), DialogResult.OK, bad));
+            Assert.Equal(count, Db("SELECT count(*) FROM \"Tepl\".\"PaternRep_cnt\""));
+
             Modal(() => Menu("cmsPattern", "tsmiPatternClearImport", Patterns.SelectedNode, "tsmiImportEdsSchema_Click"), DialogResult.OK, file);
             Assert.Equal(new[] { "Ведомость" }, Patterns.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal(1L, Db("SELECT count(*) FROM \"Tepl\".\"PaternRep_cnt\""));

@@ -1579,6 +1579,10 @@ namespace ConfigRep {
         /// one. Sub-patterns are always appended as new nodes.
         /// </summary>
         private void loadFromFile(bool ClearExisting) {
+            loadFromFile(ClearExisting, false);
+        }
+
+        private void loadFromFile(bool ClearExisting, bool deleteAllFirst) {
             OpenFileDialog oFindVariables = new OpenFileDialog();
             oFindVariables.Filter = ru.drarilor.EnergoTree.Res.ConfigRep.fmEditorRep_XML_File_Filter;
             if (oFindVariables.ShowDialog() != DialogResult.OK) {
@@ -1587,6 +1591,14 @@ namespace ConfigRep {
             Pattern[] pat;
             string strxml = File.ReadAllText(oFindVariables.FileName);
             pat = (Pattern[])XmlSerialization.FromXml(strxml, typeof(Pattern[]));
+            if (deleteAllFirst) {
+                if (pat == null) {
+                    return;
+                }
+                foreach (Ds.PaternRep_cntRow cr in reportManager.LoadReportList()) {
+                    reportManager.DeletePattern(cr.pat_id);
+                }
+            }
             tvPatterns.BeginUpdate();
             tvTreeRes.BeginUpdate();
             tvParameters.BeginUpdate();
@@ -1644,17 +1656,14 @@ namespace ConfigRep {
         }
 
         /// <summary>
-        /// All patterns are deleted, not only those of the current filter, and this happens before
-        /// the file is chosen.
+        /// All patterns are deleted, not only those of the current filter, and this happens after
+        /// the file is chosen and read.
         /// </summary>
         private void tsmiImportEdsSchema_Click(object sender, EventArgs e) {
             if (MessageBox.Show(ru.drarilor.EnergoTree.Res.ConfigRep.fmEditorRep_DialogConfirmation_Delete_all_schemes, ru.drarilor.EnergoTree.Res.ConfigRep.fmEditorRep_Confirmation, MessageBoxButtons.OKCancel) != DialogResult.OK) {
                 return;
             }
-            foreach (Ds.PaternRep_cntRow cr in reportManager.LoadReportList()) {
-                reportManager.DeletePattern(cr.pat_id);
-            }
-            this.loadFromFile(false);
+            this.loadFromFile(false, true);
             int placeType = ((PlaceTypeComboBoxItem)cbPlaceTypes.SelectedItem).TypeId;
             LoadPatterns(placeType);
         }
@@ -1714,6 +1723,11 @@ namespace ConfigRep {
                 return;
             }
 
+            for (TreeNode n = targetNode; n != null; n = n.Parent) {
+                if (n == sourceNode) {
+                    return;
+                }
+            }
             // Remove the node from the tree
             sourceNode.Remove();
             if (targetNode.Tag is ParameterGroup && dragWatch.ElapsedMilliseconds > 1200) {
