@@ -213,6 +213,9 @@ namespace Obbelix.Tests
                 Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 1 AND typ_arh = 3"));
                 var month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
                 Assert.Equal(1500.25, client.GetArhivs(new[] { 1 }, 3, month, month).Tabb.Single().DataValue);
+                // Each input's month is read from that input
+                Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 2 AND typ_arh = 3"));
+                Assert.Equal(730.5, client.GetArhivs(new[] { 2 }, 3, month, month).Tabb.Single().DataValue);
 
                 // A forced gap read of points whose archive is not due leaves the connection's current reads going
                 var place = engine.Starter.DirectRead.DbNode.Places.ChildNod.Single();

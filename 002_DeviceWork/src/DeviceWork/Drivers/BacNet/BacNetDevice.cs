@@ -61,10 +61,10 @@ namespace DeviceWork.Drivers.BacNet
                         }
                         if (next_month <= d.DateEnd)
                         {
-                            // The current month is filled from a live present-value read of analog
-                            // input 5, even when the request named input 7, stamped at the first
+                            // The current month is filled from a live present-value read of the
+                            // requested analog input, stamped at the first
                             // of the month.
-                            ParamVal[] ps = new ParamVal[1]; ps[0] = new ParamVal { NameP1 = d.NameP1, NameP2 = AC_Baseline_kWh };
+                            ParamVal[] ps = new ParamVal[1]; ps[0] = new ParamVal { NameP1 = d.NameP1, NameP2 = d.NameP2 };
                             GetCurrPars(ps);
                             ps[0].val.Time = month_start;
                             ays.Add(ps[0].val);
