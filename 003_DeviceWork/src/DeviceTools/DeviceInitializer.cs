@@ -289,23 +289,25 @@ namespace DeviceTools
         }
         public override void GetCurrPars(DeviceWork.ParamVal[] PVs)
         {
-            // Only the first entry's separator position and EUI are used. Every entry is cut at
-            // that same index, so all names must share one prefix length and one device. An empty
-            // array throws IndexOutOfRangeException.
-            var iSep = PVs[0].NameP1.IndexOf(EUI_separator);
-            if (iSep < 0)
+            // Entries are grouped by their own EUI and each name is cut at its own separator
+            // position. Every group is sent to its device in a separate call.
+            foreach (var group in PVs.GroupBy(p => { var i = p.NameP1.IndexOf(EUI_separator); return i < 0 ? null : p.NameP1.Substring(i + 1); }))
             {
-                // A single ParametrValue instance is shared by every entry.
-                ParametrValue prNull = new ParametrValue { Time = DateTime.Now, Qualit = QUALITY.INVALID_VALUE };
-                foreach (ParamVal pr in PVs) pr.val = prNull;
-                return;
+                if (group.Key == null)
+                {
+                    // A single ParametrValue instance is shared by every entry without an EUI.
+                    ParametrValue prNull = new ParametrValue { Time = DateTime.Now, Qualit = QUALITY.INVALID_VALUE };
+                    foreach (ParamVal pr in group) pr.val = prNull;
+                    continue;
+                }
+
+                ChirpCom.Current_EUI = group.Key;
+                var groupPVs = group.ToArray();
+                foreach (ParamVal pr in groupPVs)
+                    pr.NameP1 = pr.NameP1.Substring(0, pr.NameP1.IndexOf(EUI_separator));
+
+                _Device.GetCurrPars(groupPVs);
             }
-
-            ChirpCom.Current_EUI = PVs[0].NameP1.Substring(iSep + 1);
-            foreach (ParamVal pr in PVs)
-                pr.NameP1 = pr.NameP1.Substring(0, iSep);
-
-            _Device.GetCurrPars(PVs);
         }
         public override int FindE(string sbIn, string sbOut)
         {
