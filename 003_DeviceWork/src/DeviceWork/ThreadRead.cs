@@ -419,19 +419,26 @@ namespace DeviceWork
 
                         }
                     }
-                    // The loop keeps running while any series gains a reason to re-read; a device
-                    // that returns no newer records can keep it going forever.
+                    // The loop keeps running while any series gains a reason to re-read; a pass
+                    // that returns no newer record ends it.
                     if (isread)
                     {
                         device.GetArhPars(packs.ToArray());
+                        bool added = false;
                         for (int i = 0; i < packs.Count; i++)
                         {
                             var packarh = packs[i].vals as ArrayList;
                             if (packarh != null)
                             {
-                                ((ArrayList)parArhiv[i].vals).AddRange(packarh);
+                                var vals = (ArrayList)parArhiv[i].vals;
+                                if (packarh.Count > 0 && (vals.Count == 0 || ((ParametrValue)packarh[packarh.Count - 1]).Time > ((ParametrValue)vals[vals.Count - 1]).Time))
+                                {
+                                    added = true;
+                                }
+                                vals.AddRange(packarh);
                             }
                         }
+                        isread = added;
                     }
 
 
