@@ -98,13 +98,13 @@ namespace Obbelix.Tests
             var lp = Flats();
             var table = new ListPlaceDataSource(lp).data;
             Assert.Equal(new[] { "PlaceName", "PlaceDataTag", "Стояк1", "Стояк2" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new object[] { " 1", 101, 102 }, new[] { table.Rows[0][0], table.Rows[0][2], table.Rows[0][3] });
+            Assert.Equal(new object[] { " 1", "101", "102" }, new[] { table.Rows[0][0], table.Rows[0][2], table.Rows[0][3] });
             Assert.Equal(DBNull.Value, table.Rows[1]["Стояк2"]);
 
             table.Rows[1]["Стояк2"] = 202;
             table.Rows[0]["PlaceName"] = "Кв 11";
             Assert.Equal("202", lp.PlaceDatas[1].Risers[2].Address);
-            Assert.Equal("Кв 11", lp.PlaceDatas[0].Name);
+            Assert.Equal(new[] { "Кв", "11" }, new[] { lp.PlaceDatas[0].TypePlace, lp.PlaceDatas[0].Name });
         }
 
         [Fact]

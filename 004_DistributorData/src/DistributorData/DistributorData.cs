@@ -50,10 +50,11 @@ namespace DistributorData
             table.TableNewRow += new DataTableNewRowEventHandler(newrow);
             table.RowDeleting += new DataRowChangeEventHandler(deletrow);
             table.ColumnChanged += new DataColumnChangeEventHandler(ChengeColumn);
+            table.RowChanged += new DataRowChangeEventHandler(addrow);
         }
         protected void AddRiser(int n)
         {
-            DataColumn c = table.Columns.Add(Riser + n, typeof(int));
+            DataColumn c = table.Columns.Add(Riser + n, typeof(string));
             c.Caption = "Стояк" + n;
         }
         protected void RemoveRiser(int n)
@@ -138,10 +139,10 @@ namespace DistributorData
             if ( arg.Column.ColumnName == PlaceName)
             {
                 string str = arg.Row[PlaceName].ToString();
-                // An empty TypePlace is found at index 0, so this branch always wins then and the
-                // whole trimmed text becomes Name.
-                int n = str.IndexOf(pd.TypePlace);
-                if (n >= 0)
+                // The known type is only stripped when it is non-empty and starts the text;
+                // otherwise the text is parsed for a type below.
+                int n = str.IndexOf(pd.TypePlace, StringComparison.Ordinal);
+                if (pd.TypePlace.Length > 0 && n == 0)
                 {
                     pd.Name = str.Substring(pd.TypePlace.Length).Trim();
                     return;
@@ -177,9 +178,19 @@ namespace DistributorData
             PlaceData pd = new PlaceData((n + 1).ToString(CultureInfo.InvariantCulture));
             arg.Row[PlaceDataTag] = pd;
             arg.Row[PlaceName] = pd.NamePlace;
-            // Commits pending row changes before the new place joins the list.
+            // Commits pending row changes; the new place joins the list once its row is added.
             table.AcceptChanges();
-            lpdat.PlaceDatas.Add(pd);
+        }
+        private void addrow(object sender, DataRowChangeEventArgs arg)
+        {
+            if (arg.Action == DataRowAction.Add)
+            {
+                PlaceData pd = arg.Row[PlaceDataTag] as PlaceData;
+                if (pd != null && !lpdat.PlaceDatas.Contains(pd))
+                {
+                    lpdat.PlaceDatas.Add(pd);
+                }
+            }
         }
         public DataTable data { get { return table; } }
     }
