@@ -214,6 +214,13 @@ namespace Obbelix.Tests
                 Assert.Equal("не найден", sp.Cells["E6"].Value);
                 Assert.Equal("Н/Д", p.Workbook.Worksheets["Квартиры"].Cells["G4"].Value);
             }
+
+            // Пустое показание на конец периода - распределитель "Н/Д", а не NaN
+            TeplDatabaseFixture.Execute(TeplDatabaseFixture.Server + "Database=" + db.Name, "UPDATE \"Tepl\".\"DataArchiveTable\" SET \"DataValue\" = NULL WHERE prp_id = 12 AND \"DateValue\" = '2024-03-01'");
+            using (var conn = new NpgsqlConnection(TeplDatabaseFixture.Server + "Database=" + db.Name))
+                ExcelExportImport.Export(report, template, 1, d1, d2, conn);
+            using (var p = new ExcelPackage(new FileInfo(report)))
+                Assert.Equal(new object[] { 0d, "Н/Д" }, new[] { "C5", "J5" }.Select(a => p.Workbook.Worksheets["Распределители"].Cells[a].Value));
         }
 
         /// <summary>

@@ -182,11 +182,16 @@ namespace ExcelExportDistrib.ExcelData
                             worksheetSpreaders.Cells[j, 5].Value = "не найден";
                             worksheetSpreaders.Cells[j, 10].Value = "Н/Д";
                             worksheetSpreaders.Cells[j, 3].Value = 0d;
-                            // The flat row is computed from the flat number, not searched: flat 1
-                            // maps to row 3. This relies on the flats sheet listing flats in
-                            // numeric order from row 3. A non-numeric value in column A throws
-                            // here.
-                            worksheetFlats.Cells[int.Parse(zad) + flatsStartRow - 1, 7].Value = "Н/Д";
+                            // The flat row is found by searching column A of the flats sheet for
+                            // the flat name, compared without leading zeros.
+                            for (int k = flatsStartRow; k < 10000; k++)
+                            {
+                                if (worksheetFlats.Cells[k, 1].Value != null && worksheetFlats.Cells[k, 1].Value.ToString().TrimStart('0') == zad)
+                                {
+                                    worksheetFlats.Cells[k, 7].Value = "Н/Д";
+                                    break;
+                                }
+                            }
                         }
                         row = j;
                     }
@@ -395,7 +400,7 @@ namespace ExcelExportDistrib.ExcelData
                                 var id = (int) brRow["id"];
                                 var config_plc = connec.GetConfigConnect(id);
                                 if (config_plc == null || config_plc.Count == 0)
-                                    break;
+                                    continue;
 
                                 foreach (Fensavo.DSResPlc.ResPlcRow configRow in config_plc)
                                 {
@@ -636,10 +641,9 @@ namespace ExcelExportDistrib.ExcelData
                 var index = ret.Columns.IndexOf(valRow["pr_id"].ToString());
                 if (Convert.IsDBNull(valRow["DataValue"]))
                 {
-                    // A null reading is stored as NaN, not DBNull. A NaN at either end of the
-                    // period therefore passes the DBNull check in Export and makes the difference
-                    // NaN.
-                    addRow[index] = double.NaN;
+                    // A null reading is stored as DBNull, so the DBNull check in Export skips
+                    // the distributor and it is later reported as "Н/Д".
+                    addRow[index] = DBNull.Value;
                 }
                 else
                 {
