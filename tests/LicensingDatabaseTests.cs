@@ -147,6 +147,10 @@ namespace Obbelix.Tests
             Assert.Equal(System.Data.ConnectionState.Open, captured[2].State);
             Assert.Throws<ArgumentOutOfRangeException>(() => pool.ReleaseConnection(new NpgsqlConnection(db.ConnectionString)));
             pool.ReleaseConnections();
+
+            // A connection that fails to open goes back to the pool: the next capture tries again
+            var down = new ConnectionPool("Host=127.0.0.1;Port=1;Username=x;Password=x;Database=x", 1);
+            Assert.Equal(Record.Exception(() => down.CaptureConnection()).GetType(), Record.Exception(() => down.CaptureConnection()).GetType());
         }
 
         [Fact]

@@ -47,7 +47,17 @@ namespace Pulsar.Database.Connections
                 // Released connections are closed, so a reused one is reopened here, still under
                 // the lock.
                 if (found.State == System.Data.ConnectionState.Closed)
-                    found.Open();
+                {
+                    try
+                    {
+                        found.Open();
+                    }
+                    catch
+                    {
+                        connection.Captured = false;
+                        throw;
+                    }
+                }
 
                 return found;
             }
