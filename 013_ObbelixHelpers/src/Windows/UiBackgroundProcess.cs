@@ -44,9 +44,14 @@ namespace Obbelix.Helpers.Windows
 		public void Invoke( Action fn )
 		{
 			// Control.Invoke needs a window handle, so this polls every 100 ms until the control
-			// has created it.
-			while ( !invokeContext.IsHandleCreated ) {
+			// has created it or has been disposed.
+			while ( !invokeContext.IsHandleCreated && !invokeContext.IsDisposed ) {
 				Sleep( 100 );
+			}
+
+			if ( invokeContext.IsDisposed ) {
+				fn();
+				return;
 			}
 
 			try {
