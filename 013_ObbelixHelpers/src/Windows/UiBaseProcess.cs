@@ -78,7 +78,7 @@ namespace Obbelix.Helpers.Windows
 		/// </summary>
 		public bool IsAlive
 		{
-			get { return worker != null && worker.IsAlive; }
+			get { return worker != null && worker.IsAlive && ( task == null || !task.IsCompleted ); }
 		}
 
 		/// <summary>
@@ -143,12 +143,13 @@ namespace Obbelix.Helpers.Windows
 
 			DoBeforeRun();
 
-			// complete becomes true only when the work was interrupted. DoAfterRun receives the
+			// complete is cleared only when Run returns normally. DoAfterRun receives the
 			// inverse, so it gets true only when Run returned normally.
-			bool complete = false;
+			bool complete = true;
 
 			try {
 				Run();
+				complete = false;
 			} catch ( ThreadAbortException ) {
 				complete = true;
 			} catch ( InterruptProcessException ex ) {
@@ -215,6 +216,7 @@ namespace Obbelix.Helpers.Windows
 
 				if ( wait ) {
 					utilityThread.Join();
+					Join();
 				}
 			} else {
 				worker.Abort();
