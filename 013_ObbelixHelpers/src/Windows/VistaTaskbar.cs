@@ -43,6 +43,7 @@ namespace Obbelix.Helpers.Windows
 
 				if ( taskbarInstance == null ) {
 					taskbarInstance = (ITaskbarList3) new TaskbarInstance();
+					taskbarInstance.HrInit();
 				}
 
 				taskbarInstance.SetProgressState( form.Handle, state );
@@ -63,6 +64,7 @@ namespace Obbelix.Helpers.Windows
 
 			if ( taskbarInstance == null ) {
 				taskbarInstance = (ITaskbarList3) new TaskbarInstance();
+				taskbarInstance.HrInit();
 			}
 
 			taskbarInstance.SetProgressValue( form.Handle, (UInt64) progressValue, (UInt64) progressMax );
