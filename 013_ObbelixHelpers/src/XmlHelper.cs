@@ -107,9 +107,8 @@ namespace Obbelix.Helpers {
             return result;
         }
         public static IList<XmlElement> GetChildElements(this XmlElement element, string name = null) {
-            // Cast throws InvalidCastException if any child is not an element, such as text, a
-            // comment or whitespace.
-            var children = element.ChildNodes.Cast<XmlElement>();
+            // Children that are not elements, such as text, a comment or whitespace, are skipped.
+            var children = element.ChildNodes.OfType<XmlElement>();
             return string.IsNullOrEmpty(name) ? children.ToList() : children.Where(e => ElementNameEquals(e, name)).ToList();
         }
         /// <summary>
