@@ -48,6 +48,7 @@ namespace Obbelix.Tests
             [XmlAttribute] public int Number;
             [XmlElement] public string Name;
             [XmlArray] public List<string> Items = new List<string>();
+            [XmlArray] public string[] Slots = { "x", "y", "z" };
         }
 
         [Fact]
@@ -56,13 +57,14 @@ namespace Obbelix.Tests
             var file = Path.GetTempFileName();
             try
             {
-                var saved = new Stored { Number = 7, Name = "Узел", Items = { "a", "b" } };
+                var saved = new Stored { Number = 7, Name = "Узел", Items = { "a", "b" }, Slots = new[] { "a", "", "c" } };
                 Assert.True(saved.SaveToXmlFile(file));
                 var loaded = new Stored();
                 Assert.NotNull(loaded.LoadFromXmlFile(file));
                 Assert.Equal(7, loaded.Number);
                 Assert.Equal("Узел", loaded.Name);
                 Assert.Equal(new[] { "a", "b" }, loaded.Items);
+                Assert.Equal(new[] { "a", "", "c" }, loaded.Slots);
                 Assert.Null(new Stored().LoadFromXmlFile(file + ".none"));
             }
             finally { File.Delete(file); }

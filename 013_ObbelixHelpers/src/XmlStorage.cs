@@ -260,12 +260,16 @@ namespace Obbelix.Helpers
             if (fixedSizeHelper != null)
             {// Fő-méretű gyűjteményeknél visszafele nézünk, hogy üresek-e, ha igen kivesszük
                 // Walking backwards lets elements be removed without disturbing the indices still
-                // to be visited. Any empty item element is removed, not only trailing ones.
+                // to be visited. Only trailing empty item elements are removed.
                 for (int i = fixedSizeHelper.Count-1; i >= 0; i--)
                 {
                     if (fixedSizeHelper[i].IsEmpty())
                     {
                         dest.RemoveChild(fixedSizeHelper[i]);
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
             }
@@ -513,6 +517,10 @@ namespace Obbelix.Helpers
 
         private static bool DeserializeCollection(System.Type type, ref object value, XmlElement source, XmlSerializationArgs args, string itemName)
         {
+            if (ReflectionHelper.GetAttribute<XmlIgnoreCollectionAttribute>(type) != null)
+            {
+                return false;
+            }
             System.Type itemType = GetIListInterface(type);
             if ((source == null) || (itemType == null))
             {
