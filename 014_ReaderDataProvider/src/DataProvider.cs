@@ -686,6 +686,7 @@ namespace ReaderDataProvider
 					timer_current_handler = new ElapsedEventHandler(OnTimedCurrentEvent);
 					timer_current.Elapsed += timer_current_handler;
 				}
+				timer_current.Interval = testCurrentInterval;
 				timer_current.AutoReset = true;
 				timer_current.Enabled = true;
 			}
