@@ -216,6 +216,7 @@ namespace ReaderDataProvider
 
         public bool RequestData(string requestString, int owner)
         {
+            lock (this)
             lock (m_readerProvider)
             {
                 XmlDocument requestDocument = new XmlDocument();
