@@ -24,8 +24,8 @@ namespace ReaderDataProvider
 					
 					if(el.OwnerDocument!=null)
 					{
-						// Each item is built with its id and Owner attributes but never appended
-						// to el, so the command carries only the Period attribute.
+						// Each item is built with its id and Owner attributes and appended
+						// to el, so the command carries the Period attribute and the items.
 						XmlElement element=el.OwnerDocument.CreateElement(AtrParseXML.item.ToString());
 						XmlAttribute id=el.OwnerDocument.CreateAttribute(AtrParseXML.id.ToString());
 						id.Value=task.idPoint.ToString(CultureInfo.InvariantCulture);
@@ -35,6 +35,7 @@ namespace ReaderDataProvider
 						Owner.Value=task.ownner.GetHashCode().ToString(CultureInfo.InvariantCulture);
 						element.Attributes.Append(id);
 						element.Attributes.Append(Owner);
+						el.AppendChild(element);
 					}
 
 				}
