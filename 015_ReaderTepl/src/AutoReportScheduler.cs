@@ -82,7 +82,9 @@ internal sealed class AutoReportScheduler
                         emails = (string)(Convert.IsDBNull(row["emails"])
                             ? string.Empty
                             : row["emails"]),
-                        aktiv_tsk = (bool)(row["ok"] ?? true),
+                        aktiv_tsk = (bool)(Convert.IsDBNull(row["ok"])
+                            ? true
+                            : row["ok"]),
                         date_start = (DateTime)row["date_start"],
                         plc_id = (int)row["plc_id"],
                         first_date = (DateTime)(Convert.IsDBNull(row["first_date"])
@@ -206,7 +208,7 @@ internal sealed class AutoReportScheduler
                 return;
             }
 
-            var dateStart = new DateTime(task.date_start.Year, task.date_start.Month, task.first_date.Day);
+            var dateStart = new DateTime(task.date_start.Year, task.date_start.Month, Math.Min(task.first_date.Day, DateTime.DaysInMonth(task.date_start.Year, task.date_start.Month)));
             DateTime dateEnd;
             if (task.first_date.Day < task.last_date.Day)
             {
@@ -221,7 +223,7 @@ internal sealed class AutoReportScheduler
             {
                 dateEnd = new DateTime(dateStart.Year,
                         dateStart.Month,
-                        task.last_date.Day)
+                        Math.Min(task.last_date.Day, DateTime.DaysInMonth(dateStart.Year, dateStart.Month)))
                     .AddMonths(1);
             }
 
