@@ -1066,14 +1066,15 @@ namespace ReaderTepl
 								if (arch != null && arch.OneDay > 0)
 								{
 									DateTime dt_now = DateTime.Now;
-									if (startRead.Day != arch.OneDay)
+									int day_start = Math.Min(arch.OneDay, DateTime.DaysInMonth(startRead.Year, startRead.Month));
+									if (startRead.Day != day_start)
 									{
 										try
 										{
 											// The start is moved to the configured day of the same
 											// month. If that is earlier than the task's DateStart,
 											// it moves to the following month.
-											startRead = new DateTime(startRead.Year, startRead.Month, arch.OneDay, 0, 0, 0, 0);
+											startRead = new DateTime(startRead.Year, startRead.Month, day_start, 0, 0, 0, 0);
 										}
 										catch (Exception)
 										{
@@ -1085,7 +1086,7 @@ namespace ReaderTepl
 										}
 									}
 
-									DateTime dt = new DateTime(startRead.Year, startRead.Month, arch.OneDay, 0, 0, 0, 0);
+									DateTime dt = new DateTime(startRead.Year, startRead.Month, Math.Min(arch.OneDay, DateTime.DaysInMonth(startRead.Year, startRead.Month)), 0, 0, 0, 0);
 									// If the last success was exactly that day's midnight, and it
 									// falls in the current month, this month's value is already
 									// read and the start jumps to next month. Example: OneDay 25,
@@ -1673,6 +1674,8 @@ namespace ReaderTepl
 
 				var journals = new List<JournalDataParamsArh>();
 
+				if (tsk.Info == null)
+					continue;
 				int type_dev = tsk.Info.Device.TypDev, pointid = tsk.Point.idPoint;
 
 				// This driver instance has no connector. It is used only to ask how many journals
@@ -1688,6 +1691,7 @@ namespace ReaderTepl
 				{
 					var last_bd_dt = reader.Connection.GetLastDataJrn(pointid, jid);
 					var timestart = tsk.DateStart;
+					last_all_dt = timestart;
 					// Reading resumes one second after the latest entry already stored for the
 					// journal.
 					if (last_bd_dt > timestart)
@@ -2438,6 +2442,8 @@ namespace ReaderTepl
 			string resourcePath;
 			// The cache is static and never cleared, so a path is built once per id for the life
 			// of the process. Ids that are not found are cached as their number.
+			lock (_resource_parameterId_resource_str)
+			{
 			if (_resource_parameterId_resource_str.ContainsKey(resourceParameterId))
 			{
 				resourcePath = _resource_parameterId_resource_str[resourceParameterId];
@@ -2458,6 +2464,7 @@ namespace ReaderTepl
 				else
 					resourcePath = resourceParameterId.ToString(CultureInfo.InvariantCulture);
 				_resource_parameterId_resource_str.Add(resourceParameterId, resourcePath);
+			}
 			}
 			return resourcePath;
 		}
