@@ -76,8 +76,14 @@ namespace ReaderTepl
                             // the maximum. Indexes at or past the maximum never grow the array.
                             if (idxMemory >= 0)
                                 if (idxMemory > RecievedDataUsedLength && idxMemory < MaxRecievedDataLength) redimIfNeed(idxMemory);
+                            if (idxMemory >= 0 && idxMemory < recievedData.Length)
+                            {
+                                if (recievedData[idxMemory]) continue;
+                                recievedData[idxMemory] = true;
+                            }
                             aList.Add(PV);
                         }
+                        PVs = (ParametrValue[])aList.ToArray(typeof(ParametrValue));
                         // After more values than the used length have been counted, the counter
                         // starts again.
                         if (currentRecievedDataLength > RecievedDataUsedLength)
