@@ -309,7 +309,12 @@ namespace Obbelix.Tests
             var uspd = new USPDNode { AutoLoad = true, PriorityIP = new IPEndPoint(IPAddress.Loopback, 1) };
             Assert.IsType<UspdConnectRead>(register(uspd, ConnectType.enTypeConnect.TCP, null));
             Assert.IsType<TCPConnectRead>(register(new USPDNode(), ConnectType.enTypeConnect.TCP, null));
-            Assert.IsType<ConnectReadUspd2_v2>(register(new USPDNode2(), ConnectType.enTypeConnect.RS, new RS232Info()));
+            var uspd2 = new USPDNode2();
+            Assert.IsType<ConnectReadUspd2_v2>(register(uspd2, ConnectType.enTypeConnect.RS, new RS232Info()));
+
+            // Unregistering the REST USPD's connection stops it and drops it from the reader
+            Assert.IsType<ConnectReadUspd2_v2>(reader.UnregisterConnect(uspd2[0], true));
+            Assert.Empty(reader.Uspd2Reads);
         }
     }
 }

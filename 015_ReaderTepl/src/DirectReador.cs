@@ -473,7 +473,10 @@ namespace ReaderTepl
                     foreach (ConfigConnectRead read in ReadsTask.Keys)
                     {
                         var p = (ReadsTask[read]).ToArray();
-                        var css = read.AddWrite(p, NewVal);
+                        var vals = new ParametrValue[p.Length];
+                        for (var i = 0; i < p.Length; i++)
+                            vals[i] = NewVal[lstPoints.IndexOf(p[i])];
+                        var css = read.AddWrite(p, vals);
                         for (var i = 0; i < p.Length; i++)
                             cs[lstPoints.IndexOf(p[i])] = css[i];
                     }
@@ -1634,16 +1637,24 @@ namespace ReaderTepl
         public ConnectRead UnregisterConnect(ConnectNode connectNode, bool force = false)
         {
             USPDNode uspdNode;
+            USPDNode2 uspd2Node = connectNode.ParentConnects as USPDNode2;
             ConnectRead connectRead = null;
-            if ((uspdNode = connectNode.ParentConnects as USPDNode) != null)
+            if ((uspdNode = connectNode.ParentConnects as USPDNode) != null && uspdNode.AutoLoad && uspdNode.PriorityIP != null)
             {
-                if (!uspdNode.AutoLoad || uspdNode.PriorityIP == null)
-                    return null;
-                else if (!_usrdReadByConnectNode.TryGetValue(uspdNode, out connectRead))
+                if (!_usrdReadByConnectNode.TryGetValue(uspdNode, out connectRead))
                     return null;
             }
-            else if (!_connectReadByConnectNode.TryGetValue(connectNode, out connectRead))
-                return null;
+            else if (uspd2Node != null)
+            {
+                if (!_usrdReadByConnectNode.TryGetValue(uspd2Node, out connectRead))
+                    return null;
+            }
+            else
+            {
+                uspdNode = null;
+                if (!_connectReadByConnectNode.TryGetValue(connectNode, out connectRead))
+                    return null;
+            }
 
 
             if (force)
@@ -1670,6 +1681,16 @@ namespace ReaderTepl
                     _listUSPDReads.Remove(connectRead);
                     _usrdReadByConnectNode.Remove(uspdNode);
                     uspdNode.Locked = false;
+                }
+            }
+            else if (uspd2Node != null)
+            {
+                if (uspd2Node.SubLockedCount <= 0)
+                {
+                    disconect.Invoke();
+                    _listUSPD2Reads.Remove(connectRead);
+                    _usrdReadByConnectNode.Remove(uspd2Node);
+                    uspd2Node.Locked = false;
                 }
             }
             else
@@ -1722,9 +1743,9 @@ namespace ReaderTepl
                 return true;
 
             var connectNode = configNode.ParentConnect;
-            var uspdNode = (connectNode.ParentConnects as USPDNode);
+            var uspdNode = (connectNode.ParentConnects as IUSPDNode);
 
-            var connectRead = (uspdNode != null) ? GetUSPDClientByUSPDNode(uspdNode) : GetConnectReadByConnectNode(connectNode);
+            var connectRead = ((uspdNode != null) ? GetUSPDClientByUSPDNode(uspdNode) : null) ?? GetConnectReadByConnectNode(connectNode);
             if ((connectRead == null) || (UnregisterConnectConfig(configNode, connectRead) == null))
                 return false;
 
