@@ -157,7 +157,7 @@ namespace ReaderTepl
                             // The query string from the parameters label onward holds the
                             // application id sent with every request.
                             int index = conf.ConnectConfNode!.Lora_Orion_Net_point.IndexOf(LoraOrion_AuthentificationJWT.ParametrsLabel);
-                            NameValueCollection queryParams = HttpUtility.ParseQueryString(conf.ConnectConfNode!.Lora_Orion_Net_point.Substring(index));
+                            NameValueCollection queryParams = HttpUtility.ParseQueryString(index >= 0 ? conf.ConnectConfNode!.Lora_Orion_Net_point.Substring(index) : string.Empty);
 
                             string appId = string.Empty;
                             try
@@ -193,8 +193,16 @@ namespace ReaderTepl
                                             _wC.State == WebSocketState.CloseReceived ||
                                             _wC.State == WebSocketState.Closed)
                                         {
-                                            _wC.CloseOutputAsync(WebSocketCloseStatus.Empty, string.Empty, CancellationToken.None).Wait(100);
-                                            _wC.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).Wait(100);
+                                            try
+                                            {
+                                                _wC.CloseOutputAsync(WebSocketCloseStatus.Empty, string.Empty, CancellationToken.None).Wait(100);
+                                            }
+                                            catch { }
+                                            try
+                                            {
+                                                _wC.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).Wait(100);
+                                            }
+                                            catch { }
                                             _wC.Dispose();
                                             _wC = new ClientWebSocket();
                                         }
@@ -262,14 +270,19 @@ namespace ReaderTepl
                                             bytesFrame.Clear();
                                             // A message can arrive in several frames; they are
                                             // joined until the end of message. Each frame is
-                                            // waited on for only 100 ms.
+                                            // waited on up to the answer timeout; then the socket
+                                            // is aborted and the next archive opens it again.
                                             do
                                             {
                                                 var receivBuffer = new ArraySegment<Byte>(new byte[1024]);
                                                 receiveResult = _wC.ReceiveAsync(receivBuffer, CancellationToken.None);
                                                 try
                                                 {
-                                                    receiveResult.Wait(100);
+                                                    if (!receiveResult.Wait(conf.ConnectConfNode.TimeOutAnswer))
+                                                    {
+                                                        _wC.Abort();
+                                                        break;
+                                                    }
                                                     bytesFrame.AddRange(receivBuffer.Take(receiveResult.Result.Count));
                                                 }
                                                 catch (Exception)
@@ -286,7 +299,7 @@ namespace ReaderTepl
                                             // message, split by character 0x03. The status part
                                             // keeps the separator and the rest is the archive
                                             // part.
-                                            int indexEnd = receivedString.IndexOf("\x03");
+                                            int indexEnd = receivedString.IndexOf('\x03');
                                             string receivedStringProt;
                                             string receivedStringArhive;
                                             // если суффикс наден, проверка префикса не нужна
@@ -323,7 +336,11 @@ namespace ReaderTepl
                                                 {
                                                     var receivBuffer = new ArraySegment<Byte>(new byte[2048]);
                                                     receiveResult = _wC.ReceiveAsync(receivBuffer, CancellationToken.None);
-                                                    receiveResult.Wait(100);
+                                                    if (!receiveResult.Wait(conf.ConnectConfNode.TimeOutAnswer))
+                                                    {
+                                                        _wC.Abort();
+                                                        break;
+                                                    }
                                                     bytesFrame.AddRange(receivBuffer.Array!.Take(receiveResult.Result.Count));
                                                 } while (!receiveResult.Result.EndOfMessage);
 
