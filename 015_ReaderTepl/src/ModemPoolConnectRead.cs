@@ -80,7 +80,29 @@ namespace ReaderTepl
         public ModemPoolConnectRead(DirectReador reader) : base(reader)
         {
         }
-        protected override IConnectorSerial ConnectorSerial => gsmPool.First(x => true).Value;
+        protected override IConnectorSerial ConnectorSerial =>
+            Thread.CurrentThread.Name != null && gsmPool.TryGetValue(Thread.CurrentThread.Name, out var own)
+                ? own
+                : gsmPool.First(x => true).Value;
+
+        /// <summary>
+        /// A polling thread closes its own port; Pause and stop close every port of the pool.
+        /// </summary>
+        protected override void CloseConnect()
+        {
+            if (Thread.CurrentThread.Name != null && gsmPool.ContainsKey(Thread.CurrentThread.Name))
+            {
+                base.CloseConnect();
+                return;
+            }
+            foreach (var port in gsmPool)
+            {
+                port.Value.SetConfig(null);
+                port.Value.Close();
+                lock (fSetConfigs) fSetConfigs[port.Key] = false;
+                lock (fConnecs) fConnecs[port.Key] = false;
+            }
+        }
         /// <summary>
         /// Доавление GSM подключения.
         /// </summary>
