@@ -136,9 +136,9 @@ namespace ReaderTepl
 
         public override void Pause()
         {
-            // Pausing from Stoped means the next start takes the Paused branch, which creates no
-            // clients and skips base.start.
-            if (State == StateConnectRead.Started || State == StateConnectRead.Stoped)
+            // Only a started connection is paused, so a stopped one still takes the full start
+            // path that creates clients and calls base.start.
+            if (State == StateConnectRead.Started)
                 State = StateConnectRead.Paused;
         }
 
