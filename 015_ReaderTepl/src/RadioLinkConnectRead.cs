@@ -232,7 +232,7 @@ namespace ReaderTepl
                                                     ba = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x0B, 0x14, 0x8B, 0x01, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x5A, 0x95, 0x03, 0x68 };
                                                 // The follow-up frame is queued only after the first
                                                 // is accepted. When SetQueue returns zero or less,
-                                                // the task is neither answered nor cancelled here.
+                                                // the task is answered with quality 4 and cancelled.
                                                 if (_loraClient.SetQueue(pulsarEUI, ba) > 0)
                                                 {
                                                     var paramValue = new ParametrValue() { Time = DateTime.Now, Value = taskWrite.WriteValue.Value, Qualit = 192 };
@@ -241,6 +241,12 @@ namespace ReaderTepl
                                                     // none pending.
                                                     ba = new byte[12] { 0x00, 0x00, 0x00, 0x00, 0x0A, 0x0C, 0x8C, 0x01, 0x01, 0x00, 0x1A, 0x6C };
                                                     _loraClient.SetQueue(pulsarEUI, ba);
+                                                    taskWrite.SendDat(paramValue);
+                                                    taskWrite.Cancel();
+                                                }
+                                                else
+                                                {
+                                                    var paramValue = new ParametrValue() { Time = DateTime.Now, Qualit = 4 };
                                                     taskWrite.SendDat(paramValue);
                                                     taskWrite.Cancel();
                                                 }
