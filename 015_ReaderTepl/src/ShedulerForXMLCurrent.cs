@@ -183,8 +183,8 @@ namespace ReaderTepl
                     ExportXMLCurrent_StartWork();
                 }
 
-                // On the configured day the flag is set again on every pass, not just once.
-                if (dt.Day == day)
+                // On the configured day the flag is set until that day's export has run.
+                if (dt.Day == day && lastExport < dt.Date + timeExport)
                     isFirstExport = true;
 
                 // Checks every 10 minutes on the configured day and every 30 minutes otherwise.
