@@ -34,7 +34,7 @@ namespace ReaderTepl
 
             // Values start at offset 7 with a 5-byte stride, and only 4 bytes of each are read.
             // Example: Length_data 10 gives values at offsets 7 and 12.
-            for (int j = 0; j < Length_data; j += 5)
+            for (int j = 0; j < Length_data && start_index + 11 + j <= bs.Length; j += 5)
             {
                  Data.Add((float)BitConverter.ToUInt32(bs, start_index + 7 + j));
             }
