@@ -148,8 +148,10 @@ namespace ReaderTepl
                                     befo = (int)(DateTime.Now.Subtract(listpar[i].val.Time).TotalMilliseconds - NewDevice.ComPort.BefoTime) / 6;
 
                                 // If the first write is faster than BefoTime the result is
-                                // negative, and Thread.Sleep throws for values below -1; the catch
+                                // negative, and any negative pause throws here; the catch
                                 // then treats that as a failed write.
+                                if (befo < 0)
+                                    throw new ArgumentOutOfRangeException("befo");
                                 Thread.Sleep(befo);
                             }
                         }
