@@ -990,7 +990,8 @@ namespace ReaderTepl
                 catch (Exception ex)
                 {
                     Logging.Logger.AddMessage(@"Ошибка загрузки заданий: " + ex.StackTrace);
-                    return true;
+                    readers = false;
+                    return false;
                 }
                 finally
                 {
