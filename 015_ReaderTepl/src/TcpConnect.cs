@@ -137,7 +137,7 @@ namespace ReaderTepl
                         byte[] buffer = new byte[1024];
                         Int32 bytes = tcpClient.Client.Receive(buffer);
                         clientID = System.Text.Encoding.ASCII.GetString(buffer, 0, bytes);
-                        int ind = clientID.IndexOf("\0");
+                        int ind = clientID.IndexOf('\0');
                         if (ind >= 0) clientID = clientID.Substring(0, ind);
                         History.Info("Подключился клиент " + tcpClient.Client.RemoteEndPoint?.ToString() + " с ID " + clientID);
                         Logging.Logger.AddMessage("clientID:" + clientID);
@@ -195,6 +195,8 @@ namespace ReaderTepl
                     {
                         Logging.Logger.AddMessage("Configuration not found for " + clientID);
                         History.Warning("Соединение не установлено. Для устройства " + clientID + " c удаленного устройства " + remoteEndPoint + " не найдена конфигурация");
+                        try { tcpClient.Close(); }
+                        catch (Exception x) { Logging.Logger.AddMessage(x); }
                     }
                 }
                 History.Info("Закрываем соединение с " + remoteEndPoint);
