@@ -38,6 +38,11 @@ internal sealed class TcpDeviceListener
     private Thread _threadParsingData;
 
     /// <summary>
+    /// Текущее обрабатываемое соединение
+    /// </summary>
+    private TcpClient _currentClient;
+
+    /// <summary>
     /// Работа с протоколом
     /// </summary>
     private readonly DeviceBase _deviceBase = DeviceInitializer.Init(187);
@@ -367,6 +372,7 @@ internal sealed class TcpDeviceListener
                             }
                         }
                     }
+                    break;
                 }
                 catch (System.IO.IOException)
                 {
@@ -449,6 +455,7 @@ internal sealed class TcpDeviceListener
 
                 {
                     Interlocked.Increment(ref _newConnectionAcceptedCount); //New connection has been accepted
+                    _currentClient?.Close();
                     _threadParsingData.Join();
                     try
                     {
@@ -461,6 +468,7 @@ internal sealed class TcpDeviceListener
                 }
                 _threadParsingData = new Thread(ConnectionHandling);
                 _threadParsingData.Start(newConnection);
+                _currentClient = newConnection;
             }
         }
         catch (Exception e)
@@ -488,6 +496,9 @@ internal sealed class TcpDeviceListener
         {
             Interlocked.Increment(ref _newConnectionAcceptedCount);
             _threadListner.Abort();
+            _currentClient?.Close();
+            _threadParsingData?.Join();
+            Interlocked.Decrement(ref _newConnectionAcceptedCount);
         }
     }
     #endregion
