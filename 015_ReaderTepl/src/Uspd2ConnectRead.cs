@@ -191,13 +191,13 @@ namespace ReaderTepl
             {
                 FinishTaskArhInterval(taskInter);
             }
-            else if (task is TaskBase taskCurr)
-            {
-                FinishTaskCurrent(taskCurr);
-            }
             else if (task is TaskJournal taskJrn)
             {
                 FinishTaskArhInterval(taskJrn);
+            }
+            else if (task is TaskBase taskCurr)
+            {
+                FinishTaskCurrent(taskCurr);
             }
         }
 
@@ -209,14 +209,14 @@ namespace ReaderTepl
                 return;
             }
 
-            // Archive jobs are queried through the journal status call, and current and periodic
-            // jobs through the plain status call.
+            // Journal jobs are queried through the journal status call, and current, periodic and
+            // archive jobs through the plain status call.
             var idListArh = (from x in _activeTask
-                             where x.Value is TaskArhInterval || x.Value is TaskArhLacking
+                             where x.Value is TaskJournal
                              select x.Key).ToList();
 
             var idListCurr = (from x in _activeTask
-                              where x.Value is TaskCurrent || x.Value is TaskCurrentPeriod
+                              where x.Value is TaskCurrent || x.Value is TaskCurrentPeriod || x.Value is TaskArhInterval || x.Value is TaskArhLacking
                               select x.Key).ToList();
 
             var taskCurrIds = new Pulsar.USPD.Input.TasksIdsParameters
@@ -285,7 +285,10 @@ namespace ReaderTepl
 
             foreach (var taskI in data)
             {
-                var task = taskInfo[taskI.Id];
+                if (!taskInfo.TryGetValue(taskI.Id, out var task))
+                {
+                    continue;
+                }
                 // A job still in progress is left active so that its values are read on a later
                 // cycle.
                 if (taskI.Status == Pulsar.USPD.Output.Types.GetTaskStatus.WORK_LOAD) // возможно эта задача не запустилась
@@ -350,7 +353,10 @@ namespace ReaderTepl
 
             foreach (var taskI in data)
             {                
-                var task = taskInfo[taskI.Id];
+                if (!taskInfo.TryGetValue(taskI.Id, out var task))
+                {
+                    continue;
+                }
                 string eDescr;
                 var taskJ = task as TaskJournal;
                 // Only job ids recorded in uspdTaskJournalMap are processed. count is the journal
@@ -396,6 +402,14 @@ namespace ReaderTepl
                                     task.Info.prp_id, start, end, eDescr);
                                 History.Info($"Произошло событие {start}-{end}: {eDescr}");
                             }
+                        }
+
+                        taskInfo.Remove(taskI.Id);
+                        taskJ.uspdTaskJournalMap.Remove(taskI.Id);
+                        if (taskJ.uspdTaskJournalMap.Count == 0)
+                        {
+                            _executingTasks.Remove(task);
+                            task.Executing = false;
                         }
                     }
                 }
@@ -503,11 +517,11 @@ namespace ReaderTepl
 
             // Submits one read job per journal number, from 1 to the device's maximum journal id.
             // Each job starts one second after the latest stored record of that journal when that
-            // record is newer than DateStart. Otherwise it reuses the dateStart left from the
-            // previous iteration.
+            // record is newer than DateStart. Otherwise it starts at DateStart.
             for (int i = 1; i <= journalQuality; i++)
             {                
                 var dat = GetConnectBDConfig().GetLastDataJrn(Point, i);
+                dateStart = task.DateStart;
                 if (dat > task.DateStart)
                 {
                     lastDate = dat.Value;
