@@ -112,10 +112,10 @@ namespace Obbelix.Tests
         public void Rules_SkipNullTotalsAndExportFlags()
         {
             var report = db.Report(4, (int)ArchiveType.Daily, March1, March3);
-            // skipNull=all: строка 2 марта без V отброшена; итог Q взвешен по V, итог V "max" - среднее.
+            // skipNull=all: строка 2 марта без V отброшена; итог Q взвешен по V, итог V "max" - наибольшее.
             Assert.Equal(new object[] { March1, March3, DBNull.Value }, Column(report, "Дата"));
             Assert.Equal(new object[] { 1.5, 3.0, (1.5 * 10 + 3 * 30) / 40 }, Column(report, "Q"));
-            Assert.Equal(new object[] { 10.0, 30.0, 20.0 }, Column(report, "V"));
+            Assert.Equal(new object[] { 10.0, 30.0, 30.0 }, Column(report, "V"));
             Assert.True(report.NumberingColumns);
             // Без textclassifier у колонок - только Excel; текстовые визуализаторы отказывают.
             Assert.Equal(new[] { "xlsx" }, report.ExportFormats.Select(f => f.Extension));

@@ -166,18 +166,18 @@ namespace ReportGenetrator
                     if (value == "min" || value == "max")
                     {
                         int count = 0;
-                        double t = 0;
+                        double t = value == "min" ? double.MaxValue : double.MinValue;
                         foreach (DataRow row in _body.Rows)
                         {
                             if (row[field] != null && row[field] != DBNull.Value && !double.IsNaN((double)row[field]))
                             {
-                                t += Convert.ToDouble(row[field]);
+                                t = value == "min" ? Math.Min(t, Convert.ToDouble(row[field])) : Math.Max(t, Convert.ToDouble(row[field]));
                                 count += 1;
                             }
                         }
                         if (count > 0)
                         {
-                            newRow[field] = t / count;
+                            newRow[field] = t;
                         }
                         else
                         {
