@@ -156,9 +156,9 @@ namespace ReportGenetrator
 
         protected override void OnEndRenderBodyRow(RenderBodyRowEventArgs e)
         {
-            // A row whose "Итог" cell is empty or absent is taken as the total row; the cast and
-            // indexer throw if the row has no "Итог" column at all.
-            if (string.IsNullOrEmpty((string)bodyData["Итог"]))
+            // A row whose "Итог" cell is empty or absent is taken as the total row.
+            object itog;
+            if (!bodyData.TryGetValue("Итог", out itog) || string.IsNullOrEmpty((string)itog))
             {
                 total = bodyData;
                 // A second total row would throw here because the key already exists.
