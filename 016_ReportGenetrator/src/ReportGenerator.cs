@@ -821,10 +821,10 @@ namespace ReportGenetrator
                         && reportType != ReportType.VerefyReport || ReportType_ != 0) 
                     {
                         
-                        // DailySummedObjectReport always filters with the hourly period name;
+                        // The daily summed kinds always filter with the hourly period name;
                         // every other kind uses dataPeriodName.
                         if (reportType == ReportType.DailySummedObjectReport 
-                            || reportType == ReportType.DailySummedObjectReport)
+                            || reportType == ReportType.DailySummedReport)
                         {
                             FullSql.AppendFormat(Resources.Default.WhereTmpl
                                 , StartDate_.ToString(DbDatePattern), EndDate_.ToString(DbDatePattern), Resources.Default.HourDataTypeCount);
@@ -3008,11 +3008,11 @@ namespace ReportGenetrator
                         {
                             if (!DBNull.Value.Equals(dataRow[reportColumn.FieldNameDB]))
                             {
-                                if ((double)dataRow[reportColumn.FieldNameDB] == rangeDaysCount)
+                                if (Convert.ToDouble(dataRow[reportColumn.FieldNameDB]) == rangeDaysCount)
                                 {
                                     // In rows that are kept, a value equal to the full range is
-                                    // replaced by double.MaxValue.
-                                    dataRow[reportColumn.FieldNameDB] = double.MaxValue;
+                                    // replaced by the largest value of the column's type.
+                                    dataRow[reportColumn.FieldNameDB] = table.Columns[reportColumn.FieldNameDB].DataType.GetField("MaxValue").GetValue(null);
                                 }
                             }
                         }
@@ -3234,7 +3234,7 @@ namespace ReportGenetrator
 
             ReportFormulas = Db.GetReportFormulas(Id);
             // Formulas are handled in array order. A formula referenced through type_data -1 must
-            // come earlier, or its Result is not yet a boxed double and the cast below throws.
+            // come earlier, or its Result is not yet a boxed double and NaN is passed instead.
             foreach (ReportFormula relationFormula in ReportFormulas)
             {
                 if (!relationFormula.Calculated)
@@ -3256,7 +3256,10 @@ namespace ReportGenetrator
                             {
                                 if (ReportFormulas[relCounter].id_form == reportFormulaValue.data_id)
                                 {
-                                    value = (double)ReportFormulas[relCounter].Result;
+                                    if (ReportFormulas[relCounter].Result is double)
+                                    {
+                                        value = (double)ReportFormulas[relCounter].Result;
+                                    }
                                     break;
                                 }
                             }
