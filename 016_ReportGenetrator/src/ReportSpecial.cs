@@ -373,7 +373,7 @@ ON
 							}
 
 							body.Rows.Add(new object[] { serverTime.ToString(), terminalTime.ToString(),
-								serverTime.ToLongTimeString(), stringDiff });
+								stringDiff, serverTime.ToLongTimeString() });
 						}
 						#endregion
 					}
@@ -461,7 +461,7 @@ ON
 							}
 
 							body.Rows.Add(new object[] { PlaceName, UoName, serverTime.ToString(), terminalTime.ToString(),
-								serverTime.ToLongTimeString(), stringDiff });
+								stringDiff, serverTime.ToLongTimeString() });
 						}
 						#endregion
 					}
