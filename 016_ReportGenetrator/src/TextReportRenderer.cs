@@ -50,6 +50,8 @@ namespace ReportGenetrator {
             if (Format == DataFormat.CSV) {
                 switch (report.ExportType) {
                     case "CSV (разделитель - табуляция)":
+                        separator = "\t";
+                        break;
                     case "CSV (разделитель - запятая) Windows 1251":
                     case "CSV (разделитель - запятая)":
                         separator = ";";
