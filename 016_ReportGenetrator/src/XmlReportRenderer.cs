@@ -59,6 +59,7 @@ namespace ReportGenetrator
             xml_tech.SetAttribute("Month", startDate.Month.ToString());
             xml_tech.SetAttribute("Year", startDate.Year.ToString());
             arch_el = null;
+            sys_str = string.Empty;
         }
 
         protected override void OnEndRender(RenderEventArgs e)
