@@ -156,7 +156,6 @@ namespace SerialTepl
                     // This is SerialGSM.SendArray: it dials first, then sends the command over the
                     // call. FindEndMindCSD is in place only for this exchange.
                     resivGSM = base.SendArray(GSMByteCommand);
-                    FindE = FindEndDevaice;
                 }
                 catch (System.IO.IOException)
                 {
@@ -164,6 +163,10 @@ namespace SerialTepl
                 catch (Exception ex)
                 {
                     Logger.AddMessage(ex);
+                }
+                finally
+                {
+                    FindE = FindEndDevaice;
                 }
                 if (resivGSM == null || resivGSM.Length == 0)
                     return false;
