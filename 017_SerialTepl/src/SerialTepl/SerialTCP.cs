@@ -229,7 +229,7 @@ namespace SerialTepl
 
         public override int CanRead
         {
-            get { return (int) stream.Length; }
+            get { return tcp_client.Available; }
         }
 
         /// <summary>
@@ -425,9 +425,9 @@ namespace SerialTepl
 
         /// <summary>
         /// Runs the system ping with adr as its only argument. CheckHostName refuses strings that
-        /// are not a host name or address. Returns true at the first output line containing adr;
-        /// otherwise it returns false when the output ends. Both paths wait for the process to
-        /// exit.
+        /// are not a host name or address. At the first output line containing adr it returns
+        /// whether ping exited with code 0; otherwise it returns false when the output ends. Both
+        /// paths wait for the process to exit.
         /// </summary>
         public bool Ping(String adr)
         {
@@ -458,7 +458,7 @@ namespace SerialTepl
                 if (line.IndexOf(adr) >= 0)
                 {
                     p.WaitForExit();
-                    return true;
+                    return p.ExitCode == 0;
                 }
             }
             while (line != null);
