@@ -140,6 +140,9 @@ namespace SerialTepl
                 }
                 catch ( SocketException e ) {
                     Log("ClientConnecting", string.Format("Unknown socket exception, port: {0}, message: {1}", tcp_info.nPort, e.Message));
+                    // The listener is still active: keep accepting new clients.
+                    if ( listener == server )
+                        listener.BeginAcceptTcpClient(ClientConnecting, listener);
                 }
                 catch ( ObjectDisposedException ) { }
                 // The accepted client is dropped when this callback belongs to a listener that is
