@@ -261,7 +261,9 @@ namespace SerialTepl
         public override byte[] ReadBytes(int cnt)
         {
             byte[] buf = new byte[cnt];
-            innerPort.Read(buf, 0, cnt);
+            int rd = innerPort.Read(buf, 0, cnt);
+            if ( rd < cnt )
+                Array.Resize(ref buf, rd > 0 ? rd : 0);
             return buf;
         }
 
@@ -292,11 +294,13 @@ namespace SerialTepl
                 sbOut.Append(Convert.ToChar(cByte));
             lock ( this ) {
 
+            RS232Info writeInfo = rsInfo;
             int repeat = 0;
             try {
                 while ( Connected && repeat++ < MaxRepeat && !canceled ) {
                     readed = 0; // Кол-во байт считанных из порта
                     sbIn.Clear(); // Очистим приёмный буфер
+                    if ( useReadParam && repeat > 1 ) SetConfig(writeInfo);
                     // An empty request only listens: buffers are not discarded, so bytes already
                     // received are kept, and there is no TX blink.
                     if ( OutBytes.Length > 0 )
