@@ -245,6 +245,7 @@ namespace SerialTepl
 
 			lock (this)
 			{
+				RS232Info writeInfo = rsInfo;
 				try
 				{
 					// MaxRepeat bounds whole write-then-read cycles; each retry discards buffers
@@ -253,6 +254,7 @@ namespace SerialTepl
 					{
 						int count = 0;
 						received.Clear();
+						if (useReadParam && attempt > 1) SetConfig(writeInfo);
 
 						// An empty request skips the discard, so bytes already waiting stay
 						// readable; on a closed port the exchange ends with null.
