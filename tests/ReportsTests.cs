@@ -149,6 +149,10 @@ namespace Obbelix.Tests
             string first = Encoding.GetEncoding(866).GetString(dbf, headerSize, recordSize);
             Assert.Equal(" Квартира 12".PadRight(31) + "20240301" + "     1.500" + "    10.000" + "     3.000+ ", first);
             Assert.Equal(0x1A, dbf[headerSize + 4 * recordSize]);
+            // Текст во всю длину поля сохраняется
+            var creator = new dbfCreator(DateTime.Now);
+            creator.AddField("F", "character(2)");
+            Assert.Equal(" AB", Encoding.ASCII.GetString(creator.BinaryRecord(new object[] { "AB" })));
 
             string csv = File.ReadAllText(Render("csv", db.Report(1, (int)ArchiveType.Daily, March1, March3), "rep.csv"));
             Assert.StartsWith("Место;Дата;Q;V;Q2;Итог\r\nКвартира 12;01.03.2024;1.5;10;3;+\r\n", csv);

@@ -57,9 +57,9 @@ namespace Fensavo
                 if (v != null && v != DBNull.Value)
                 {
                     t = Convert.ToString(v);
-                    // Text must be shorter than record_size; longer values fall back to the base
+                    // Text must fit within record_size; longer values fall back to the base
                     // result with error 2.
-                    if (t.Length> record_size-1)
+                    if (t.Length> record_size)
                     {
                         er = 2;
                         return base.parse(v);
