@@ -82,12 +82,12 @@ namespace ConfigRep.DataObjects
             }
             this.backgroundColor = colorOf( "Background", Color.White);
             // Read before the font is built; an unparsable size stays at 10.
-            int size = 10;
+            float size = 10;
             if (dictionary.ContainsKey("FontSize"))
             {
                 try
                 {
-                    size = int.Parse(dictionary["FontSize"]);
+                    size = float.Parse(dictionary["FontSize"]);
                 }
                 catch
                 {
