@@ -1,5 +1,5 @@
 // Замена недостающей части библиотеки шаблонов Mustachio (перечисления Precedence и TokenType лежат в
-// 016_ReportGenetrator/src/Mustachio/Mustachio.cs). Только Parser.Parse, который вызывает
+// src/Mustachio/Mustachio.cs). Только Parser.Parse, который вызывает
 // HtmlFileReportRenderer: шаблон -> функция, заполняющая его значениями словаря. Работу делает пакет
 // Stubble.Core; блоки Mustachio {{#each x}}...{{/each}} переводятся в секции mustache {{#x}}...{{/x}}.
 using System;
