@@ -1,7 +1,7 @@
 // Replacement for the UspdController library (the binary USPD controller protocol; a protocol
 // host that is not in the repository and is not rebuilt): the members UspdConnectRead calls.
 // The connection keeps its endpoint and settings and never connects, so the reader reports the
-// USPD as not connected; the protocol itself is left to the USPD issue.
+// USPD as not connected.
 using System;
 using System.Net;
 

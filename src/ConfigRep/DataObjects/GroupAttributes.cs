@@ -78,14 +78,14 @@ namespace ConfigRep.DataObjects
                 {
                 }
             }
-            this.fontName = new Font("Microsoft Sans Serif", (float) size);
+            this.fontName = new Font("Microsoft Sans Serif", size);
             if (dictionary.ContainsKey("FontName"))
             {
                 try
                 {
                     // On an invalid name or size the exception is swallowed and the default font
                     // from the line above stays in place.
-                    this.fontName = new Font(dictionary["FontName"], (float) size);
+                    this.fontName = new Font(dictionary["FontName"], size);
                 }
                 catch
                 {

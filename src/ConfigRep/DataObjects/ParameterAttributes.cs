@@ -93,12 +93,12 @@ namespace ConfigRep.DataObjects
                 {
                 }
             }
-            this.fontName = new Font("Microsoft Sans Serif", (float) size);
+            this.fontName = new Font("Microsoft Sans Serif", size);
             if (dictionary.ContainsKey("FontName"))
             {
                 try
                 {
-                    this.fontName = new Font(dictionary["FontName"], (float) size);
+                    this.fontName = new Font(dictionary["FontName"], size);
                 }
                 catch
                 {
