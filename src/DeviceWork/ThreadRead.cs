@@ -424,7 +424,7 @@ namespace DeviceWork
                     if (isread)
                     {
                         device.GetArhPars(packs.ToArray());
-                        bool added = false;
+                        bool newer = false;
                         for (int i = 0; i < packs.Count; i++)
                         {
                             var packarh = packs[i].vals as ArrayList;
@@ -433,12 +433,12 @@ namespace DeviceWork
                                 var vals = (ArrayList)parArhiv[i].vals;
                                 if (packarh.Count > 0 && (vals.Count == 0 || ((ParametrValue)packarh[packarh.Count - 1]).Time > ((ParametrValue)vals[vals.Count - 1]).Time))
                                 {
-                                    added = true;
+                                    newer = true;
                                 }
                                 vals.AddRange(packarh);
                             }
                         }
-                        isread = added;
+                        isread = newer;
                     }
 
 

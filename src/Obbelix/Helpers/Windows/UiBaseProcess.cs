@@ -143,20 +143,20 @@ namespace Obbelix.Helpers.Windows
 
 			DoBeforeRun();
 
-			// complete is cleared only when Run returns normally. DoAfterRun receives the
+			// interrupted is cleared only when Run returns normally. DoAfterRun receives the
 			// inverse, so it gets true only when Run returned normally.
-			bool complete = true;
+			bool interrupted = true;
 
 			try {
 				Run();
-				complete = false;
+				interrupted = false;
 			} catch ( ThreadAbortException ) {
-				complete = true;
+				interrupted = true;
 			} catch ( InterruptProcessException ex ) {
 				ErrorMessage = ex.Message;
-				complete = true;
+				interrupted = true;
 			} finally {
-				DoAfterRun( !complete );
+				DoAfterRun( !interrupted );
 			}
 		}
 
