@@ -1,6 +1,6 @@
 // Stand-in for a USPD data-collection controller (a device; it is not rebuilt here).
-// It answers on 127.0.0.1, at a port the caller chooses, both protocols of the 012 clients:
-// - JSON-RPC 2.0 (UspdClient over 009's HttpJsonRpcClient) on any path outside /api/: Login,
+// It answers on 127.0.0.1, at a port the caller chooses, both protocols of the Pulsar.USPD clients:
+// - JSON-RPC 2.0 (UspdClient over Pulsar.JsonRpc's HttpJsonRpcClient) on any path outside /api/: Login,
 //   SetTasks, SetTaskEvent, GetTasks, CancelTasks, GetPlaces, GetResources, GetConnections;
 // - REST with a bearer token (UspdClientV2): /api/v1/login, struct, current, archive, events,
 //   set_current.

@@ -23,7 +23,7 @@ using Xunit;
 namespace Obbelix.Tests
 {
     /// <summary>
-    /// Own database made from 010's schema script (copied beside the tests), dropped at the end.
+    /// Own database made from Pulsar.Complex.Licensing.Database's schema script (copied beside the tests), dropped at the end.
     /// </summary>
     public sealed class LicensingDatabaseFixture : IDisposable
     {

@@ -20,7 +20,7 @@ using Xunit;
 namespace Obbelix.Tests
 {
     /// <summary>
-    /// Transports (017), the device layer (002/003/005) and the jobs built on them, against
+    /// Transports (SerialTepl), the device layer (DeviceWork, DeviceTools, nDeviceCPPExtract) and the jobs built on them, against
     /// stand-in peers on 127.0.0.1.
     /// </summary>
     public class SerialDeviceTests

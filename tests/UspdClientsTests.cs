@@ -21,7 +21,7 @@ using Xunit;
 namespace Obbelix.Tests
 {
     /// <summary>
-    /// 009/012: the USPD clients as 015 builds them, against the stand-in controller on 127.0.0.1.
+    /// Pulsar.JsonRpc/Pulsar.USPD: the USPD clients as ReaderTepl builds them, against the stand-in controller on 127.0.0.1.
     /// </summary>
     public class UspdClientsTests : IDisposable
     {
