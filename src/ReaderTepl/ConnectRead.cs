@@ -1072,7 +1072,8 @@ namespace ReaderTepl
 										try
 										{
 											// The start is moved to the configured day of the same
-											// month. If that is earlier than the task's DateStart,
+											// month, or to its last day when the month is shorter.
+											// If that is earlier than the task's DateStart,
 											// it moves to the following month.
 											startRead = new DateTime(startRead.Year, startRead.Month, day_start, 0, 0, 0, 0);
 										}

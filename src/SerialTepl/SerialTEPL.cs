@@ -263,7 +263,7 @@ namespace SerialTepl
             byte[] buf = new byte[cnt];
             int rd = innerPort.Read(buf, 0, cnt);
             if ( rd < cnt )
-                Array.Resize(ref buf, rd > 0 ? rd : 0);
+                Array.Resize(ref buf, rd);
             return buf;
         }
 
