@@ -112,6 +112,19 @@ namespace Obbelix.Tests
             Assert.Equal(StorageResponce.OPERATION_FAILURE, pg.Connect(info));
             Assert.Equal(StorageResponce.OPERATION_FAILURE, pg.AddRecord(new PG1Key(), new[] { Value(DateTime.Now, 1) }));
             Assert.Equal(StorageResponce.OPERATION_FAILURE, pg.GetMaxDateElement(new PG1Key(), out _));
+            // Запись до любого Connect - тоже отказ
+            Assert.Equal(StorageResponce.OPERATION_FAILURE, new PostGR1().AddRecord(new PG1Key(), new[] { Value(DateTime.Now, 1) }));
+        }
+
+        [Fact]
+        public void PreferencedReport_KeptPerParameterSet()
+        {
+            var pg = new PostGR1();
+            pg.Connect(db.Info);
+            pg.SetPreferencedReportId(1, 2, "1,2", 10);
+            pg.SetPreferencedReportId(1, 2, "3", 20);
+            Assert.Equal(new[] { 10, 20 }, new[] { pg.GetPreferencedReportId(1, 2, "1,2"), pg.GetPreferencedReportId(1, 2, "3") });
+            pg.Disconnect();
         }
 
         [Fact]

@@ -459,6 +459,9 @@ namespace Fensavo
             // info. In that case infoConnect keeps its previous value.
             if (this.Connected)
                 return StorageResponce.OPERATION_SUCCESS;
+            // Without info (a record method called before any Connect) there is nothing to open.
+            if (SerializableOpenInfo == null)
+                return StorageResponce.OPERATION_FAILURE;
             // infoConnect is stored before the open attempt. A failed Connect still leaves this
             // info in place for the reconnect-on-demand calls in the record methods and for
             // Disconnect.
@@ -1347,7 +1350,7 @@ namespace Fensavo
                 INNER JOIN ""Tepl"".""Device_cnt"" d ON d.dev_id = pr.dev_id
                 INNER JOIN ""Tepl"".""TypeDevices"" td ON td.dev_typ_id = d.dev_typ_id
                 INNER JOIN ""Tepl"".""ParamResPlc_cnt"" prp ON prp.plc_id = @placeId AND prp.""ParamRes_id"" = @paramResId
-                WHERE prp.prp_id = pr.pr_id";
+                WHERE prp.prp_id = pr.prp_id";
             cmd.Parameters.AddWithValue("@placeId", placeId);
             cmd.Parameters.AddWithValue("@paramResId", paramResId);
             var dataAdapter = new NpgsqlDataAdapter(cmd);
@@ -1368,7 +1371,7 @@ namespace Fensavo
                 FROM ""Tepl"".""PointRead"" pr
 				INNER JOIN ""Tepl"".""ParamResPlc_cnt"" prp ON prp.plc_id = @placeId AND prp.""ParamRes_id"" = @paramResId
                 INNER JOIN ""Tepl"".""Device_cnt"" d ON d.dev_id = pr.dev_id                            
-                WHERE prp.prp_id = pr.pr_id";
+                WHERE prp.prp_id = pr.prp_id";
             cmd.Parameters.AddWithValue("@placeId", placeId);
             cmd.Parameters.AddWithValue("@paramResId", paramResId);
             var dataAdapter = new NpgsqlDataAdapter(cmd);
@@ -1422,7 +1425,7 @@ namespace Fensavo
             var cmd = new NpgsqlCommand("", Connection);
             cmd.CommandText = @"SELECT pat_id
 				FROM ""Tepl"".""UserPreferencedReports""";
-            cmd.CommandText += "WHERE usr_id=@userId AND plc_typ_id=@placeTypeId";
+            cmd.CommandText += "WHERE usr_id=@userId AND plc_typ_id=@placeTypeId AND \"ParamRes_ids\"=@paramRes_ids";
             cmd.Parameters.AddWithValue("@userId", userId);
             cmd.Parameters.AddWithValue("@placeTypeId", placeTypeId);
             cmd.Parameters.AddWithValue("@paramRes_ids", paramRes_ids);
