@@ -120,6 +120,9 @@ namespace Obbelix.Tests
             // Без textclassifier у колонок - только Excel; текстовые визуализаторы отказывают.
             Assert.Equal(new[] { "xlsx" }, report.ExportFormats.Select(f => f.Extension));
             Assert.Throws<ArgumentException>(() => FileReportRenderer.NewByFormat("csv", report, Path.Combine(db.Dir, "no.csv")));
+            // Формат значения из стиля колонки "FormatValue=..."
+            using (var book = new ExcelPackage(new FileInfo(Render("xlsx", report, "rules.xlsx"))))
+                Assert.Equal("2024-03-01", book.Workbook.Worksheets[1].Cells["B3"].Value);
 
             var full = db.Report(1, (int)ArchiveType.Daily, March1, March3);
             Assert.False(full.NumberingColumns);
@@ -157,6 +160,8 @@ namespace Obbelix.Tests
             string csv = File.ReadAllText(Render("csv", db.Report(1, (int)ArchiveType.Daily, March1, March3), "rep.csv"));
             Assert.StartsWith("Место;Дата;Q;V;Q2;Итог\r\nКвартира 12;01.03.2024;1.5;10;3;+\r\n", csv);
             Assert.EndsWith("\r\nИтого;;7;;14;\r\n", csv);
+            // Колонки без dbf_type (шаблон 2) - без формата
+            Assert.StartsWith("ГВС\t12\t1\tQ\t3\t7\t3\n", File.ReadAllText(Render("csv", db.Report(2, (int)ArchiveType.Daily, March1, March3), "channels.csv")));
 
             var asq = File.ReadAllLines(Render("asq", db.Report(1, (int)ArchiveType.Daily, March1, March3), "rep.prn"), Encoding.GetEncoding(1251));
             Assert.Equal("4", asq[0]);

@@ -340,9 +340,10 @@ namespace ReportGenetrator
 				}
 			}
 
-			// The whole style entry is compared with the number-format label, ignoring case.
+			// The name before "=" in a style entry is compared with the number-format label,
+			// ignoring case.
 			string style = column.Styles.FirstOrDefault(s => 
-							string.Compare(s, StyleLableNames.numberformat, StringComparison.OrdinalIgnoreCase) == 0);
+							string.Compare(s.Split('=')[0], StyleLableNames.numberformat, StringComparison.OrdinalIgnoreCase) == 0);
 
 			string format = string.Empty;
 			// The format is the text after the first "=" and before any second one. If there is no

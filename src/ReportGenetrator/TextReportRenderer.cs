@@ -159,11 +159,11 @@ namespace ReportGenetrator {
                     cr.AddField(caption, field_type);
                     break;
                 case DataFormat.CSV:
-                    // CSV requires a dbf_type on every column; a null type fails at ToLower.
+                    // A column without dbf_type gets an empty format, as an unknown type does.
                     // Splitting "numeric(10,2)" gives "numeric","10","2","", so the format is
                     // "#.##". For "numeric(10)" the third part is empty, so the format is "#". A
                     // bare "numeric" has no third part and fails.
-                    string[] spl_type = field_type.ToLower().Split(new char[] { ' ', '(', ',', '|', ')' });
+                    string[] spl_type = (field_type ?? string.Empty).ToLower().Split(new char[] { ' ', '(', ',', '|', ')' });
                     switch (spl_type[0]) {
                         case "numeric":
                             string_params[column_index] = '#' + (spl_type[2] == string.Empty ? string.Empty : '.' + new string('#', int.Parse(spl_type[2])));

@@ -47,11 +47,11 @@ INSERT INTO "Tepl"."ParametrRep_cnt" (prrep_id, pat_id, gr_id, "Name", "VisiblAt
 -- Шаблон 3: текущие значения
 INSERT INTO "Tepl"."PaternRep_cnt" (pat_id, "Name", pat_type) VALUES (3, 'Текущие', 6);
 INSERT INTO "Tepl"."PaternToPlc" (pat_id, typ_id) VALUES (3, 2);
--- Шаблон 4: правила строк: V пуст - строка пропускается (skipNull all), итог Q взвешен по V, итог V "max"; без текстового экспорта
+-- Шаблон 4: правила строк: V пуст - строка пропускается (skipNull all), итог Q взвешен по V, итог V "max"; без текстового экспорта; формат даты
 INSERT INTO "Tepl"."PaternRep_cnt" (pat_id, "Name", pat_type, txt_export) VALUES (4, 'Правила', 4, 'NumberingColumns');
 INSERT INTO "Tepl"."GroupParRep" (gr_id, pat_id, parent_gr, "Name", "fSort") VALUES (4, 4, 0, 'Показания', 1);
 INSERT INTO "Tepl"."ParametrRep_cnt" (prrep_id, pat_id, gr_id, "Name", "VisiblAtr", "fSort") VALUES
-    (41, 4, NULL, 'Место', 'forall=vhod', 0), (42, 4, 4, 'Дата', 'forall=vhod', 1),
+    (41, 4, NULL, 'Место', 'forall=vhod', 0), (42, 4, 4, 'Дата', 'forall=vhod;FormatValue=yyyy-MM-dd', 1),
     (43, 4, 4, 'Q', 'forall=weigth|FIELD3', 2), (44, 4, 4, 'V', 'forall=max', 3);
 INSERT INTO "Tepl"."InfoViewParametrrep" (pat_id, prrep_id, type_data, "skipNull") VALUES (4, 41, 7, NULL), (4, 42, 9, NULL), (4, 43, 0, NULL), (4, 44, 0, 'ALL');
 INSERT INTO "Tepl"."ElToPR_Rep" (prrep_id, pat_id, "ParamRes_id") VALUES (43, 4, 1), (44, 4, 2);
