@@ -106,6 +106,43 @@ namespace Obbelix.Tests
         }
 
         [Fact]
+        public void MindClient_LinkLost_ReconnectsWithTranzitOn()
+        {
+            // The module answers the channel command with OK; the first link is reset after the request.
+            // The request that finds the link lost gives null, the reconnect budget is spent, and a
+            // later one connects again with the channel command and is answered.
+            var module = new TcpListener(IPAddress.Loopback, 0);
+            module.Start();
+            var peer = new Thread(() =>
+            {
+                for (int link = 0; link < 2; link++)
+                    using (var c = module.AcceptTcpClient())
+                    {
+                        var s = c.GetStream();
+                        var buf = new byte[256];
+                        s.Read(buf, 0, buf.Length);
+                        s.Write(Encoding.ASCII.GetBytes("OK"), 0, 2);
+                        if (link == 1)
+                            AnswerLines(s, 1);
+                        else
+                        {
+                            s.Read(buf, 0, buf.Length);
+                            c.Client.LingerState = new LingerOption(true, 0);
+                        }
+                    }
+            });
+            peer.Start();
+            var client = new SerialTCPMindClient { History = new EventsHistory(10), FindE = LineEnd, AfteTime = 500 };
+            Assert.True(client.Connect(new MindInfo { IPEnd = (IPEndPoint)module.LocalEndpoint }));
+            byte[] reply = null;
+            for (int i = 0; i < 3 && reply == null; i++)
+                reply = client.SendArray(Encoding.ASCII.GetBytes("PING\n"));
+            Assert.Equal("ANS:PING\n", Encoding.ASCII.GetString(reply));
+            peer.Join();
+            module.Stop();
+        }
+
+        [Fact]
         public void TcpServer_MeterDialsIn_RequestReply()
         {
             int port = FreeTcpPort();

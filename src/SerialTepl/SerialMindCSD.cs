@@ -20,8 +20,8 @@ namespace SerialTepl
         private GSMInfo _gsminfo;
         /// <summary>
         /// _gsminfo and FindEndDevaice here are separate from SerialGSM's private fields of the
-        /// same names. Dialing reads SerialGSM's copy, which only base.Connect fills; SetConfig
-        /// here fills only this class's copy.
+        /// same names. Dialing reads SerialGSM's copy, which base.Connect and base.SetConfig fill;
+        /// Connect and SetConfig here hand this class's copy on to them.
         /// </summary>
         private MindCSDInfo _mindCsdInfo;
 
@@ -252,9 +252,8 @@ namespace SerialTepl
                 {
                     _mindCsdInfo = (MindCSDInfo)ConfigInfo;
                     _gsminfo = getGsmInfoFromMindCsdInfo((MindCSDInfo)ConfigInfo);
-                    rsInfo = _gsminfo;
 
-                    bool result = base.SetPort(rsInfo.Speed, rsInfo.Parity, rsInfo.StopBit, rsInfo.DataBits);
+                    bool result = base.SetConfig(_gsminfo);
                     return result;
                 }
                 return false;

@@ -56,16 +56,16 @@ namespace SerialTepl
         public override bool Connect(object ConInf)
         {
             Logger.AddMessage("[SerialTCPMindClient][Connect]++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++");
-            // A direct cast throws on a non-MindInfo argument, and that exception is outside the
-            // try below, so it reaches the caller instead of returning false.
-            mindInfo = (MindInfo)ConInf;
+            // A reconnect of the base passes the plain TCP info back in; the stored MindInfo is
+            // then used again, and the channel command is sent anew.
+            mindInfo = ConInf as MindInfo ?? mindInfo;
 
             if (mindInfo == null)
             {
                 return false;
             }
 
-            MindInfo inf = ConInf as MindInfo;
+            MindInfo inf = mindInfo;
             // The TCP link to the module must be up before the channel command can be written to
             // stream.
             TCPInfo tcpinfo = new TCPInfo(inf.IPEnd, false);
