@@ -165,20 +165,32 @@ namespace Obbelix.Tests
         public void RadioLinkHttpUplink_TestFrameGivesWorkTime()
         {
             // Port 22 of a ChirpStack uplink
-            var frame = TestFrame(4321);
-            string body = "{\"fPort\": 22, \"BufferData\": \"" + Convert.ToBase64String(frame) + "\"}";
-            for (int i = 0; i < 100; i++, Thread.Sleep(100))
-                try
-                {
-                    using (var http = new WebClient())
+            Func<ulong, bool> uplink = work =>
+            {
+                string body = "{\"fPort\": 22, \"BufferData\": \"" + Convert.ToBase64String(TestFrame(work)) + "\"}";
+                for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                    try
                     {
-                        http.Headers[HttpRequestHeader.ContentType] = "application/json";
-                        http.UploadString($"http://127.0.0.1:{engine.Ports["HTTP_PORT"]}/api/uplink", body);
-                        break;
+                        using (var http = new WebClient())
+                        {
+                            http.Headers[HttpRequestHeader.ContentType] = "application/json";
+                            http.UploadString($"http://127.0.0.1:{engine.Ports["HTTP_PORT"]}/api/uplink", body);
+                            break;
+                        }
                     }
-                }
-                catch (WebException) { }
-            Assert.True(engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 5 AND typ_arh = 0 AND \"DataValue\" = 4321"));
+                    catch (WebException) { }
+                return engine.WaitFor("SELECT count(*) FROM \"Tepl\".\"DataArchiveTable\" WHERE prp_id = 5 AND typ_arh = 0 AND \"DataValue\" = " + work);
+            };
+            Assert.True(uplink(4321));
+
+            // Paused, the reader lets the port go; resumed, it listens again
+            var reader = engine.Starter.DirectRead;
+            var radio = reader.GetConnectReadByConnectNode((ConnectNode)reader.GetConfigConnectReadByPointID(5).ConnectConfNode.ParentNode);
+            radio.Pause();
+            bool released = new SerialHttpLora().IsPortAvailable(engine.Ports["HTTP_PORT"]);
+            Assert.True(radio.start());
+            Assert.True(released);
+            Assert.True(uplink(4322));
         }
 
         [Fact]

@@ -361,6 +361,12 @@ namespace Obbelix.Tests
             Assert.Equal(new DateTime(2024, 3, 1), round(3, t));
             Assert.Equal(t, round(0, t));
 
+            // A point without read info gets a task too; an answer not past the known position is
+            // dropped when the owner is not an appended-archives task
+            Assert.False(new ConfigConnectRead.CustomArchiveTask(config, new System.Collections.ArrayList(), new TaskIdent(999), t, 2).IsVirtualSum);
+            new ConfigConnectRead.CustomArchiveTask(config, new System.Collections.ArrayList(), new TaskIdent(1, "client"), t, 2)
+                .SendDat(new[] { new ParametrValue { Time = new DateTime(1999, 1, 1), Value = 1.0, Qualit = 0xC0 } });
+
             var parameter = engine.Starter.DirectRead.GetPointInfoByPointID(1).Node.ResourceParameter;
             parameter.FirstSen = new BDConfigTepl.Assessment.SensorNode();
             parameter.FirstSen.PropertySensor[BDConfigTepl.PropertysDevices.PropertyDevBase.enAdditionPropDev.SettingString] =

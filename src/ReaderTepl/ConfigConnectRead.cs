@@ -992,9 +992,9 @@ namespace ReaderTepl
             {
                 IsVirtualSum = false;
 
-                // Every link of the chain can be null; the virtual sum needs the SettingString
-                // property on the first sensor.
-                if(Info.Node != null && Info.Node.ResourceParameter != null && Info.Node.ResourceParameter.FirstSen !=null &&
+                // Every link of the chain can be null, Info too; the virtual sum needs the
+                // SettingString property on the first sensor.
+                if(Info?.Node != null && Info.Node.ResourceParameter != null && Info.Node.ResourceParameter.FirstSen !=null &&
                     Info.Node.ResourceParameter.FirstSen.PropertySensor.ContainsKey(PropertyDevBase.enAdditionPropDev.SettingString))
                 {
 
@@ -1167,10 +1167,11 @@ namespace ReaderTepl
 
                 TaskInfoAppendArchives tai = Point.ownner as TaskInfoAppendArchives;
                   // An answer whose last time does not pass the known position is dropped, not
-                  // forwarded, when the owner's DateEnd is open; with a DateEnd set it goes on.
+                  // forwarded, when the owner's DateEnd is open or there is no such owner; with a
+                  // DateEnd set it goes on.
                   if( PVs[PVs.Length-1].Time <= lsd )
                   {
-                      if (!tai.DateEnd.HasValue)
+                      if (tai?.DateEnd == null)
                       {
                           Logger.Warn(string.Format("Задача '{0}' получила противоречивый ответ.'{1}'",
                              Info.prp_id, lsd));

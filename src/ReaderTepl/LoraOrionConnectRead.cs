@@ -578,8 +578,10 @@ namespace ReaderTepl
                                     arh = conf.GetNextArhLacking();
                                 }
                             }
-                            catch
+                            catch (Exception er)
                             {
+                                Logger.AddMessage(er);
+                                History.Error(er.Message);
                             }
                         }
                     }

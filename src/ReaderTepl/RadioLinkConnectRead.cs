@@ -342,12 +342,12 @@ namespace ReaderTepl
                 if (ConnectorSerial is SerialTepl.SerialHttpLora)
                 {
                     // The server is started only while the port is free. Once it holds the port,
-                    // later passes skip this block.
+                    // later passes skip this block; CloseConnect stops it.
                     if (httpPortConnection.IsPortAvailable(listenPort))
                     {
-                        var Http = new SerialTepl.Http.Server(new SerialTepl.Http.Server.ProcessMarkersDelegate(OnHttpGetBytesPort), new SerialBytes(OnGetBytesPort));
-                        Http.RegisterHandler(httpHandlerPath, typeof(HttpChirpHandler));
-                        Http.Start(listenPort, -1);
+                        _http = new SerialTepl.Http.Server(new SerialTepl.Http.Server.ProcessMarkersDelegate(OnHttpGetBytesPort), new SerialBytes(OnGetBytesPort));
+                        _http.RegisterHandler(httpHandlerPath, typeof(HttpChirpHandler));
+                        _http.Start(listenPort, -1);
                         Logger.AddMessage($"Запущен {httpHandlerPath} handler, listen {listenPort}");
                         History.Info($"Запущен {httpHandlerPath} handler, listen {listenPort}");
                     }
@@ -552,6 +552,12 @@ namespace ReaderTepl
                 }
             }
         }
+        protected override void CloseConnect()
+        {
+            // The HTTP server goes with the link on pause and stop; the next pass starts it again.
+            _http?.Stop();
+            base.CloseConnect();
+        }
         protected override void FillDiagnostics()
         {
             Action<DiagnosticMessage> ActionSetLogMessages = (DiagnosticMessage mesage) =>
@@ -600,6 +606,8 @@ namespace ReaderTepl
         private readonly Dictionary<UInt32, DeviceRadioState> _deviceOnlineStatusList;
 
         private LoraClient _loraClient;
+
+        private SerialTepl.Http.Server _http;
         #endregion
     }
 }

@@ -306,16 +306,15 @@ namespace ReaderTepl
                         XmlWrt.Formatting = System.Xml.Formatting.Indented;
                         hourXml.Document.Save(XmlWrt);
                     }
+                    // Runs only after the write; if saving throws, or there is no document, the
+                    // day is not recorded and is exported again.
+                    BDNode.bdconnect.InsertOrUpdateNumberForDate80020(time, devno);
+                    Logger.AddMessage("Записан экспорт за " + time + " в " + ExportPath + hourXml.FileName);
                 }
                 else
                 {
                     Logger.AddMessage("Ошибка! Отсутствует экспортируемый XML-документ на выходе функции экспорта!");
                 }
-
-                // Runs only after the write; if saving throws, this call is skipped for that
-                // export.
-                BDNode.bdconnect.InsertOrUpdateNumberForDate80020(time, devno);
-                Logger.AddMessage("Записан экспорт за " + time + " в " + ExportPath + hourXml.FileName);
             }
             catch (Exception ex)
             {
@@ -338,9 +337,9 @@ namespace ReaderTepl
                             XmlWrt.Formatting = System.Xml.Formatting.Indented;
                             hourXml.Document.Save(XmlWrt);
                         }
+                        BDNode.bdconnect.InsertOrUpdateNumberForDate80020(time, devno);
+                        Logger.AddMessage("Записан экспорт за " + time + " в " + exportPathForHours + hourXml.FileName);
                     }
-                    BDNode.bdconnect.InsertOrUpdateNumberForDate80020(time, devno);
-                    Logger.AddMessage("Записан экспорт за " + time + " в " + exportPathForHours + hourXml.FileName);
                 }
             }
             catch (Exception ex)
@@ -364,9 +363,9 @@ namespace ReaderTepl
                             XmlWrt.Formatting = System.Xml.Formatting.Indented;
                             hourXml.Document.Save(XmlWrt);
                         }
+                        BDNode.bdconnect.InsertOrUpdateNumberForDate80020(time, devno);
+                        Logger.AddMessage("Записан экспорт за " + time + " в " + exportPath30020 + hourXml.FileName);
                     }
-                    BDNode.bdconnect.InsertOrUpdateNumberForDate80020(time, devno);
-                    Logger.AddMessage("Записан экспорт за " + time + " в " + exportPath30020 + hourXml.FileName);
                 }
             }
             catch (Exception ex)
