@@ -79,5 +79,14 @@ namespace Obbelix.Tests
             Assert.Contains("DtDate=\"02.01.2024 03:04:05\"", xml);
             Assert.Contains("<root>", xml);
         }
+
+        [Fact]
+        public void DelayExecute_JoinWaitsForTheDelayedAction()
+        {
+            // Joined at once, before the task body has begun
+            bool done = false;
+            Obbelix.Helpers.Windows.UiBackgroundProcess.DelayExecute(null, () => done = true, 200).Join();
+            Assert.True(done);
+        }
     }
 }

@@ -229,7 +229,8 @@ namespace Obbelix.Helpers.Windows
 
 		public void Join()
 		{
-			if ( !IsAlive ) {
+			// A started task is waited for even before its body has set worker.
+			if ( task != null ? task.Status == TaskStatus.Created || task.IsCompleted : !IsAlive ) {
 				return;
 			}
 
